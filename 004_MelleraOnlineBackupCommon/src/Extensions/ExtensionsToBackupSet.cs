@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Text;
+
+using log4net;
+
+using Mellera.OnlineBackup.Common.Entities;
+
+namespace Mellera.OnlineBackup.Common.Extensions
+{
+	public static class ExtensionsToBackupSet
+	{
+		
+		public static bool HasMissingBackupSetNodes(this IBackupSet backupSet, IPolicy policy)
+		{
+			foreach (var backupSetItem in backupSet.IncludedPaths)
+			{
+				// Any entry that is gone from disk or now blacklisted by the policy counts as
+				// missing.
+				if (!backupSetItem.ExsistOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
+					return true;
+			}
+
+			foreach (var backupSetItem in backupSet.ExcludedPaths)
+			{
+				if (!backupSetItem.ExsistOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
+					return true;
+			}
+
+			return false;
+		}
+
+		public static bool IsPathIncludedInBackupset(this IBackupSet backupSet, string path)
+		{
+			foreach (var includedPath in backupSet.IncludedPaths)
+			{
+				// The prefix test is textual, so "C:\Data" also matches "C:\Data2".
+				if (path.StartsWith(includedPath.Path, StringComparison.OrdinalIgnoreCase) && !IsPathExcludedFromBackupset(backupSet, path))
+					return true;
+			}
+
+			return false;
+		}
+
+		public static string GetBackupSetNodesAsReadableString(this IBackupSet backupSet)
+		{
+			StringBuilder sb = new StringBuilder();
+			foreach (IBackupSetItem backupSetItem in backupSet.IncludedPaths.Union<IBackupSetItem>(backupSet.ExcludedPaths).OrderBy(m => m.Path))
+			{
+				sb.Append(string.Format("\r{0} - {1}", backupSetItem.Type, backupSetItem.Path));
+			}
+
+			return sb.ToString();
+		}
+
+		static bool IsPathExcludedFromBackupset(this IBackupSet backupSet, string path)
+		{
+			foreach (var excludedPath in backupSet.ExcludedPaths)
+			{
+				string longestMatch = string.Empty;
+
+                string epath = excludedPath.Path;
+                // The separator is appended so that excluding "C:\Tmp" does not also exclude
+                // "C:\Tmp2".
+                if (excludedPath.IsDirectory) epath += "\\";
+				// The Equals branch catches the excluded directory itself; unlike StartsWith it is
+				// case-sensitive.
+				if (path.StartsWith(epath, StringComparison.OrdinalIgnoreCase) || (path + "\\").Equals(epath))
+				{
+					foreach (var includedPath in backupSet.IncludedPaths)
+					{
+						if (path.StartsWith(includedPath.Path, StringComparison.OrdinalIgnoreCase) && (longestMatch.Length < includedPath.Path.Length))
+						{
+							longestMatch = includedPath.Path;
+						}
+					}
+
+                    // The most specific rule wins: an exclusion holds only if it is longer than
+                    // every matching inclusion, so an inclusion nested inside an exclusion
+                    // re-includes its subtree.
+                    if (epath.Length > longestMatch.Length)
+						return true;
+				}
+			}
+
+			return false;
+		}
+	}
+
+}

@@ -1,0 +1,77 @@
+using System;
+
+namespace Mellera.OnlineBackup.Common.Interfaces
+{
+    /// <summary>
+    /// Names which part of the client this build shuts down through.
+    /// </summary>
+    public enum ShutdownPort
+    {
+        UploadManager,
+        TrayIcon,
+        MainWindow,
+        WindowsService,
+        SettingsWindow,
+    }
+
+    /// <summary>
+    /// Branding and install values fixed for a build.
+    /// </summary>
+    public interface IConfiguration
+    {
+        string Branding { get; }
+        string FullProductName { get; }
+        string ProductName { get; }
+        string CompanyName { get; }
+        string CopyrightHolder { get; }
+        string Website { get; }
+        string Hostname { get; }
+        string RedirectUri { get; }
+        string ListenerUrl { get; }
+        string UpdateManifestUrl { get; }
+        Guid ClientSecret { get; }
+        /// <summary>
+        /// Name kept as it stands, since implementations and callers use it.
+        /// </summary>
+        string DataFoldeCompanyrName { get; }
+        string DataFolderName { get; }
+        string ProgramFolderCompanyName { get; }
+        string ProgramFolderName { get; }
+        string ProgramMenuFolderName { get; }
+        string AutostartKey { get; }
+        /// <summary>
+        /// Installer upgrade codes that must stay the same across releases of one branding.
+        /// </summary>
+        Guid BundleUpgradeCode { get; }
+        Guid SyncUpgradeCode { get; }
+        ShutdownPort ShutdownPort { get; }
+        string[] Languages { get; }
+        /// <summary>
+        /// Each flag says whether that language is installed.
+        /// </summary>
+        bool InstallLanEn { get; }
+        bool InstallLanSv { get; }
+        bool InstallLanNb { get; }
+        bool InstallLanSr { get; }
+
+        /// <summary>
+        /// Colors are strings here; IConfigurationHelper gives them as WPF Color values.
+        /// </summary>
+        string LogoBackgroundColor { get; }
+        string MainAreaBackgroundColor { get; }
+        string MainAreaForegroundColor { get; }
+        string MainAreaButtonBackgroundColor { get; }
+        string MainAreaButtonForegroundColor { get; }
+        string ProgressBarForegroundColor { get; }
+        string LowerAreaBackgroundColor { get; }
+        string LowerAreaForegroundColor { get; }
+        string LowerAreaButtonBackgroundColor { get; }
+        string LowerAreaButtonForegroundColor { get; }
+        string LowerAreaButtonBorderColor { get; }
+        /// <summary>
+        /// Paths data is migrated from when the client is set up.
+        /// </summary>
+        string AutostoreMigrationPath { get; }
+        string OnlineBackupMigrationPath { get; }
+    }
+}

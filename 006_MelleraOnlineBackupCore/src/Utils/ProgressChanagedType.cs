@@ -1,0 +1,11 @@
+namespace Mellera.OnlineBackup.Core.Utils
+{
+    /// <summary>
+    /// Tells whether a progress update comes from reading or from writing.
+    /// </summary>
+    internal enum ProgressChanagedType
+    {
+        Read,
+        Write
+    }
+}
