@@ -7,7 +7,8 @@ namespace Mellera.OnlineBackup.Common.Entities
         Monthly,
         Weekly,
         Daily,
-        EveryOtherMinut
+        EveryOtherMinut,
+        RealTimeBackup
     }
 
     /// <summary>

@@ -7,7 +7,9 @@ namespace Mellera.OnlineBackup.Common.Entities
 	public enum BackupSetItemType
 	{
 		Include,
-		Exclude
+		Exclude,
+		Included = Include,
+		Excluded = Exclude
 	}
 
 	/// <summary>

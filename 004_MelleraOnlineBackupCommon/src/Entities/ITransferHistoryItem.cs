@@ -6,7 +6,8 @@ namespace Mellera.OnlineBackup.Common.Entities
     {
         Upload,
         Download,
-        Delete
+        Delete,
+        None
     }
 
     /// <summary>

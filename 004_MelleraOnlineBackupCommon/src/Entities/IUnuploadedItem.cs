@@ -7,7 +7,10 @@ namespace Mellera.OnlineBackup.Common.Entities
     {
         BlackList,
         FailedUpload,
-        MissingBackupSetNode
+        MissingBackupSetNode,
+        Blacklisted = BlackList,
+        Failed = FailedUpload,
+        Missing = MissingBackupSetNode
     }
 
     /// <summary>

@@ -22,6 +22,14 @@ namespace Mellera.OnlineBackup.Common.Enumerators
     PathNotUnique,
     System,
     InvalidFileTime,
-    InvalidCharInFileName
+    InvalidCharInFileName,
+    PathNull,
+    // Other names the code uses for the members above.
+    NotBlackListed = None,
+    AccessDenied = UnauthorizedAccess,
+    DuplicatesFound = PathNotUnique,
+    InSystemFolder = System,
+    InvalidDateTime = InvalidFileTime,
+    PathIsWithinBlacklistedFolder = BlacklistedParent
   };
 }

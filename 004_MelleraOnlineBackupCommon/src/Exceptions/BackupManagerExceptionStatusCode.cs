@@ -18,6 +18,32 @@ namespace Mellera.OnlineBackup.Common.Exceptions
         Unauthorized,
         ConnectionError,
         AccountHasExpired,
-        LocalDatabaseError
+        LocalDatabaseError,
+        ApiError,
+        BasketRetrivalError,
+        ClientNotAuthorized,
+        ClientVersionNoLongerSupported,
+        ConfigurationFileChanged,
+        ConnectionClosed,
+        DatabaseIsCorrupt,
+        FCCMustRenameSource,
+        FileChanged,
+        FileStorageIsDamaged,
+        InternetProtectionContradictsCurrentState,
+        InvalidToken,
+        IoCriticalErrorInDatabase,
+        ItemExsists,
+        ResourceConflict,
+        SessionExpired,
+        ShowLoginDialog,
+        TrialEnded,
+        UnreadableFile,
+        // Other names the code uses for the members above.
+        Aborted = UserAbort,
+        OperationCancelled = UserAbort,
+        ConnectionFailed = ConnectionError,
+        SettingsDataAccessError = LocalDatabaseError,
+        StorageFull = InsufficientStorage,
+        Unspecified = Unhandled
     };
 }

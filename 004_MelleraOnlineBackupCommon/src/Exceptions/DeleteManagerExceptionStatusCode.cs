@@ -10,6 +10,15 @@ namespace Mellera.OnlineBackup.Common.Exceptions
         MissingProduct,
         LocalDatabaseError,
         InternalServerError,
-        UserAbort
+        UserAbort,
+        ConnectionClosed,
+        DeleteIsBlockedByServer,
+        RejectedBackupItemNameRestrictions,
+        // Other names the code uses for the members above.
+        Cancelled = UserAbort,
+        ConnectionFailed = ConnectionError,
+        ServerError = InternalServerError,
+        SettingsDataAccessError = LocalDatabaseError,
+        Unspecified = Unhandled
     };
 }

@@ -16,6 +16,22 @@ namespace Mellera.OnlineBackup.Common.Exceptions
         MissingProduct,
         LockedDueToPayment,
         ProxyAuthenticationRequired,
-        LocalDatabaseError
+        LocalDatabaseError,
+        AccessDenied,
+        DailyUploadLimitExceeded,
+        ExpiredAccessToken,
+        FileConflict,
+        FilenameNotAllowed,
+        FolderCopyShareConflict,
+        FolderMoveShareConflict,
+        IncompatibleVersion,
+        SourcePathError,
+        StorageLimitExceeded,
+        Timeout,
+        // Other names the code uses for the members above.
+        Cancelled = UserAbort,
+        ConnectionFailed = ConnectionError,
+        DatabaseError = LocalDatabaseError,
+        GeneralError = Unhandled
     };
 }

@@ -3,15 +3,18 @@ using System;
 namespace Mellera.OnlineBackup.Common.Interfaces
 {
     /// <summary>
-    /// Names which part of the client this build shuts down through.
+    /// The shutdown port of a branding: Value is the digits that follow "14" in the port number.
     /// </summary>
-    public enum ShutdownPort
+    public sealed class ShutdownPort
     {
-        UploadManager,
-        TrayIcon,
-        MainWindow,
-        WindowsService,
-        SettingsWindow,
+        public static readonly ShutdownPort MELLERA = new ShutdownPort("321");
+
+        public string Value { get; }
+
+        private ShutdownPort(string value)
+        {
+            Value = value;
+        }
     }
 
     /// <summary>

@@ -3,5 +3,6 @@ namespace Mellera.OnlineBackup.Common.Messaging.Messages
     /// <summary>
     /// Names the job a message refers to.
     /// </summary>
-    public enum ManagerType { UploadManager, BackupManager, RestoreManager, DeleteManager }
+    public enum ManagerType { UploadManager, BackupManager, RestoreManager, DeleteManager,
+        Upload = UploadManager, Restore = RestoreManager, Delete = DeleteManager }
 }

@@ -1,0 +1,13 @@
+// Stand-in for the vendor's Mellera.Api4.Wrapper web API client and its backup server (see README, "Stand-ins").
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Mellera.Api4.Wrapper.Entities;
+
+namespace Mellera.Api4.Wrapper.Services
+{
+    public interface IInternalClientService
+    {
+        Task<Root> GetFileListAsync(Guid folderId, CancellationToken cancellationToken);
+    }
+}

@@ -1,0 +1,27 @@
+// Stand-in for the vendor's Mellera.Api4.Wrapper web API client and its backup server (see README, "Stand-ins").
+using System.Threading;
+using System.Threading.Tasks;
+using Mellera.Api4.Wrapper.Configuration;
+using Mellera.Api4.Wrapper.Entities;
+using Mellera.Api4.Wrapper.Local;
+
+namespace Mellera.Api4.Wrapper.Services.Impl
+{
+    public class UsersService : IUsersService
+    {
+        private readonly ITokenStore m_TokenStore;
+        private readonly ServiceOptions m_ServiceOptions;
+
+        public UsersService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+        {
+            m_TokenStore = tokenStore;
+            m_ServiceOptions = serviceOptions;
+        }
+
+        public async Task<User> GetMeAsync(CancellationToken cancellationToken)
+        {
+            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            return new User { Id = StubServer.GetUserId(account.Username), Username = account.Username };
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Globalization;
+using System.Threading;
+using System.Threading.Tasks;
+using Mellera.OnlineBackup.Common.Dao;
+using Mellera.OnlineBackup.Common.Helpers;
+using Xunit;
+
+namespace MelleraOnlineBackup.Tests.Common
+{
+    [Collection(LocalDatabase.Collection)]
+    public class DatabaseHelperTests
+    {
+        // A1: the first start makes every DAO's table and stores the application version.
+        [Fact]
+        public async Task NewDatabaseGetsEveryTableAndTheVersion()
+        {
+            using var database = await LocalDatabase.CreateAsync();
+
+            foreach (var table in new[] { "AppSettings", "BackupSet", "BackupSetItem", "BlackList", "DesertedFileList", "RestoreQueue", "TransferHistory", "ResumableUpload", "UploadQueue" })
+            {
+                Assert.Equal(1L, database.Sql($"SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='{table}'"));
+            }
+            Assert.Equal(ApplicationHelper.GetCurrentVersion(), await database.ApplicationHelper.GetDatabaseVersionAsync(CancellationToken.None));
+        }
+
+        // A1: a database from before 3.0 runs the 3.0, 3.0.1 and 3.2 steps.
+        [Fact]
+        public async Task OldDatabaseRunsTheUpgradeSteps()
+        {
+            using var database = new LocalDatabase();
+            foreach (var dao in database.Container.ResolveAll<IDaoBase>())
+            {
+                await dao.ValidateTableAsync();
+            }
+            database.Sql("INSERT INTO AppSettings (Id, Value) VALUES ('DatabaseVersion', '2.9'), ('Main_Username', 'anna'), ('Main_Password', 'secret'), " +
+                         "('Main_Hostname', 'h'), ('Restore_Username', 'r'), ('AllowQuickLogin', 'True'), ('BackupScheduleTime', '22.30')");
+            database.Sql("INSERT INTO BackupSet (Name, LicenseId, Created, Modified, LastStatus, LastScan) VALUES ('PC', X'00', '2020-01-01 00:00:00', '2020-01-01 00:00:00', 'Ok', '2020-05-01 10:00:00')");
+            database.Sql("INSERT INTO UploadQueue (Path, Size, IsDirectory, ModifyDate, IsFailed) VALUES ('/a', 1, 0, '2020-01-01 00:00:00', 0)");
+
+            await database.UpdateDatabaseAsync();
+
+            Assert.Equal("anna", database.Sql("SELECT Value FROM AppSettings WHERE Id='Username'"));
+            Assert.Equal("secret", database.Sql("SELECT Value FROM AppSettings WHERE Id='TmpPassword'"));
+            Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM AppSettings WHERE Id IN ('Main_Username', 'Main_Password', 'Main_Hostname', 'Restore_Username', 'AllowQuickLogin')"));
+            Assert.Equal(DateTime.Today.AddHours(22.5).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), database.Sql("SELECT Value FROM AppSettings WHERE Id='BackupScheduleTime'"));
+            Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM UploadQueue"));
+            Assert.Equal("0001-01-01 00:00:00", database.Sql("SELECT LastScan FROM BackupSet"));
+            Assert.Equal(ApplicationHelper.GetCurrentVersion(), await database.ApplicationHelper.GetDatabaseVersionAsync(CancellationToken.None));
+        }
+    }
+}
