@@ -29,7 +29,7 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         string ListenerUrl { get; }
         IList<string> Languages { get; }
         /// <summary>
-        /// A string here, while IConfiguration gives the ShutdownPort enum.
+        /// The digits that follow "14" in the shutdown port (IConfiguration.ShutdownPort.Value).
         /// </summary>
         string ShutdownPort { get; }
         Color LogoBackgroundColor { get; }
