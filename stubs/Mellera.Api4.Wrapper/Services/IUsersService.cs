@@ -9,5 +9,10 @@ namespace Mellera.Api4.Wrapper.Services
     {
         /// <summary>The signed-in user (from the token in ITokenStore).</summary>
         Task<User> GetMeAsync(CancellationToken cancellationToken);
+
+        Task<Subscription> GetSubscriptionAsync(CancellationToken cancellationToken);
+
+        /// <summary>How much the account may still store.</summary>
+        Task<UserStorage> GetStorageAsync(CancellationToken cancellationToken);
     }
 }

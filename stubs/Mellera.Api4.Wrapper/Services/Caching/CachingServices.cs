@@ -27,27 +27,47 @@ namespace Mellera.Api4.Wrapper.Services.Caching
         }
     }
 
-    /// <summary>Keeps the signed-in user, only for the same access token.</summary>
+    /// <summary>Keeps the user, subscription and storage answers, only for the same access token.</summary>
     public class CachingUsersService : IUsersService
     {
         private readonly IUsersService m_Inner;
-        private readonly ICache<User> m_Cache;
+        private readonly ICache<User> m_UserCache;
+        private readonly ICache<Subscription> m_SubscriptionCache;
+        private readonly ICache<UserStorage> m_StorageCache;
         private readonly ITokenStore m_TokenStore;
 
-        public CachingUsersService(IUsersService inner, ICache<User> cache, ITokenStore tokenStore)
+        public CachingUsersService(IUsersService inner, ICache<User> userCache, ICache<Subscription> subscriptionCache,
+            ICache<UserStorage> storageCache, ITokenStore tokenStore)
         {
             m_Inner = inner;
-            m_Cache = cache;
+            m_UserCache = userCache;
+            m_SubscriptionCache = subscriptionCache;
+            m_StorageCache = storageCache;
             m_TokenStore = tokenStore;
         }
 
-        public async Task<User> GetMeAsync(CancellationToken cancellationToken)
+        public Task<User> GetMeAsync(CancellationToken cancellationToken)
+        {
+            return GetAsync(m_UserCache, m_Inner.GetMeAsync, cancellationToken);
+        }
+
+        public Task<Subscription> GetSubscriptionAsync(CancellationToken cancellationToken)
+        {
+            return GetAsync(m_SubscriptionCache, m_Inner.GetSubscriptionAsync, cancellationToken);
+        }
+
+        public Task<UserStorage> GetStorageAsync(CancellationToken cancellationToken)
+        {
+            return GetAsync(m_StorageCache, m_Inner.GetStorageAsync, cancellationToken);
+        }
+
+        private async Task<T> GetAsync<T>(ICache<T> cache, Func<CancellationToken, Task<T>> get, CancellationToken cancellationToken)
         {
             var key = (await m_TokenStore.GetAsync(cancellationToken))?.AccessToken;
-            if (key != null && m_Cache.TryGet(key, out var user)) return user;
-            user = await m_Inner.GetMeAsync(cancellationToken);
-            if (key != null) m_Cache.Set(key, user);
-            return user;
+            if (key != null && cache.TryGet(key, out var value)) return value;
+            value = await get(cancellationToken);
+            if (key != null) cache.Set(key, value);
+            return value;
         }
     }
 

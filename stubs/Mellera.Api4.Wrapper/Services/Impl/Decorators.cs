@@ -20,6 +20,16 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         {
             return m_Inner.GetMeAsync(cancellationToken);
         }
+
+        public Task<Subscription> GetSubscriptionAsync(CancellationToken cancellationToken)
+        {
+            return m_Inner.GetSubscriptionAsync(cancellationToken);
+        }
+
+        public Task<UserStorage> GetStorageAsync(CancellationToken cancellationToken)
+        {
+            return m_Inner.GetStorageAsync(cancellationToken);
+        }
     }
 
     /// <summary>Sits between the caches and BackupClientsService; the stand-in's policy is already complete, so it passes through.</summary>

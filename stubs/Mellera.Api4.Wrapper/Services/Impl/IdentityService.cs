@@ -19,7 +19,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
     {
         private readonly ServiceOptions m_ServiceOptions;
 
-        public IdentityService(IClient client, ServiceOptions serviceOptions)
+        public IdentityService(ServiceOptions serviceOptions)
         {
             m_ServiceOptions = serviceOptions;
         }

@@ -1,4 +1,6 @@
 // Stand-in for the vendor's Mellera.Api4.Wrapper web API client and its backup server (see README, "Stand-ins").
+using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Mellera.Api4.Wrapper.Configuration;
@@ -22,6 +24,19 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         {
             var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
             return new User { Id = StubServer.GetUserId(account.Username), Username = account.Username };
+        }
+
+        /// <summary>Accounts of the stand-in are never trials.</summary>
+        public async Task<Subscription> GetSubscriptionAsync(CancellationToken cancellationToken)
+        {
+            await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            return new Subscription();
+        }
+
+        public async Task<UserStorage> GetStorageAsync(CancellationToken cancellationToken)
+        {
+            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            return account.Read(index => new UserStorage { Available = Math.Max(0, index.Quota - index.Files.Sum(f => f.Size)) });
         }
     }
 }
