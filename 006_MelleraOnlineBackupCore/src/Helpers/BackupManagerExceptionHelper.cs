@@ -29,6 +29,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
                     // lost connection rather than an account problem.
                     case ApiStatusCode.AccessForbidden:
                     case ApiStatusCode.ApiLocked:
+                    case ApiStatusCode.ConnectionError:
                         ret = new BackupManagerException(BackupManagerExceptionStatusCode.ConnectionError, apiEx.Message, apiEx);
                         break;
                     case ApiStatusCode.BadValue:
@@ -59,6 +60,19 @@ namespace Mellera.OnlineBackup.Core.Helpers
                         break;
                     case ApiStatusCode.Locked:
                         ret = new BackupManagerException(BackupManagerExceptionStatusCode.AccountLocked, apiEx.Message, apiEx);
+                        break;
+                    case ApiStatusCode.Unauthorized:
+                        ret = new BackupManagerException(BackupManagerExceptionStatusCode.Unauthorized, apiEx.Message, apiEx);
+                        break;
+                    case ApiStatusCode.AuthenticationError:
+                        ret = new BackupManagerException(BackupManagerExceptionStatusCode.InvalidToken, apiEx.Message, apiEx);
+                        break;
+                    case ApiStatusCode.PaymentRequired:
+                        ret = new BackupManagerException(BackupManagerExceptionStatusCode.TrialEnded, apiEx.Message, apiEx);
+                        break;
+                    // This computer's backup client is gone from the account.
+                    case ApiStatusCode.ItemNotFound:
+                        ret = new BackupManagerException(BackupManagerExceptionStatusCode.ConfigurationFileChanged, apiEx.Message, apiEx);
                         break;
                     case ApiStatusCode.Undefined:
                         ret = new BackupManagerException(BackupManagerExceptionStatusCode.Unspecified, apiEx.Message, apiEx);

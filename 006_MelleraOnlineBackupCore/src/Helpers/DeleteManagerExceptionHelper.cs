@@ -10,7 +10,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
     {
         /// <summary>
         /// Same mapping pattern as the backup helper, but with fewer API codes: anything besides
-        /// the lock-out codes and internal server error becomes Unspecified with a fixed message.
+        /// the lock-out and connection codes and internal server error becomes Unspecified with a fixed message.
         /// </summary>
         internal static DeleteManagerException Convert(Exception ex)
         {
@@ -22,6 +22,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
                 {
                     case StatusCode.AccessForbidden:
                     case StatusCode.ApiLocked:
+                    case StatusCode.ConnectionError:
                         ret = new DeleteManagerException(DeleteManagerExceptionStatusCode.ConnectionError, "Connection error", apiEx);
                         break;
                     case StatusCode.InternalServerError:

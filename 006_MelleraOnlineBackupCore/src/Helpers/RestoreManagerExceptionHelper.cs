@@ -51,8 +51,18 @@ namespace Mellera.OnlineBackup.Core.Helpers
                     case StatusCode.STORAGE_LIMIT_EXCEEDED:
                         exception = new RestoreManagerException(RestoreManagerExceptionStatusCode.StorageLimitExceeded, aex.Message, aex);
                         break;
+                    case StatusCode.Unauthorized:
                     case StatusCode.UNAUTHORIZED:
                         exception = new RestoreManagerException(RestoreManagerExceptionStatusCode.Unauthorized, aex.Message, aex);
+                        break;
+                    case StatusCode.BadVersion:
+                        exception = new RestoreManagerException(RestoreManagerExceptionStatusCode.IncompatibleVersion, aex.Message, aex);
+                        break;
+                    case StatusCode.ConnectionError:
+                        exception = new RestoreManagerException(RestoreManagerExceptionStatusCode.ConnectionFailed, aex.Message, aex);
+                        break;
+                    case StatusCode.RequestTimeout:
+                        exception = new RestoreManagerException(RestoreManagerExceptionStatusCode.Timeout, aex.Message, aex);
                         break;
                     default:
                         // Unmapped API status codes lose the service message; the original

@@ -57,11 +57,22 @@ namespace Mellera.OnlineBackup.Core.Helpers
                     case StatusCode.STORAGE_LIMIT_EXCEEDED:
                         exception = new UploadManagerException(UploadManagerExceptionStatusCode.StorageLimitExceeded, aex.StatusCode.ToString(), aex);
                         break;
+                    case StatusCode.Unauthorized:
                     case StatusCode.UNAUTHORIZED:
                         exception = new UploadManagerException(UploadManagerExceptionStatusCode.Unauthorized, aex.StatusCode.ToString(), aex);
                         break;
                     case StatusCode.INSUFFICIENT_STORAGE:
                         exception = new UploadManagerException(UploadManagerExceptionStatusCode.InsufficientStorage, aex.StatusCode.ToString(), aex);
+                        break;
+                    case StatusCode.ConnectionError:
+                        exception = new UploadManagerException(UploadManagerExceptionStatusCode.ConnectionFailed, aex.StatusCode.ToString(), aex);
+                        break;
+                    // This computer's backup client is gone from the account.
+                    case StatusCode.ItemNotFound:
+                        exception = new UploadManagerException(UploadManagerExceptionStatusCode.PcIsNotLinked, aex.StatusCode.ToString(), aex);
+                        break;
+                    case StatusCode.PaymentRequired:
+                        exception = new UploadManagerException(UploadManagerExceptionStatusCode.TrialEndedOrSubscriptionDiscontinued, aex.StatusCode.ToString(), aex);
                         break;
 
                     default:

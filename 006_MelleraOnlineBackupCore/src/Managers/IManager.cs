@@ -10,7 +10,13 @@ namespace Mellera.OnlineBackup.Core.Managers
     {
         Idle,
         Starting,
-        Working
+        Working,
+        // The names the main window's states use for the members above.
+        Stopped = Idle,
+        Scanning = Starting,
+        Uploading = Working,
+        StateScanning = Starting,
+        StateProcessing = Working
     }
 
     /// <summary>

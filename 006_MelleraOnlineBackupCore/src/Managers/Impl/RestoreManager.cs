@@ -199,7 +199,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             {
                 // Every exception, cancellation included, is converted and reported through
                 // RestoreEndedMessage instead of escaping the background task.
-                error = ex.Convert();
+                error = RestoreManagerExceptionHelper.Convert(ex);
             }
             finally
             {
@@ -412,7 +412,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
         private async Task<Int64> GetDownloadLimit(CancellationToken cancellationToken)
         {
-            Mellera.OnlineBackup.Common.Entities.BackupPolicy policy = (await m_BackupClientService.GetPolicyAsync(cancellationToken)).ToPolicy();
+            IPolicy policy = (await m_BackupClientService.GetPolicyAsync(cancellationToken)).ToPolicy();
             Int64 maxDownloadLimitPolicy = (await m_BackupClientService.GetPolicyAsync(cancellationToken)).ToPolicy().MaxDownloadLimit;
 
             Int64 maxDownloadLimit = Convert.ToInt64(await m_ApplicationHelper.GetDownloadLimitAsync(cancellationToken)) * 1000;

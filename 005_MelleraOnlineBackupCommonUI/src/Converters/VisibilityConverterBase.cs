@@ -1,0 +1,33 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Mellera.OnlineBackup.CommonUI.Converters
+{
+    /// <summary>
+    /// Visible when the bound value is a T whose name (the enum member, or the class name of an
+    /// object) equals the converter parameter; Collapsed otherwise.
+    /// </summary>
+    public abstract class VisibilityConverterBase<T> : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            if (value is T && parameter != null)
+            {
+                string name = value is Enum ? value.ToString() : value.GetType().Name;
+                if (name == parameter.ToString())
+                {
+                    return Visibility.Visible;
+                }
+            }
+
+            return Visibility.Collapsed;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Mellera.OnlineBackup.CommonUI.Factories
+{
+    public interface ILoginConfigurationFactory
+    {
+        ILoginConfiguration Create();
+    }
+}
