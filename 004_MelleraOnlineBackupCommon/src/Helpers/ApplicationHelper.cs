@@ -476,13 +476,10 @@ namespace Mellera.OnlineBackup.Common.Helpers
         }
 
         /// <summary>
-        /// The restore client gets the host and user as /h= and /u=; the password is left as the
-        /// temporary password, which the restore client reads and then removes.
+        /// The restore client gets the host and user as /h= and /u=.
         /// </summary>
         public void StartRestoreClient(string hostname, string username, string password)
         {
-            SetTemporaryPasswordAsync(password, CancellationToken.None).GetAwaiter().GetResult();
-
             StartClient(RestoreClientName, "/h=" + hostname, "/u=" + username);
         }
 
@@ -491,7 +488,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
         /// </summary>
         private void StartClient(string name, params string[] arguments)
         {
-            string fileName = Path.Combine(AppContext.BaseDirectory, name + (OperatingSystem.IsWindows() ? ".exe" : string.Empty));
+            string fileName = Path.Combine(AppContext.BaseDirectory, name + ".exe");
             ProcessStartInfo startInfo = new ProcessStartInfo(fileName) { UseShellExecute = false };
 
             startInfo.ArgumentList.Add("/b=" + m_ConfigurationHelper.Branding);

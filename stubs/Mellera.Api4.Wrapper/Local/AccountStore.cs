@@ -73,7 +73,6 @@ namespace Mellera.Api4.Wrapper.Local
 
     internal sealed class AccountIndex
     {
-        public int FreeLicences { get; set; }
         /// <summary>Bytes the account may hold (1 TB unless a test sets it).</summary>
         public long Quota { get; set; } = 1_000_000_000_000;
         public List<ClientRecord> Clients { get; set; } = new List<ClientRecord>();

@@ -1,5 +1,6 @@
 // Stand-in for the vendor's Mellera.Api4.Wrapper web API client and its backup server (see README, "Stand-ins").
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -64,10 +65,30 @@ namespace Mellera.Api4.Wrapper.Local
             return new AccountStore(GetRoot(serviceOptions), username);
         }
 
+        /// <summary>
+        /// Free licences, by account folder. They live in this process only, so no data file, setting or start
+        /// argument grants one: only a test's own call to AddFreeLicence does.
+        /// </summary>
+        private static readonly Dictionary<string, int> s_FreeLicences = new Dictionary<string, int>();
+
         /// <summary>Test only: gives the account one more free licence.</summary>
         internal static void AddFreeLicence(ServiceOptions serviceOptions, string username)
         {
-            new AccountStore(GetRoot(serviceOptions), username).Write(index => index.FreeLicences++);
+            var folder = new AccountStore(GetRoot(serviceOptions), username).Folder;
+            lock (s_FreeLicences)
+                s_FreeLicences[folder] = s_FreeLicences.GetValueOrDefault(folder) + 1;
+        }
+
+        /// <summary>Uses up one of the account's free licences; false when it holds none.</summary>
+        internal static bool TakeFreeLicence(AccountStore account)
+        {
+            lock (s_FreeLicences)
+            {
+                if (s_FreeLicences.GetValueOrDefault(account.Folder) <= 0)
+                    return false;
+                s_FreeLicences[account.Folder]--;
+                return true;
+            }
         }
 
         /// <summary>Test only: sets how many bytes the account may hold.</summary>

@@ -121,8 +121,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
       if (m_MessageBus != null) {
         // List changes are handled on this manager's own fiber, so they are processed one at a
-        // time. Each change reschedules the delete job.
+        // time. Each change, of the list or of the delete settings, reschedules the delete job.
         m_MessageBus.OnDesertedFileListChanged.Subscribe (m_Fiber, OnDesertedFileListChanged);
+        m_MessageBus.OnDeleteSettingsChanged.Subscribe (m_Fiber, OnDesertedFileListChanged);
       }
     }
 

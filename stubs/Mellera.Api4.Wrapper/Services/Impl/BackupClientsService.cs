@@ -80,11 +80,10 @@ namespace Mellera.Api4.Wrapper.Services.Impl
                     client.Name = name;
                     return client;
                 }
-                if (index.FreeLicences <= 0)
+                if (!StubServer.TakeFreeLicence(account))
                 {
                     throw new ApiException(StatusCode.PaymentRequired, "The account holds no free licence.");
                 }
-                index.FreeLicences--;
                 var folder = new FolderRecord { Id = Guid.NewGuid(), ParentId = Guid.Empty, Name = string.Empty, Created = DateTime.UtcNow, Modified = DateTime.UtcNow, Accessed = DateTime.UtcNow };
                 index.Folders.Add(folder);
                 client = new ClientRecord { Id = licenseId, Name = name, FolderId = folder.Id };
