@@ -20,9 +20,9 @@ using Mellera.OnlineBackup.CommonUI.Messaging;
 using Mellera.OnlineBackup.CommonUI.Messaging.Messages;
 using Mellera.OnlineBackup.UI.Managers;
 using Mellera.OnlineBackup.UI.ViewModels;
-using Mellera.OnlineBackup.UI.Views.EventWindow;
-using Mellera.OnlineBackup.UI.Views.RecreateLicense;
-using Mellera.OnlineBackup.UI.Views.Settings;
+using static Mellera.OnlineBackup.UI.Views.EventWindow;
+using static Mellera.OnlineBackup.UI.Views.RecreateLicense;
+using static Mellera.OnlineBackup.UI.Views.Settings;
 
 namespace Mellera.OnlineBackup.UI
 {
@@ -183,6 +183,20 @@ namespace Mellera.OnlineBackup.UI
 		private void ctxOpen_Click(object sender, RoutedEventArgs e)
 		{
 			OpenWindow();
+		}
+
+		/// <summary>
+		/// The managers stop until Resume is chosen or the restart timer has run out.
+		/// </summary>
+		private void ctxPause_Click(object sender, RoutedEventArgs e)
+		{
+			ViewModel.CurrentState.OnPause();
+			m_MessageBus.OnNotification.Publish(new ApplicationPausedNotificationMessage((int)MainWindowViewModel.RestartDelay.TotalMinutes));
+		}
+
+		private void ctxResume_Click(object sender, RoutedEventArgs e)
+		{
+			ViewModel.CurrentState.OnResume();
 		}
 
 		private void ctxExit_Click(object sender, RoutedEventArgs e)

@@ -1,8 +1,8 @@
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.CommonUI.Managers;
-using Mellera.OnlineBackup.UI.Views.EventWindow;
-using Mellera.OnlineBackup.UI.Views.RecreateLicense;
-using Mellera.OnlineBackup.UI.Views.Settings;
+using static Mellera.OnlineBackup.UI.Views.EventWindow;
+using static Mellera.OnlineBackup.UI.Views.RecreateLicense;
+using static Mellera.OnlineBackup.UI.Views.Settings;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;

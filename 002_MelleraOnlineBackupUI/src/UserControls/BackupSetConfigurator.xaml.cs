@@ -2,7 +2,6 @@ using LogicNP.FolderViewControl;
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Extensions;
 using Mellera.OnlineBackup.UI.Extensions;
-using Mellera.OnlineBackup.UI.Settings;
 using Mellera.OnlineBackup.UI.ViewModels;
 using System;
 using System.Linq;

@@ -327,10 +327,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             // disposes every entry.
             m_SubViewModels = new List<ISetupWizardStepViewModel>
             {
-                this.RestoreViewModel = restoreViewModel,
-                this.LicenseViewModel = licenseViewModel,
-                this.BackupSetViewModel = backupSetViewModel,
-                this.SummaryViewModel = summaryViewModel
+                (this.RestoreViewModel = restoreViewModel),
+                (this.LicenseViewModel = licenseViewModel),
+                (this.BackupSetViewModel = backupSetViewModel),
+                (this.SummaryViewModel = summaryViewModel)
             };
 
             m_IdentityService = identityService;

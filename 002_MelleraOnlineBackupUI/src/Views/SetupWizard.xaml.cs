@@ -47,6 +47,7 @@ namespace Mellera.OnlineBackup.UI.Views
 			ViewModel.ViewModelError += ViewModel_ViewModelError;
 			ViewModel.ViewModelSaved += ViewModel_ViewModelSaved;
 			ViewModel.BackupSetViewModel.ViewModelLoaded += BackupSetViewModel_ViewModelLoaded;
+			ViewModel.RestoreViewModel.ViewModelSaved += RestoreViewModel_ViewModelSaved;
 		}
 
 		private void DetachEvents()
@@ -54,11 +55,21 @@ namespace Mellera.OnlineBackup.UI.Views
 			ViewModel.ViewModelError -= ViewModel_ViewModelError;
 			ViewModel.ViewModelSaved -= ViewModel_ViewModelSaved;
 			ViewModel.BackupSetViewModel.ViewModelLoaded -= BackupSetViewModel_ViewModelLoaded;
+			ViewModel.RestoreViewModel.ViewModelSaved -= RestoreViewModel_ViewModelSaved;
 		}
 
 		private void BackupSetViewModel_ViewModelLoaded(object sender, EventArgs e)
 		{
 			wizardStepBackupSet.InsertFolderView();
+		}
+
+		/// <summary>
+		/// The restore client has been started: the wizard closes without a result, so the app
+		/// exits and the sign-in is kept (Window_Closing).
+		/// </summary>
+		private void RestoreViewModel_ViewModelSaved(object sender, EventArgs e)
+		{
+			this.Close();
 		}
 
 		private void ViewModel_ViewModelSaved(object sender, EventArgs e)

@@ -53,25 +53,27 @@ namespace Mellera.OnlineBackup.Common.Data
 
             lock (m_Lock)
             {
-                if (!m_TransactionConnections.TryGetValue(transaction, out SQLiteConnection connection))
-                {
-                    // Opening while the transaction is ambient enlists the connection in it.
-                    connection = new SQLiteConnection(m_ConnectionString);
-                    connection.Open();
-                    m_TransactionConnections.Add(transaction, connection);
-
-                    transaction.TransactionCompleted += (sender, e) =>
-                    {
-                        lock (m_Lock)
-                        {
-                            m_TransactionConnections.Remove(transaction);
-                        }
-                        connection.Dispose();
-                    };
-                }
-
-                return connection;
+                if (m_TransactionConnections.TryGetValue(transaction, out SQLiteConnection existing))
+                    return existing;
             }
+
+            // Opened outside the lock: opening enlists the connection, which waits while another
+            // transaction writes, and that transaction's DAO calls come through here.
+            var enlisted = new SQLiteConnection(m_ConnectionString);
+            enlisted.Open();
+            lock (m_Lock)
+            {
+                m_TransactionConnections.Add(transaction, enlisted);
+            }
+            transaction.TransactionCompleted += (sender, e) =>
+            {
+                lock (m_Lock)
+                {
+                    m_TransactionConnections.Remove(transaction);
+                }
+                enlisted.Dispose();
+            };
+            return enlisted;
         }
 
         public void CloseAllConections()

@@ -101,7 +101,14 @@ namespace MelleraOnlineBackup.Tests.Common
         {
             Mellera.OnlineBackup.Common.Ioc.Container.Dispose();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_PreviousDataHome);
-            Directory.Delete(Root, true);
+            try
+            {
+                Directory.Delete(Root, true);
+            }
+            catch (IOException)
+            {
+                // a manager's background work may still write its last file; the temp folder stays
+            }
         }
     }
 }

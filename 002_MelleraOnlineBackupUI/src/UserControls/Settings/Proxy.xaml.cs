@@ -16,7 +16,7 @@ namespace Mellera.OnlineBackup.UI.UserControls.Settings
 
         public Proxy()
         {
-            // The KeyUp handler is wired in XAML and currently does nothing.
+            // The KeyUp handler, wired in XAML, passes the password to the view model.
             InitializeComponent();
         }
 
@@ -27,6 +27,7 @@ namespace Mellera.OnlineBackup.UI.UserControls.Settings
         /// <param name="e"></param>
         private void passwordBox_KeyUp(object sender, KeyEventArgs e)
         {
+            ViewModel.Password = passwordBox.Password;
         }
 
         /// <summary>

@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl;
+using Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl;
 
 namespace Mellera.OnlineBackup.UI.UserControls.SetupWizard
 {
