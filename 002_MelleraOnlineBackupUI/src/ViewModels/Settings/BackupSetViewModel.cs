@@ -11,6 +11,7 @@ using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Interfaces;
 using Mellera.OnlineBackup.Common.Messaging;
 using Mellera.OnlineBackup.Common.Messaging.Messages;
+using Mellera.OnlineBackup.UI.Entities;
 using Mellera.OnlineBackup.UI.Managers;
 
 namespace Mellera.OnlineBackup.UI.ViewModels.Settings
@@ -163,29 +164,6 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
             {
                 await m_ViewModel.EditBackupSetImplementation();
             }
-        }
-
-        /// <summary>
-        /// Copy of a backup set with its rule lists replaced.
-        /// </summary>
-        private class BackupSet : IBackupSet
-        {
-            public BackupSet(IBackupSet backupSet)
-            {
-                Id = backupSet.Id;
-                Name = backupSet.Name;
-                LicenseId = backupSet.LicenseId;
-                LastStatus = backupSet.LastStatus;
-                LastScan = backupSet.LastScan;
-            }
-
-            public int Id { get; private set; }
-            public string Name { get; private set; }
-            public Guid LicenseId { get; private set; }
-            public LastStatus LastStatus { get; private set; }
-            public IEnumerable<IBackupSetItem> ExcludedPaths { get; set; }
-            public IEnumerable<IBackupSetItem> IncludedPaths { get; set; }
-            public DateTime LastScan { get; private set; }
         }
     }
 }
