@@ -3,6 +3,7 @@
 // the same XML namespace to its own TaskbarIcon, so its compile assets stay in this project (PrivateAssets).
 using System.Windows;
 using System.Windows.Markup;
+using System.Windows.Media;
 using H.NotifyIcon.Core;
 
 [assembly: XmlnsDefinition("http://www.hardcodet.net/taskbar", "Hardcodet.Wpf.TaskbarNotification")]
@@ -18,11 +19,30 @@ namespace Hardcodet.Wpf.TaskbarNotification
 	}
 
 	/// <summary>
-	/// Tray icon with balloon tips. Its Visibility and ContextMenu are passed on to the H.NotifyIcon tray icon.
+	/// Tray icon with balloon tips. Its image, tool tip, Visibility, DataContext and ContextMenu are passed on to
+	/// the H.NotifyIcon tray icon.
 	/// </summary>
 	public class TaskbarIcon : FrameworkElement
 	{
+		public static readonly DependencyProperty IconSourceProperty =
+			DependencyProperty.Register(nameof(IconSource), typeof(ImageSource), typeof(TaskbarIcon));
+
+		public static readonly DependencyProperty ToolTipTextProperty =
+			DependencyProperty.Register(nameof(ToolTipText), typeof(string), typeof(TaskbarIcon));
+
 		private readonly H.NotifyIcon.TaskbarIcon m_Icon = new H.NotifyIcon.TaskbarIcon();
+
+		public ImageSource IconSource
+		{
+			get { return (ImageSource)GetValue(IconSourceProperty); }
+			set { SetValue(IconSourceProperty, value); }
+		}
+
+		public string ToolTipText
+		{
+			get { return (string)GetValue(ToolTipTextProperty); }
+			set { SetValue(ToolTipTextProperty, value); }
+		}
 
 		public event RoutedEventHandler TrayBalloonTipClicked;
 
@@ -54,6 +74,12 @@ namespace Hardcodet.Wpf.TaskbarNotification
 				m_Icon.Visibility = Visibility;
 			else if (e.Property == ContextMenuProperty)
 				m_Icon.ContextMenu = ContextMenu;
+			else if (e.Property == DataContextProperty)
+				m_Icon.DataContext = DataContext;
+			else if (e.Property == IconSourceProperty)
+				m_Icon.IconSource = IconSource;
+			else if (e.Property == ToolTipTextProperty)
+				m_Icon.ToolTipText = ToolTipText;
 		}
 	}
 }
