@@ -48,6 +48,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private int m_NumberOfUnuploadableItems;
         private Subscription m_SubscriptionInfo;
         private UserStorage m_StorageInfo;
+        private bool m_HasMissingBackupSetNodes;
 
         public MainViewModelState CurrentState
         {
@@ -85,6 +86,19 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             {
                 m_SubscriptionInfo = value;
                 RaisePropertyChanged(() => SubscriptionInfo);
+            }
+        }
+
+        /// <summary>
+        /// The last scan missed folders of the backup set.
+        /// </summary>
+        public bool HasMissingBackupSetNodes
+        {
+            get { return m_HasMissingBackupSetNodes; }
+            private set
+            {
+                m_HasMissingBackupSetNodes = value;
+                RaisePropertyChanged(() => HasMissingBackupSetNodes);
             }
         }
 
@@ -321,6 +335,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
         private void OnBackupScanEnded(BackupScanEndedMessage msg)
         {
+            HasMissingBackupSetNodes = Task.Run(() => m_ApplicationHelper.GetBackupSetAsync(CancellationToken.None)).Result?.LastStatus == Common.Entities.LastStatus.MissingBackupSetNode;
+
             if (msg.Error != null && msg.Error.StatusCode != BackupManagerExceptionStatusCode.OperationCancelled)
             {
                 RaiseViewModelError(msg.Error);
