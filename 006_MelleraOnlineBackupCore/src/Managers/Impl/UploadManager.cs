@@ -52,6 +52,8 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         private Guid m_RootFolderId;
         private bool m_IsInsufficientStorageStateActive;
         private WorkingState m_WorkingState;
+        // Set by every DoWork call; a run that ends finding it set runs again (see DoWork).
+        private int m_IsWorkRequested;
         private IChannel<UploadTransferProgressMessage> OnUploadFileTransferProgress { get; set; }
 
         #endregion
@@ -237,12 +239,14 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             // Guards against overlapping runs, since both StartAsync and every queue-change
             // message call this method. The check and the state change are not atomic.
+            Interlocked.Exchange(ref m_IsWorkRequested, 1);
             if (WorkingState != WorkingState.Idle)
             {
                 return;
             }
 
             WorkingState = WorkingState.Starting;
+            Interlocked.Exchange(ref m_IsWorkRequested, 0);
 
             UploadManagerException error = null;
 
@@ -384,6 +388,11 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
                 m_MessageBus?.OnUploadEnded.Publish(new UploadEndedMessage(uploadedItems, error));
             }
+
+            // A queue change that came after this run last read the queue found it still working
+            // and returned; its items are uploaded now.
+            if (Interlocked.Exchange(ref m_IsWorkRequested, 0) == 1 && error == null)
+                await DoWork();
         }
 
         private async Task<IResourceItem> GetNextResourceItem(CancellationToken cancellationToken)
