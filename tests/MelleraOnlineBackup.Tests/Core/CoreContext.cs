@@ -166,6 +166,9 @@ namespace MelleraOnlineBackup.Tests.Core
 
         public void Dispose()
         {
+            // A job still running would reach the next test's database through the static
+            // container (ApplicationHelper), so the scheduler stops only when its jobs have ended.
+            Resolve<IScheduler>().Shutdown(true).Wait();
             m_Fiber.Dispose();
             m_Database.Dispose();
         }

@@ -65,11 +65,17 @@ namespace MelleraOnlineBackup.Tests.MainApp
         public async Task PauseStopsTheManagersAndResumeStartsThemAgain()
         {
             using var core = await CreateAsync();
+            // No scan is due, so the start runs the upload manager once. When the view model has
+            // handled that run's end (NumberOfUnuploadableItems counted again after
+            // LoadViewModelDataAsync), no manager message is left to move Paused on to Scanning.
+            await core.SetBackupSetAsync(DateTime.Now);
             var viewModel = core.Resolve<MainWindowViewModel>();
+            var counts = 0;
+            viewModel.PropertyChanged += (s, e) => counts += e.PropertyName == nameof(MainWindowViewModel.NumberOfUnuploadableItems) ? 1 : 0;
             var backupTrigger = new TriggerKey("BackupTrigger");
             var scheduler = core.Resolve<IScheduler>();
             await viewModel.LoadViewModelDataAsync();
-            await WaitUntilAsync(() => viewModel.CurrentState is Idle);
+            await WaitUntilAsync(() => counts >= 2 && viewModel.CurrentState is Idle);
 
             viewModel.CurrentState.OnPause();
 
