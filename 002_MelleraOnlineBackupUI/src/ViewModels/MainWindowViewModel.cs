@@ -15,7 +15,9 @@ using Mellera.OnlineBackup.Common.Interfaces;
 using Mellera.OnlineBackup.Common.Messaging.Messages;
 using Mellera.OnlineBackup.CommonUI.Messaging;
 using Mellera.OnlineBackup.CommonUI.Messaging.Messages;
+using Mellera.OnlineBackup.Common.Utils;
 using Mellera.OnlineBackup.Core.Managers;
+using Mellera.OnlineBackup.Core.Watchers;
 using Mellera.OnlineBackup.UI.ViewModels.MainViewModelStates;
 
 namespace Mellera.OnlineBackup.UI.ViewModels
@@ -49,6 +51,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private Subscription m_SubscriptionInfo;
         private UserStorage m_StorageInfo;
         private bool m_HasMissingBackupSetNodes;
+        private readonly IConnectionWatcher m_ConnectionWatcher;
 
         public MainViewModelState CurrentState
         {
@@ -121,7 +124,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             ISettingsService settingsService,
             IUsersService usersService,
             IApplicationHelper applicationHelper,
-            IConfigurationHelper configurationHelper)
+            IConfigurationHelper configurationHelper,
+            IConnectionWatcher connectionWatcher)
         {
             m_MessageBus = messageBus;
             BackupManager = backupManager;
@@ -132,6 +136,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             m_UsersService = usersService;
             m_ApplicationHelper = applicationHelper;
             m_ConfigurationHelper = configurationHelper;
+            m_ConnectionWatcher = connectionWatcher;
 
             // The window handles view-model errors with dialogs, so they are raised on the thread
             // that made the view model: the UI thread in the app.
@@ -178,7 +183,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                 OnViewModelWorkCompleted();
             }
 
-            StartAllManagers();
+            // The watcher publishes changes only; a connection already down starts offline.
+            if (m_ConnectionWatcher.ConnectionState == ConnectionState.Down)
+                Enqueue(() => CurrentState.OnNetworkConnectionDown());
+            else
+                StartAllManagers();
         }
 
         public async Task UpdateStorageInfoAsync()

@@ -28,20 +28,18 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
         private readonly IUsersService m_UsersService;
         private readonly ISettingsService m_SettingsService;
         private readonly IRestoreQueueDao m_RestoreQueueDao;
-        private readonly ITokenStore m_TokenStore;
 
         private string m_Username;
         private string m_LicenseName;
         private string m_Capacity;
 
-        public AccountViewModel(IApplicationHelper applicationHelper, IWindowManager windowManager, IUsersService usersService, ISettingsService settingsService, IRestoreQueueDao restoreQueueDao, ITokenStore tokenStore)
+        public AccountViewModel(IApplicationHelper applicationHelper, IWindowManager windowManager, IUsersService usersService, ISettingsService settingsService, IRestoreQueueDao restoreQueueDao)
         {
             m_ApplicationHelper = applicationHelper;
             WindowManager = windowManager;
             m_UsersService = usersService;
             m_SettingsService = settingsService;
             m_RestoreQueueDao = restoreQueueDao;
-            m_TokenStore = tokenStore;
             UpgradeAccount = new UpgradeAccountCommand(this);
         }
 
@@ -110,20 +108,14 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
         }
 
         /// <summary>
-        /// Forgets the backup set, its lists and the sign-in, as the main window's unlink does,
-        /// then restarts the app, which asks for sign-in and runs the setup wizard again.
+        /// Removes this computer's settings (the sign-in with them), backup set and lists, as the
+        /// main window's unlink does, then restarts the app, which asks for sign-in and runs the
+        /// setup wizard again.
         /// </summary>
         public async Task UnlinkImplementation()
         {
             logger.Info("Unlinking this computer from the account.");
-            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
-            {
-                await m_ApplicationHelper.EmptyFileListsAsync(CancellationToken.None);
-                await m_ApplicationHelper.RemoveAllBackupSetsAsync(CancellationToken.None);
-                scope.Complete();
-            }
-            await m_TokenStore.DeleteAsync();
-
+            await m_ApplicationHelper.DeleteApplicationSettingsAsync();
             App.RestartApp();
         }
 
