@@ -17,9 +17,10 @@ namespace MelleraOnlineBackup.Tests.Common
         {
             using var database = await LocalDatabase.CreateAsync();
 
+            var tables = ((string)database.Sql("SELECT group_concat(name) FROM sqlite_master WHERE type='table'")).Split(',');
             foreach (var table in new[] { "AppSettings", "BackupSet", "BackupSetItem", "BlackList", "DesertedFileList", "RestoreQueue", "TransferHistory", "ResumableUpload", "UploadQueue" })
             {
-                Assert.Equal(1L, database.Sql($"SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='{table}'"));
+                Assert.Contains(table, tables);
             }
             Assert.Equal(ApplicationHelper.GetCurrentVersion(), await database.ApplicationHelper.GetDatabaseVersionAsync(CancellationToken.None));
         }
