@@ -11,15 +11,11 @@ using Mellera.Api4.Wrapper.Local;
 
 namespace Mellera.Api4.Wrapper.Services.Impl
 {
-    public class BackupClientsService : IBackupClientsService
+    public class BackupClientsService : AccountServiceBase, IBackupClientsService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public BackupClientsService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         /// <summary>The same policy for every account; it needs no sign-in and no licence.</summary>
@@ -55,7 +51,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
 
         public async Task<BackupClient> GetClientAsync(Guid licenseId, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var client = account.Read(index => index.Clients.FirstOrDefault(c => c.Id == licenseId))
                 ?? throw new ApiException(StatusCode.ItemNotFound, $"No backup client {licenseId}.");
             return ToBackupClient(client);
@@ -63,7 +59,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
 
         public async Task<BackupClients> GetClientsAsync(CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var clients = account.Read(index => index.Clients);
             return new BackupClients { Clients = clients.OrderBy(c => c.Name, StringComparer.CurrentCultureIgnoreCase).Select(ToBackupClient).ToList() };
         }
@@ -71,7 +67,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         /// <summary>A new client uses up one of the account's free licences; without one the answer is PaymentRequired.</summary>
         public async Task RegisterClientAsync(Guid licenseId, string name, CancellationToken cancellationToken = default)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             account.Write(index =>
             {
                 var client = index.Clients.FirstOrDefault(c => c.Id == licenseId);

@@ -9,21 +9,17 @@ using Mellera.Api4.Wrapper.Local;
 
 namespace Mellera.Api4.Wrapper.Services.Impl
 {
-    public class DownloadService : IDownloadService
+    public class DownloadService : AccountServiceBase, IDownloadService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public DownloadService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         /// <summary>The file's content; a new upload of the file does not disturb a stream already open.</summary>
         public async Task<Stream> GetFileAsync(Guid id, CancellationToken cancellationToken = default)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return account.Read<Stream>(index =>
             {
                 var file = index.File(id) ?? throw new ApiException(StatusCode.RESOURCE_DOES_NOT_EXIST, $"No file {id}.");

@@ -11,15 +11,11 @@ using Mellera.Api4.Wrapper.Local;
 
 namespace Mellera.Api4.Wrapper.Services.Impl
 {
-    public class FilesService : IFilesService
+    public class FilesService : AccountServiceBase, IFilesService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public FilesService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         /// <summary>
@@ -28,7 +24,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         /// </summary>
         public async Task<ResourceDir> CreateFolderAsync(FolderMetadata folder, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var record = account.Write(index =>
             {
                 if (index.Folder(folder.ParentId) == null)
@@ -63,7 +59,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
 
         public async Task<ResourceFile> GetFileAsync(Guid id, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var file = account.Read(index => index.File(id))
                 ?? throw new ApiException(StatusCode.RESOURCE_DOES_NOT_EXIST, $"No file {id}.");
             return ToResourceFile(file);
@@ -72,7 +68,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         /// <summary>Deletes a file, or a folder with all it holds.</summary>
         public async Task DeletePathAsync(Guid id, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var blobs = account.Write(index =>
             {
                 var file = index.File(id);

@@ -10,15 +10,11 @@ using Mellera.Api4.Wrapper.Local;
 
 namespace Mellera.Api4.Wrapper.Services.Impl
 {
-    public class InternalClientService : IInternalClientService
+    public class InternalClientService : AccountServiceBase, IInternalClientService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public InternalClientService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         /// <summary>
@@ -27,7 +23,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         /// </summary>
         public async Task<Root> GetFileListAsync(Guid folderId, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return account.Read(index =>
             {
                 var top = index.Folder(folderId) ?? throw new ApiException(StatusCode.ItemNotFound, $"No folder {folderId}.");

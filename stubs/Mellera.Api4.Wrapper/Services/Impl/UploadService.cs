@@ -15,21 +15,17 @@ namespace Mellera.Api4.Wrapper.Services.Impl
     /// Resumable uploads. The session's bytes so far are a .part file whose length is the progress; the chunk
     /// that brings it to the total length stores the file under ParentId/FileName (replacing a file of that name).
     /// </summary>
-    public class UploadService : IUploadService
+    public class UploadService : AccountServiceBase, IUploadService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public UploadService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         /// <summary>InsufficientStorage when the file does not fit in what the account has left.</summary>
         public async Task<Uri> StartResumableAsync(FileMetadata fileMetadata, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             var id = account.Write(index =>
             {
                 if (index.Folder(fileMetadata.ParentId) == null)
@@ -65,7 +61,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
         /// <summary>Writes the chunk at offset; the returned Progress is the offset the next chunk starts at.</summary>
         public async Task<UploadChunkResult> UploadChunkAsync(Uri uploadUri, Stream chunk, long offset, long totalLength, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return account.Write(index =>
             {
                 var upload = FindUpload(index, uploadUri);
@@ -112,13 +108,13 @@ namespace Mellera.Api4.Wrapper.Services.Impl
 
         public async Task<long> GetResumableStatusAsync(Uri uploadUri, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return account.Read(index => new FileInfo(account.PartPath(FindUpload(index, uploadUri).Id)).Length);
         }
 
         public async Task AbortResumableAsync(Uri uploadUri, CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             account.Write(index =>
             {
                 var upload = FindUpload(index, uploadUri);

@@ -9,33 +9,29 @@ using Mellera.Api4.Wrapper.Local;
 
 namespace Mellera.Api4.Wrapper.Services.Impl
 {
-    public class UsersService : IUsersService
+    public class UsersService : AccountServiceBase, IUsersService
     {
-        private readonly ITokenStore m_TokenStore;
-        private readonly ServiceOptions m_ServiceOptions;
-
         public UsersService(ITokenStore tokenStore, ServiceOptions serviceOptions)
+            : base(tokenStore, serviceOptions)
         {
-            m_TokenStore = tokenStore;
-            m_ServiceOptions = serviceOptions;
         }
 
         public async Task<User> GetMeAsync(CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return new User { Id = StubServer.GetUserId(account.Username), Username = account.Username };
         }
 
         /// <summary>Accounts of the stand-in are never trials.</summary>
         public async Task<Subscription> GetSubscriptionAsync(CancellationToken cancellationToken)
         {
-            await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            await OpenAccountAsync(cancellationToken);
             return new Subscription();
         }
 
         public async Task<UserStorage> GetStorageAsync(CancellationToken cancellationToken)
         {
-            var account = await StubServer.OpenAccountAsync(m_TokenStore, m_ServiceOptions, cancellationToken);
+            var account = await OpenAccountAsync(cancellationToken);
             return account.Read(index => new UserStorage { Available = Math.Max(0, index.Quota - index.Files.Sum(f => f.Size)) });
         }
     }
