@@ -190,13 +190,13 @@ namespace Mellera.OnlineBackup.UI
 		/// </summary>
 		private void ctxPause_Click(object sender, RoutedEventArgs e)
 		{
-			ViewModel.CurrentState.OnPause();
+			ViewModel.Pause.Execute(null);
 			m_MessageBus.OnNotification.Publish(new ApplicationPausedNotificationMessage((int)MainWindowViewModel.RestartDelay.TotalMinutes));
 		}
 
 		private void ctxResume_Click(object sender, RoutedEventArgs e)
 		{
-			ViewModel.CurrentState.OnResume();
+			ViewModel.Resume.Execute(null);
 		}
 
 		private void ctxExit_Click(object sender, RoutedEventArgs e)

@@ -156,6 +156,11 @@ namespace Mellera.OnlineBackup.RestoreUI
             App.ExitApplication();
         }
 
+        private void ExitButton_Click(object sender, RoutedEventArgs e)
+        {
+            ViewModel.ExitApplicationImplementation();
+        }
+
         private async void AbortRestoreButton_Click(object sender, RoutedEventArgs e)
         {
             MessageBoxResult result = MessageBox.Show(this, PhraseHelper.RestoreMainWindow_AbortAndExitDialog_Message, PhraseHelper.RestoreMainWindow_AbortAndExitDialog_Header, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);

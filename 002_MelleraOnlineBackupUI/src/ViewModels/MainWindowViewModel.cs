@@ -3,6 +3,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Transactions;
+using System.Windows.Input;
 using log4net;
 using Retlang.Fibers;
 using Mellera.Api4.Wrapper.Entities;
@@ -51,6 +52,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private Subscription m_SubscriptionInfo;
         private UserStorage m_StorageInfo;
         private bool m_HasMissingBackupSetNodes;
+        private TransferStatisticsMessage m_Statistics;
+        private DateTime m_NextBackupScan;
         private readonly IConnectionWatcher m_ConnectionWatcher;
 
         public MainViewModelState CurrentState
@@ -60,8 +63,48 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             {
                 m_CurrentState = value;
                 RaisePropertyChanged(() => CurrentState);
+                if (value is Idle)
+                    UpdateNextBackupScan();
             }
         }
+
+        /// <summary>
+        /// The latest upload progress: items and bytes left, and the current file.
+        /// </summary>
+        public TransferStatisticsMessage Statistics
+        {
+            get { return m_Statistics; }
+            private set
+            {
+                m_Statistics = value;
+                RaisePropertyChanged(() => Statistics);
+            }
+        }
+
+        /// <summary>
+        /// When the scheduled scan runs next, read each time the window goes idle.
+        /// </summary>
+        public DateTime NextBackupScan
+        {
+            get { return m_NextBackupScan; }
+            private set
+            {
+                m_NextBackupScan = value;
+                RaisePropertyChanged(() => NextBackupScan);
+            }
+        }
+
+        public ICommand Pause { get; private set; }
+
+        public ICommand Resume { get; private set; }
+
+        public ICommand ScanNow { get; private set; }
+
+        /// <summary>
+        /// Puts the failed items back in the upload queue; resuming starts the upload manager,
+        /// which tries them again.
+        /// </summary>
+        public ICommand Retry { get; private set; }
 
         public IBackupManager BackupManager { get; private set; }
 
@@ -150,12 +193,22 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
             CurrentState = new Starting(this, messageBus, m_Fiber);
 
+            Pause = new StateCommand(this, () => CurrentState.OnPause());
+            Resume = new StateCommand(this, () => CurrentState.OnResume());
+            ScanNow = new StateCommand(this, () => CurrentState.OnScanNow());
+            Retry = new StateCommand(this, () =>
+            {
+                Task.Run(PutFailedBackInQueueAsync).Wait();
+                CurrentState.OnResume();
+            });
+
             // Subscribed on the publishing thread, so a manager's state is read as it changes.
             var publisherThread = new PublisherThreadFiber();
             messageBus.OnManagerStateChanged.Subscribe(publisherThread, OnManagerStateChanged);
             messageBus.OnUploadEnded.Subscribe(publisherThread, m => Enqueue(() => OnUploadEnded(m)));
             messageBus.OnBackupScanEnded.Subscribe(publisherThread, m => Enqueue(() => OnBackupScanEnded(m)));
             messageBus.OnDeleteJobEnded.Subscribe(publisherThread, m => Enqueue(() => OnDeleteJobEnded(m)));
+            messageBus.OnUploadProgressChanged.Subscribe(publisherThread, m => Statistics = m);
             messageBus.OnNetworkConnectionDown.Subscribe(publisherThread, m => Enqueue(() => CurrentState.OnNetworkConnectionDown()));
             messageBus.OnNetworkConnectionUp.Subscribe(publisherThread, m => Enqueue(() => CurrentState.OnNetworkConnectionUp()));
         }
@@ -372,6 +425,27 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
+        private async Task PutFailedBackInQueueAsync()
+        {
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
+            {
+                await m_UploadQueueDao.PutFailedBackInQueueAsync();
+                scope.Complete();
+            }
+        }
+
+        private async void UpdateNextBackupScan()
+        {
+            try
+            {
+                NextBackupScan = await BackupManager.GetNextBackupScan(CancellationToken.None);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("Could not read the next backup time.", ex);
+            }
+        }
+
         private void RaiseViewModelError(Exception ex)
         {
             if (m_SynchronizationContext != null)
@@ -403,6 +477,34 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             m_RestartTimer.Dispose();
             m_Fiber.Dispose();
             base.Dispose();
+        }
+
+        /// <summary>
+        /// The window's and the tray's buttons: the call is queued on the fiber, so it meets the
+        /// state that the bus messages before it left.
+        /// </summary>
+        private class StateCommand : ICommand
+        {
+            private readonly MainWindowViewModel m_ViewModel;
+            private readonly Action m_Execute;
+
+            public event EventHandler CanExecuteChanged { add { } remove { } }
+
+            public StateCommand(MainWindowViewModel viewModel, Action execute)
+            {
+                m_ViewModel = viewModel;
+                m_Execute = execute;
+            }
+
+            public bool CanExecute(object parameter)
+            {
+                return true;
+            }
+
+            public void Execute(object parameter)
+            {
+                m_ViewModel.Enqueue(m_Execute);
+            }
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Mellera.OnlineBackup.CommonUI.Converters
 {
     /// <summary>
     /// Visible when the bound value is a T whose name (the enum member, or the class name of an
-    /// object) equals the converter parameter; Collapsed otherwise.
+    /// object) is one of the comma-separated names of the converter parameter; Collapsed otherwise.
     /// </summary>
     public abstract class VisibilityConverterBase<T> : IValueConverter
     {
@@ -16,7 +16,7 @@ namespace Mellera.OnlineBackup.CommonUI.Converters
             if (value is T && parameter != null)
             {
                 string name = value is Enum ? value.ToString() : value.GetType().Name;
-                if (name == parameter.ToString())
+                if (Array.IndexOf(parameter.ToString().Split(','), name) >= 0)
                 {
                     return Visibility.Visible;
                 }

@@ -65,27 +65,49 @@ namespace MelleraOnlineBackup.Tests.MainApp
         public async Task PauseStopsTheManagersAndResumeStartsThemAgain()
         {
             using var core = await CreateAsync();
-            // No scan is due, so the start runs the upload manager once. When the view model has
-            // handled that run's end (NumberOfUnuploadableItems counted again after
-            // LoadViewModelDataAsync), no manager message is left to move Paused on to Scanning.
+            var viewModel = await StartReadyAsync(core);
+            var backupTrigger = new TriggerKey("BackupTrigger");
+            var scheduler = core.Resolve<IScheduler>();
+
+            viewModel.Pause.Execute(null);
+
+            await WaitUntilAsync(() => viewModel.CurrentState is Paused);
+            await WaitUntilAsync(() => scheduler.GetTriggerState(backupTrigger).Result == TriggerState.Paused);
+
+            viewModel.Resume.Execute(null);
+
+            await WaitUntilAsync(() => scheduler.GetTriggerState(backupTrigger).Result == TriggerState.Normal);
+            await WaitUntilAsync(() => viewModel.CurrentState is Idle);
+        }
+
+        [Fact]
+        public async Task ScanNowWhenReadyUploadsANewFileAndShowsTheUploadProgress()
+        {
+            using var core = await CreateAsync();
+            var viewModel = await StartReadyAsync(core);
+            core.File("new.txt", 5);
+
+            viewModel.ScanNow.Execute(null);
+
+            await WaitUntilAsync(() => core.ListServerAsync().Result.Files.Any(f => f.Name == "new.txt"));
+            Assert.EndsWith("new.txt", viewModel.Statistics.CurrentFilePath);
+        }
+
+        /// <summary>
+        /// Starts the view model with no scan due, so the start runs the upload manager once, and
+        /// returns once it has handled that run's end (NumberOfUnuploadableItems counted again
+        /// after LoadViewModelDataAsync): no manager message is left to move Ready on, and the
+        /// next backup time is shown.
+        /// </summary>
+        private static async Task<MainWindowViewModel> StartReadyAsync(CoreContext core)
+        {
             await core.SetBackupSetAsync(DateTime.Now);
             var viewModel = core.Resolve<MainWindowViewModel>();
             var counts = 0;
             viewModel.PropertyChanged += (s, e) => counts += e.PropertyName == nameof(MainWindowViewModel.NumberOfUnuploadableItems) ? 1 : 0;
-            var backupTrigger = new TriggerKey("BackupTrigger");
-            var scheduler = core.Resolve<IScheduler>();
             await viewModel.LoadViewModelDataAsync();
-            await WaitUntilAsync(() => counts >= 2 && viewModel.CurrentState is Idle);
-
-            viewModel.CurrentState.OnPause();
-
-            Assert.IsType<Paused>(viewModel.CurrentState);
-            await WaitUntilAsync(() => scheduler.GetTriggerState(backupTrigger).Result == TriggerState.Paused);
-
-            viewModel.CurrentState.OnResume();
-
-            await WaitUntilAsync(() => scheduler.GetTriggerState(backupTrigger).Result == TriggerState.Normal);
-            await WaitUntilAsync(() => viewModel.CurrentState is Idle);
+            await WaitUntilAsync(() => counts >= 2 && viewModel.CurrentState is Idle && viewModel.NextBackupScan > DateTime.Now);
+            return viewModel;
         }
 
         private static async Task<CoreContext> CreateAsync()
