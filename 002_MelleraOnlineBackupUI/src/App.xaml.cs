@@ -161,6 +161,7 @@ namespace Mellera.OnlineBackup.UI
                 var cancellationToken = cancellationtokenSource.Token;
 
                 await Container.Instance.Resolve<DatabaseHelper>().UpdateDatabaseAsync(cancellationToken);
+                ProxyHelper.ApplySettings(await ApplicationHelper.GetProxySettingsAsync(cancellationToken));
 
                 // Set default promotion host
                 string promotionHostname = await ApplicationHelper.GetHostnameAsync(cancellationToken);

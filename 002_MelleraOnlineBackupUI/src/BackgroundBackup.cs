@@ -53,6 +53,8 @@ namespace Mellera.OnlineBackup.UI
 
             var applicationHelper = Container.Resolve<IApplicationHelper>();
             
+            ProxyHelper.ApplySettings(await applicationHelper.GetProxySettingsAsync(cancellationToken));
+
             m_BackupHelper = Container.Resolve<BackupHelper>();
             m_UploadManager = Container.Resolve<IUploadManager>();
             // Logging is configured only after the container exists, because the log path comes

@@ -66,6 +66,7 @@ namespace Mellera.OnlineBackup.RestoreUI
 			CancellationToken cancellationToken = CancellationToken.None;
 
 			await Container.Resolve<DatabaseHelper>().UpdateDatabaseAsync(cancellationToken);
+			ProxyHelper.ApplySettings(await m_ApplicationHelper.GetProxySettingsAsync(cancellationToken));
 
 			// The stored hostname is where the signed-in account's API lives.
 			string hostname = await m_ApplicationHelper.GetHostnameAsync(cancellationToken);
@@ -164,6 +165,23 @@ namespace Mellera.OnlineBackup.RestoreUI
 			{
 				Environment.Exit(0);
 			}
+		}
+
+		/// <summary>
+		/// Starts the main app again, which the setup wizard's restore branch closed; a running one
+		/// is brought forward by its single-instance check.
+		/// </summary>
+		protected override void OnExit(ExitEventArgs e)
+		{
+			try
+			{
+				m_ApplicationHelper?.StartMainClient();
+			}
+			catch (Exception ex)
+			{
+				logger.Error("Could not start the main client.", ex);
+			}
+			base.OnExit(e);
 		}
 
 		private void Application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

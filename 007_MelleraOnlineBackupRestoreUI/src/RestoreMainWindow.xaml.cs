@@ -137,7 +137,7 @@ namespace Mellera.OnlineBackup.RestoreUI
             }
         }
 
-        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private async void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // During application shutdown the confirmation is skipped. In both cases a confirmed
             // close ends in ExitApplication.
@@ -145,12 +145,15 @@ namespace Mellera.OnlineBackup.RestoreUI
             {
                 MessageBoxResult result = MessageBox.Show(this, PhraseHelper.RestoreMainWindow_ExitDialog_Message, PhraseHelper.RestoreMainWindow_ExitDialog_Header, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 
+                // Cancelling the event keeps the window open: on Cancel for good, on OK until the
+                // restore manager has put the item it was on back in the queue.
+                e.Cancel = true;
                 if (result != MessageBoxResult.OK)
                 {
-                    // Cancelling the event keeps the window open and skips ExitApplication.
-                    e.Cancel = true;
                     return;
                 }
+
+                await ViewModel.StopAndWaitUntilIdleAsync();
             }
 
             App.ExitApplication();

@@ -53,7 +53,7 @@ namespace Hardcodet.Wpf.TaskbarNotification
 			m_Icon.TrayBalloonTipClicked += (s, e) => TrayBalloonTipClicked?.Invoke(this, e);
 			m_Icon.TrayBalloonTipClosed += (s, e) => TrayBalloonTipClosed?.Invoke(this, e);
 			// The H.NotifyIcon icon is not in the visual tree, so it is created here.
-			Loaded += (s, e) => m_Icon.ForceCreate();
+			Loaded += (s, e) => m_Icon.ForceCreate(enablesEfficiencyMode: false);
 			Unloaded += (s, e) => m_Icon.Dispose();
 		}
 

@@ -247,7 +247,6 @@ namespace LogicNP.FolderViewControl
             m_RootPIDL = new PIDL(m_Root);
             m_RootAdded = false;
             m_TreeView.Items.Add(m_Root.Item);
-            m_Root.Item.IsExpanded = true;
         }
 
         /// <summary>
@@ -347,6 +346,9 @@ namespace LogicNP.FolderViewControl
             {
                 m_RootAdded = true;
                 OnNodeAdd(m_Root);
+                // Expanded only now, so the drives reach the NodeAdd handler that the caller attaches
+                // after SetSpecialFolderAsRoot.
+                m_Root.Item.IsExpanded = true;
             }
         }
 

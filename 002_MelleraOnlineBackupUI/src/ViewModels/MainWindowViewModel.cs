@@ -257,13 +257,21 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
         public Task LaunchWebsiteImplementationAsync()
         {
-            ApplicationHelper.LaunchUrl(m_ConfigurationHelper.Website);
+            // The branding names the website by its host alone.
+            ApplicationHelper.LaunchUrl("https://" + m_ConfigurationHelper.Website);
             return Task.CompletedTask;
         }
 
+        /// <summary>
+        /// Opens the stored support URL, or the website where none is stored.
+        /// </summary>
         public async Task LaunchSupportUrlImplementationAsync()
         {
-            ApplicationHelper.LaunchUrl(await m_ApplicationHelper.GetSupportUrlAsync());
+            string supportUrl = await m_ApplicationHelper.GetSupportUrlAsync();
+            if (string.IsNullOrEmpty(supportUrl))
+                await LaunchWebsiteImplementationAsync();
+            else
+                ApplicationHelper.LaunchUrl(supportUrl);
         }
 
         public async Task LaunchManageAccountImplementationAsync()

@@ -18,6 +18,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private readonly IApplicationHelper m_ApplicationHelper;
         private readonly IBackupManager m_BackupManager;
         private readonly IList<ISettingsSubViewModel> m_SubViewModels;
+        private readonly IList<ISettingsSubViewModel> m_LoadedSubViewModels = new List<ISettingsSubViewModel>();
 
         public SettingsViewModel(BackupSetViewModel backupSetViewModel,
             ScheduleViewModel scheduleViewModel,
@@ -54,10 +55,15 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             {
                 OnViewModelWorking();
                 await BackupSetViewModel.LoadViewModelDataAsync(cancellationToken);
+                m_LoadedSubViewModels.Add(BackupSetViewModel);
                 await ScheduleViewModel.LoadViewModelDataAsync(await m_ApplicationHelper.GetBackupScheduleAsync(cancellationToken), cancellationToken);
+                m_LoadedSubViewModels.Add(ScheduleViewModel);
                 await GeneralViewModel.LoadViewModelDataAsync(cancellationToken);
+                m_LoadedSubViewModels.Add(GeneralViewModel);
                 await AccountViewModel.LoadViewModelDataAsync(cancellationToken);
+                m_LoadedSubViewModels.Add(AccountViewModel);
                 await ProxyViewModel.LoadViewModelDataAsync(cancellationToken);
+                m_LoadedSubViewModels.Add(ProxyViewModel);
             }
             catch (Exception ex)
             {
@@ -70,15 +76,16 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         }
 
         /// <summary>
-        /// Each tab writes what it holds, then the backup job is rescheduled to the saved schedule;
-        /// the dialog closes once all is done.
+        /// Each tab that loaded writes what it holds (one that failed to load would write its
+        /// defaults over the stored settings), then the backup job is rescheduled to the saved
+        /// schedule; the dialog closes once all is done.
         /// </summary>
         private async Task SaveImplementationAsync()
         {
             try
             {
                 OnViewModelWorking();
-                foreach (var subViewModel in m_SubViewModels)
+                foreach (var subViewModel in m_LoadedSubViewModels)
                 {
                     await subViewModel.SaveImplementationAsync();
                 }

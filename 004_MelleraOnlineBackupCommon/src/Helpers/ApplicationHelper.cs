@@ -374,7 +374,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
         }
 
         /// <summary>
-        /// Every day at 12:00.
+        /// Every day at 12:00, dated day one of DateTime.MinValue like the Schedule tab's times.
         /// </summary>
         public IBackupSchedule GenerateDefaultBackupSchedule()
         {
@@ -383,7 +383,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
                 Interval = BackupInterval.Daily,
                 MounthDay = 1,
                 WeekDay = DayOfWeek.Monday,
-                Time = DateTime.Today.AddHours(12),
+                Time = DateTime.MinValue.AddHours(12),
                 UseRealTimeBackup = false
             };
         }
@@ -484,7 +484,8 @@ namespace Mellera.OnlineBackup.Common.Helpers
         }
 
         /// <summary>
-        /// Starts the other program, which is installed beside this one, with this branding.
+        /// Starts the other program, which is installed beside this one, with this branding and
+        /// language.
         /// </summary>
         private void StartClient(string name, params string[] arguments)
         {
@@ -492,6 +493,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
             ProcessStartInfo startInfo = new ProcessStartInfo(fileName) { UseShellExecute = false };
 
             startInfo.ArgumentList.Add("/b=" + m_ConfigurationHelper.Branding);
+            startInfo.ArgumentList.Add("/l=" + CultureInfo.CurrentUICulture.Name);
             foreach (string argument in arguments)
                 startInfo.ArgumentList.Add(argument);
 

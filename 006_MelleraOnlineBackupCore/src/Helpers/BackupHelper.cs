@@ -64,7 +64,8 @@ namespace Mellera.OnlineBackup.Core.Helpers
         /// Walks the backup set and queues every file or folder the server lacks or holds in
         /// another size or modification time; the items the policy keeps out replace the black
         /// list. Server items with no backed-up local counterpart join the deserted-file list with
-        /// today's date (items already there keep theirs), and items that are back on disk leave it.
+        /// today's date (items already there keep theirs), and items that are back on disk or no
+        /// longer on the server (deleted with the clean-backup wizard) leave it.
         /// </summary>
         public async Task BuildUploadQueueAsync(CancellationToken cancellationToken)
         {
@@ -102,8 +103,8 @@ namespace Mellera.OnlineBackup.Core.Helpers
                 await m_BlackListDao.SaveAsync(blackList, cancellationToken);
 
                 var knownDeserted = (await m_DesertedFileListDao.GetAllAsync(cancellationToken)).ToList();
-                var returned = knownDeserted.Where(d => localPaths.Contains(d.FullPath)).ToList();
-                foreach (var item in returned)
+                var leaving = knownDeserted.Where(d => localPaths.Contains(d.FullPath) || !remoteByPath.ContainsKey(d.FullPath)).ToList();
+                foreach (var item in leaving)
                     await m_DesertedFileListDao.DeleteAsync(item.Id, cancellationToken);
 
                 var knownPaths = new HashSet<string>(knownDeserted.Select(d => d.FullPath), StringComparer.OrdinalIgnoreCase);
@@ -113,7 +114,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
                     .ToList();
                 await m_DesertedFileListDao.SaveAsync(newDeserted, cancellationToken);
 
-                isDesertedListChanged = returned.Count > 0 || newDeserted.Count > 0;
+                isDesertedListChanged = leaving.Count > 0 || newDeserted.Count > 0;
                 scope.Complete();
             }
 

@@ -42,6 +42,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 		private Timer m_RestartTimer;
 		private RestoreMainWindowViewModelStateBase m_CurrentState;
 		private TransferStatisticsMessage m_Statistics;
+		private Task m_Stopped = Task.CompletedTask;
 
 		public RestoreMainWindowViewModelStateBase CurrentState
 		{
@@ -115,18 +116,37 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// Starts once a stopped run is idle again (a start before that would be lost, as the
+		/// manager's run returns at once while it is not idle); a stop that came meanwhile wins.
+		/// </summary>
 		public async Task StartAllManagersAsync()
 		{
-			await m_RestoreManager.StartAsync();
+			Task stopped = m_Stopped;
+			await stopped;
+			if (stopped == m_Stopped)
+				await m_RestoreManager.StartAsync();
 		}
 
 		/// <summary>
 		/// Only asks the manager to stop; it puts the item it was on back in the queue and then
-		/// reports RestoreEnded with a Cancelled error.
+		/// reports RestoreEnded with a Cancelled error. m_Stopped ends when it is idle again.
 		/// </summary>
 		public async Task StopAllManagersAsync()
 		{
 			await m_RestoreManager.StopAsync();
+			m_Stopped = WaitUntilIdleAsync();
+		}
+
+		/// <summary>
+		/// Stops the restore and returns once the manager has put the item it was on back in the
+		/// queue.
+		/// </summary>
+		public async Task StopAndWaitUntilIdleAsync()
+		{
+			StopRestartTimer();
+			await StopAllManagersAsync();
+			await m_Stopped;
 		}
 
 		/// <summary>
@@ -151,15 +171,9 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 		/// </summary>
 		public async Task CancelRestoreImplementation(CancellationToken cancellationToken)
 		{
-			StopRestartTimer();
-			await StopAllManagersAsync();
-
 			// The manager puts its current item back before it goes idle, so the queue is emptied
 			// only after that.
-			while (m_RestoreManager.WorkingState != WorkingState.Idle)
-			{
-				await Task.Delay(100, cancellationToken);
-			}
+			await StopAndWaitUntilIdleAsync();
 
 			using (var scope = new TransactionScope())
 			{
@@ -172,6 +186,14 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 		{
 			StopRestartTimer();
 			App.ExitApplication();
+		}
+
+		private async Task WaitUntilIdleAsync()
+		{
+			while (m_RestoreManager.WorkingState != WorkingState.Idle)
+			{
+				await Task.Delay(100);
+			}
 		}
 
 		private void OnManagerStateChanged(ManagerStateChangedMessage msg)

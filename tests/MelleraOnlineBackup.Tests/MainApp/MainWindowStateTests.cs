@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Castle.MicroKernel.Registration;
 using Mellera.Api4.Wrapper.Local;
+using Mellera.OnlineBackup.Common.Dao;
 using Mellera.OnlineBackup.Common.Messaging;
 using Mellera.OnlineBackup.Common.Messaging.Messages;
 using Mellera.OnlineBackup.UI.ViewModels;
@@ -49,16 +50,23 @@ namespace MelleraOnlineBackup.Tests.MainApp
         }
 
         [Fact]
-        public async Task UploadEndingForLackOfSpaceGivesInsufficientStorage()
+        public async Task UploadEndingForLackOfSpaceGivesInsufficientStorageAndResumeWithRoomEmptiesTheQueue()
         {
             using var core = await CreateAsync();
             core.File("a.txt", 10);
+            core.File("sub/b.txt", 10);
             StubServer.SetStorageQuota(core.ServiceOptions, CoreContext.Username, 5);
             var viewModel = core.Resolve<MainWindowViewModel>();
 
             await viewModel.LoadViewModelDataAsync();
 
             await WaitUntilAsync(() => viewModel.CurrentState is InsufficientStorage);
+            StubServer.SetStorageQuota(core.ServiceOptions, CoreContext.Username, 1000);
+
+            viewModel.Resume.Execute(null);
+
+            // Folder rows included.
+            await WaitUntilAsync(() => core.Resolve<IUploadQueueDao>().CountAsync(CoreContext.None).Result == 0);
         }
 
         [Fact]

@@ -247,6 +247,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
             WorkingState = WorkingState.Starting;
             Interlocked.Exchange(ref m_IsWorkRequested, 0);
+            // Each run takes the queue in order again; only a run that finds the account full takes
+            // the smallest items, which leaves folder rows behind.
+            m_IsInsufficientStorageStateActive = false;
 
             UploadManagerException error = null;
 

@@ -8,6 +8,7 @@ using Mellera.Api4.Wrapper.Services;
 using Mellera.OnlineBackup.Common.Dao;
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Enumerators;
+using Mellera.OnlineBackup.Core.Helpers;
 using Mellera.OnlineBackup.UI.ViewModels;
 using Mellera.OnlineBackup.UI.ViewModels.Settings;
 using MelleraOnlineBackup.Tests.Common;
@@ -83,6 +84,24 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
             Assert.DoesNotContain((await core.ListServerAsync()).Dirs, d => d.Id == old.Id || d.Id == sub.Id);
             var history = await core.Resolve<ITransferHistoryDao>().GetAllAsync(10, None);
             Assert.Equal(2, history.Count(h => h.Type == TransferHistoryItemType.Delete));
+
+            // The next scan takes the deleted items off the deserted list.
+            await core.Resolve<BackupHelper>().BuildUploadQueueAsync(None);
+
+            Assert.DoesNotContain(await core.Resolve<IDesertedFileListDao>().GetAllAsync(None), d => d.FullPath.StartsWith(@"C:\Old"));
+        }
+
+        // A15: the default schedule's 12:00 stays 12:00 when the Schedule tab loads and saves it.
+        [Fact]
+        public async Task ScheduleTabKeepsTheDefaultTime()
+        {
+            using var core = await WizardsContext.CreateAsync();
+            var schedule = core.Resolve<ScheduleViewModel>();
+
+            await schedule.LoadViewModelDataAsync(await core.ApplicationHelper.GetBackupScheduleAsync(None), None);
+            await schedule.SaveImplementationAsync(None);
+
+            Assert.Equal(new TimeSpan(12, 0, 0), (await core.ApplicationHelper.GetBackupScheduleAsync(None)).Time.TimeOfDay);
         }
 
         // A19: the log file is a zip of the program's logs, put where the user finds it.

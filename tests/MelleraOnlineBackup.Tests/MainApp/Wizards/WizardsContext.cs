@@ -48,7 +48,7 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
                 typeof(WizardStepBackupSetViewModel), typeof(Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl.WizardStepSummaryViewModel),
                 typeof(BackupSetConfiguratorViewModel), typeof(BackupSetSummaryViewModel), typeof(RecreateLicenseViewModel),
                 typeof(EventWindowViewModel), typeof(UploadHistoryViewModel), typeof(UnuploadedViewModel),
-                typeof(DesertedFilesViewModel), typeof(UploadQueueViewModel), typeof(GeneralViewModel),
+                typeof(DesertedFilesViewModel), typeof(UploadQueueViewModel), typeof(GeneralViewModel), typeof(ScheduleViewModel),
                 typeof(DeleteWizardViewModel), typeof(WizardStepSelectFilesViewModel),
                 typeof(Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl.WizardStepSummaryViewModel)
             })
