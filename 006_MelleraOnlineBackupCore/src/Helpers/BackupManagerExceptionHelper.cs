@@ -25,8 +25,8 @@ namespace Mellera.OnlineBackup.Core.Helpers
             {
                 switch (apiEx.StatusCode)
                 {
-                    // Both lock-out codes count as connection errors, so callers treat them like a
-                    // lost connection rather than an account problem.
+                    // The two lock-out codes and the connection error count as connection errors, so
+                    // callers treat them like a lost connection rather than an account problem.
                     case ApiStatusCode.AccessForbidden:
                     case ApiStatusCode.ApiLocked:
                     case ApiStatusCode.ConnectionError:

@@ -63,11 +63,6 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 			get { return m_SubViewModels[(int)ActiveWizardStep]; }
 		}
 
-		public RestoreWizardStepBackupSetViewModel BackupSetViewModel { get; private set; }
-		public RestoreWizardStepDestinationViewModel DestinationViewModel { get; private set; }
-		public RestoreWizardStepFilesViewModel FilesViewModel { get; private set; }
-		public RestoreWizardStepSummaryViewModel SummaryViewModel { get; private set; }
-
 		public ICommand Previous { get; private set; }
 		public ICommand Next { get; private set; }
 		public ICommand Finish { get; private set; }
@@ -85,10 +80,10 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 			// Same order as WizardStep.
 			m_SubViewModels = new List<IWizardStepViewModel>
 			{
-				(BackupSetViewModel = backupSetViewModel),
-				(DestinationViewModel = destinationViewModel),
-				(FilesViewModel = filesViewModel),
-				(SummaryViewModel = summaryViewModel)
+				backupSetViewModel,
+				destinationViewModel,
+				filesViewModel,
+				summaryViewModel
 			};
 
 			bool IsLastStep() => ActiveWizardStep == WizardStepList.Last();

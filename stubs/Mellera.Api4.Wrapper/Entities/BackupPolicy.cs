@@ -68,6 +68,5 @@ namespace Mellera.Api4.Wrapper.Entities
     public enum PlatformType
     {
         Pc,
-        Mac,
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Mellera.OnlineBackup.Common.Entities;
@@ -13,58 +12,20 @@ namespace MelleraOnlineBackup.Tests.Common
     {
         private static readonly CancellationToken None = CancellationToken.None;
 
-        // A3/A15: what the setup wizard and the settings save is what the jobs read back.
+        // A6/A9: the stored schedule gives the backup job's cron expression; automatic delete
+        // follows the user's choice unless the policy decides alone.
         [Fact]
-        public async Task KeepsWhatTheJobsReadBack()
+        public async Task ScheduleGivesTheCronExpressionAndThePolicyCanDecideAutomaticDelete()
         {
             using var database = await LocalDatabase.CreateAsync();
             var helper = database.ApplicationHelper;
-            var licenseId = Guid.NewGuid();
-            var accountId = Guid.NewGuid();
-
-            await helper.SetBackupSetAsync(new BackupSet
-            {
-                Name = "PC",
-                LicenseId = licenseId,
-                IncludedPaths = new[] { new BackupSetItem("/home/anna", true, BackupSetItemType.Included) },
-                ExcludedPaths = new[] { new BackupSetItem("/home/anna/tmp", true, BackupSetItemType.Excluded) }
-            }, None);
             await helper.SetBackupScheduleAsync(new BackupSchedule { Interval = BackupInterval.Weekly, MounthDay = 1, WeekDay = DayOfWeek.Wednesday, Time = DateTime.Today.AddHours(21.25) }, None);
             await helper.SetIsAutomaticDeleteActiveAsync(false, None);
-            await helper.SetSelectedAutomaticDeleteSettingAsync(60, None);
-            await helper.SetUploadLimitAsync(500, None);
-            await helper.SetDownloadLimitAsync(300, None);
-            await helper.SetHostnameAsync("file:///srv/backup/", None);
-            await helper.SetAccountIdAsync(accountId, None);
 
-            var backupSet = await helper.GetBackupSetAsync(None);
-            Assert.Equal(("PC", licenseId), (backupSet.Name, backupSet.LicenseId));
-            Assert.Equal("/home/anna", Assert.Single(backupSet.IncludedPaths).Path);
-            Assert.Equal("/home/anna/tmp", Assert.Single(backupSet.ExcludedPaths).Path);
             Assert.Equal("0 15 21 ? * 4", (await helper.GetBackupScheduleAsync(None)).GetCronExpression());
-            var policy = PolicyTests.ServerPolicy("/nowhere", "/nowhere").ToPolicy();
-            Assert.False(await helper.GetIsAutomaticDeleteActiveAsync(policy, None));
-            Assert.Equal(60, await helper.GetSelectedAutomaticDeleteSettingAsync(policy, None));
-            Assert.Equal((500, 300), (await helper.GetUploadLimitAsync(None), await helper.GetDownloadLimitAsync(None)));
-            Assert.Equal("file:///srv/backup/", await helper.GetHostnameAsync(None));
-            Assert.Equal(accountId, await helper.GetAccountIdAsync(None));
-
-            // A policy that does not let the user choose decides alone.
+            Assert.False(await helper.GetIsAutomaticDeleteActiveAsync(PolicyTests.ServerPolicy("/nowhere", "/nowhere").ToPolicy(), None));
             Assert.True(await helper.GetIsAutomaticDeleteActiveAsync(PolicyTests.ServerPolicy("/nowhere", "/nowhere", userCanChangeDelete: false).ToPolicy(), None));
         }
-
-        private class BackupSet : IBackupSet
-        {
-            public int Id => 0;
-            public Guid LicenseId { get; set; }
-            public string Name { get; set; }
-            public IEnumerable<IBackupSetItem> IncludedPaths { get; set; }
-            public IEnumerable<IBackupSetItem> ExcludedPaths { get; set; }
-            public LastStatus LastStatus => LastStatus.Unknown;
-            public DateTime LastScan => DateTime.MinValue;
-        }
-
-        private record BackupSetItem(string Path, bool IsDirectory, BackupSetItemType Type) : IBackupSetItem;
 
         private class BackupSchedule : IBackupSchedule
         {

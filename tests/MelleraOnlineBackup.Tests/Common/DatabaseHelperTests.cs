@@ -17,7 +17,7 @@ namespace MelleraOnlineBackup.Tests.Common
         {
             using var database = await LocalDatabase.CreateAsync();
 
-            var tables = ((string)database.Sql("SELECT group_concat(name) FROM sqlite_master WHERE type='table'")).Split(',');
+            var tables = ((string)database.Sql("SELECT group_concat(name) FROM sqlite_master WHERE type=@p0", "table")).Split(',');
             foreach (var table in new[] { "AppSettings", "BackupSet", "BackupSetItem", "BlackList", "DesertedFileList", "RestoreQueue", "TransferHistory", "ResumableUpload", "UploadQueue" })
             {
                 Assert.Contains(table, tables);
@@ -34,17 +34,22 @@ namespace MelleraOnlineBackup.Tests.Common
             {
                 await dao.ValidateTableAsync();
             }
-            database.Sql("INSERT INTO AppSettings (Id, Value) VALUES ('DatabaseVersion', '2.9'), ('Main_Username', 'anna'), ('Main_Password', 'secret'), " +
-                         "('Main_Hostname', 'h'), ('Restore_Username', 'r'), ('AllowQuickLogin', 'True'), ('BackupScheduleTime', '22.30')");
-            database.Sql("INSERT INTO BackupSet (Name, LicenseId, Created, Modified, LastStatus, LastScan) VALUES ('PC', X'00', '2020-01-01 00:00:00', '2020-01-01 00:00:00', 'Ok', '2020-05-01 10:00:00')");
-            database.Sql("INSERT INTO UploadQueue (Path, Size, IsDirectory, ModifyDate, IsFailed) VALUES ('/a', 1, 0, '2020-01-01 00:00:00', 0)");
+            foreach (var (id, value) in new[] { ("DatabaseVersion", "2.9"), ("Main_Username", "anna"), ("Main_Password", "secret"), ("Main_Hostname", "h"),
+                                                ("Restore_Username", "r"), ("AllowQuickLogin", "True"), ("BackupScheduleTime", "22.30") })
+            {
+                database.Sql("INSERT INTO AppSettings (Id, Value) VALUES (@p0, @p1)", id, value);
+            }
+            database.Sql("INSERT INTO BackupSet (Name, LicenseId, Created, Modified, LastStatus, LastScan) VALUES (@p0, @p1, @p2, @p2, @p3, @p4)",
+                "PC", new byte[] { 0 }, "2020-01-01 00:00:00", "Ok", "2020-05-01 10:00:00");
+            database.Sql("INSERT INTO UploadQueue (Path, Size, IsDirectory, ModifyDate, IsFailed) VALUES (@p0, @p1, @p2, @p3, @p4)", "/a", 1, false, "2020-01-01 00:00:00", false);
 
             await database.UpdateDatabaseAsync();
 
-            Assert.Equal("anna", database.Sql("SELECT Value FROM AppSettings WHERE Id='Username'"));
-            Assert.Equal("secret", database.Sql("SELECT Value FROM AppSettings WHERE Id='TmpPassword'"));
-            Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM AppSettings WHERE Id IN ('Main_Username', 'Main_Password', 'Main_Hostname', 'Restore_Username', 'AllowQuickLogin')"));
-            Assert.Equal(DateTime.Today.AddHours(22.5).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), database.Sql("SELECT Value FROM AppSettings WHERE Id='BackupScheduleTime'"));
+            const string setting = "SELECT Value FROM AppSettings WHERE Id=@p0";
+            Assert.Equal("anna", database.Sql(setting, "Username"));
+            Assert.Equal("secret", database.Sql(setting, "TmpPassword"));
+            Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM AppSettings WHERE Id IN (@p0, @p1, @p2, @p3, @p4)", "Main_Username", "Main_Password", "Main_Hostname", "Restore_Username", "AllowQuickLogin"));
+            Assert.Equal(DateTime.Today.AddHours(22.5).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), database.Sql(setting, "BackupScheduleTime"));
             Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM UploadQueue"));
             Assert.Equal("0001-01-01 00:00:00", database.Sql("SELECT LastScan FROM BackupSet"));
             Assert.Equal(ApplicationHelper.GetCurrentVersion(), await database.ApplicationHelper.GetDatabaseVersionAsync(CancellationToken.None));

@@ -45,8 +45,6 @@ namespace MelleraOnlineBackup.Tests.Common
 
         public IApplicationHelper ApplicationHelper => Container.Resolve<IApplicationHelper>();
 
-        public string DatabasePath => ConnectionManager.GetDatabasePath(ApplicationHelper);
-
         public LocalDatabase()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
@@ -86,13 +84,21 @@ namespace MelleraOnlineBackup.Tests.Common
         }
 
         /// <summary>
-        /// Runs SQL on the program's connection and returns the first column of the first row.
+        /// Runs SQL on the program's connection, with the values as @p0, @p1 and so on, and returns
+        /// the first column of the first row.
         /// </summary>
-        public object Sql(string sql)
+        public object Sql(string sql, params object[] values)
         {
             using (var command = Container.Resolve<IConnectionManager>().GetConnection().CreateCommand())
             {
                 command.CommandText = sql;
+                for (var i = 0; i < values.Length; i++)
+                {
+                    var parameter = command.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i];
+                    command.Parameters.Add(parameter);
+                }
                 return command.ExecuteScalar();
             }
         }

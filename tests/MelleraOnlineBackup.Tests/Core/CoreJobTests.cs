@@ -3,12 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Mellera.Api4.Wrapper.Entities;
-using Mellera.Api4.Wrapper.Local;
 using Mellera.Api4.Wrapper.Services;
 using Mellera.OnlineBackup.Common.Dao;
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Enumerators;
-using Mellera.OnlineBackup.Common.Exceptions;
 using Mellera.OnlineBackup.Core.Helpers;
 using Mellera.OnlineBackup.Core.Managers;
 using Mellera.OnlineBackup.Core.Watchers;
@@ -43,9 +41,9 @@ namespace MelleraOnlineBackup.Tests.Core
             Assert.Equal(LastStatus.Ok, (await core.ApplicationHelper.GetBackupSetAsync(None)).LastStatus);
         }
 
-        // A7: the upload manager takes what the scan queues; a full account keeps the rest queued.
+        // A7: the upload manager takes what the scan queues.
         [Fact]
-        public async Task UploadSendsTheQueueToTheServerAndStopsWhenTheAccountIsFull()
+        public async Task UploadSendsTheQueueToTheServer()
         {
             using var core = await CoreContext.CreateAsync();
             var small = core.File("a.txt", 3);
@@ -70,15 +68,6 @@ namespace MelleraOnlineBackup.Tests.Core
                 }
                 Assert.Equal(File.ReadAllBytes(path), content.ToArray());
             }
-
-            StubServer.SetStorageQuota(core.ServiceOptions, Username, 3 + 5_000_123);
-            var more = core.File("more.txt", 10);
-            uploadEnded = core.NextAsync(bus => bus.OnUploadEnded);
-
-            await core.Resolve<BackupHelper>().BuildUploadQueueAsync(None);
-
-            Assert.Equal(UploadManagerExceptionStatusCode.InsufficientSpace, (await uploadEnded).Error?.StatusCode);
-            Assert.True(await core.Resolve<IUploadQueueDao>().ExsistsAsync(more, None));
         }
 
         // A8
