@@ -84,6 +84,10 @@ namespace Mellera.Api4.Wrapper.Local
 
         internal FileRecord File(Guid id) => Files.FirstOrDefault(f => f.Id == id);
 
+        /// <summary>The file Name under ParentId; names compare without case.</summary>
+        internal FileRecord File(Guid parentId, string name) =>
+            Files.FirstOrDefault(f => f.ParentId == parentId && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
+
         /// <summary>The folder and every folder below it.</summary>
         internal List<FolderRecord> Subtree(FolderRecord top)
         {

@@ -35,7 +35,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
                 {
                     throw new ApiException(StatusCode.BAD_REQUEST, "A folder needs a name.");
                 }
-                if (index.Files.Any(f => f.ParentId == folder.ParentId && string.Equals(f.Name, folder.Name, StringComparison.OrdinalIgnoreCase)))
+                if (index.File(folder.ParentId, folder.Name) != null)
                 {
                     throw new ApiException(StatusCode.CONFLICT, $"A file named {folder.Name} is already there.");
                 }

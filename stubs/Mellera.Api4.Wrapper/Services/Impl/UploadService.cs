@@ -36,7 +36,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
                 {
                     throw new ApiException(StatusCode.BAD_REQUEST, "A file needs a name.");
                 }
-                var replaced = FindFile(index, fileMetadata.ParentId, fileMetadata.FileName)?.Size ?? 0;
+                var replaced = index.File(fileMetadata.ParentId, fileMetadata.FileName)?.Size ?? 0;
                 if (fileMetadata.FileSize > index.Quota - index.Files.Sum(f => f.Size) + replaced)
                 {
                     throw new ApiException(StatusCode.InsufficientStorage, "The account has no room for the file.");
@@ -85,7 +85,7 @@ namespace Mellera.Api4.Wrapper.Services.Impl
                 {
                     var blob = Guid.NewGuid().ToString("N");
                     File.Move(partPath, account.BlobPath(blob));
-                    var file = FindFile(index, upload.ParentId, upload.FileName);
+                    var file = index.File(upload.ParentId, upload.FileName);
                     if (file == null)
                     {
                         file = new FileRecord { Id = Guid.NewGuid(), ParentId = upload.ParentId, Name = upload.FileName };
@@ -121,11 +121,6 @@ namespace Mellera.Api4.Wrapper.Services.Impl
                 File.Delete(account.PartPath(upload.Id));
                 return index.Uploads.Remove(upload);
             });
-        }
-
-        private static FileRecord FindFile(AccountIndex index, Guid parentId, string name)
-        {
-            return index.Files.FirstOrDefault(f => f.ParentId == parentId && string.Equals(f.Name, name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The session an upload URI names (its last segment is the session id); NotFound when unknown.</summary>
