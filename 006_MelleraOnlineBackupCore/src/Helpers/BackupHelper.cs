@@ -76,8 +76,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
             var blackList = localFiles.Where(f => f.IsBlackListed()).ToList();
             var backedUp = localFiles.Where(f => !f.IsBlackListed()).ToList();
 
-            var client = await m_BackupClientsService.GetClientAsync(backupSet.LicenseId, cancellationToken);
-            var remoteFiles = (await m_InternalClientService.GetFileListAsync(client.FolderId, cancellationToken)).ToResourceItemList(cancellationToken);
+            var remoteFiles = await GetRemoteFilesAsync(backupSet, cancellationToken);
 
             // Windows paths, so case does not matter.
             var remoteByPath = new Dictionary<string, IResourceItem>(StringComparer.OrdinalIgnoreCase);
@@ -140,10 +139,13 @@ namespace Mellera.OnlineBackup.Core.Helpers
         }
 
         /// <summary>
-        /// The deserted-file list as resource items, for the delete wizard.
+        /// The deserted-file list as resource items, for the delete wizard; entries no longer on
+        /// the server (deleted since the last scan) are left out.
         /// </summary>
         public async Task<IEnumerable<IResourceItem>> GetDesertedFilesAsync(CancellationToken cancellationToken)
         {
+            var backupSet = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
+            var remoteIds = new HashSet<Guid>((await GetRemoteFilesAsync(backupSet, cancellationToken)).Select(r => r.RemoteId));
             IEnumerable<IDesertedFileItem> items;
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
@@ -151,7 +153,13 @@ namespace Mellera.OnlineBackup.Core.Helpers
                 scope.Complete();
             }
 
-            return items.Select(i => (IResourceItem)new DesertedResourceItem(i)).ToList();
+            return items.Where(i => remoteIds.Contains(i.RemoteId)).Select(i => (IResourceItem)new DesertedResourceItem(i)).ToList();
+        }
+
+        private async Task<IEnumerable<IResourceItem>> GetRemoteFilesAsync(IBackupSet backupSet, CancellationToken cancellationToken)
+        {
+            var client = await m_BackupClientsService.GetClientAsync(backupSet.LicenseId, cancellationToken);
+            return (await m_InternalClientService.GetFileListAsync(client.FolderId, cancellationToken)).ToResourceItemList(cancellationToken);
         }
 
         private static bool IsNewOrChanged(IResourceItem localFile, IDictionary<string, IResourceItem> remoteByPath)

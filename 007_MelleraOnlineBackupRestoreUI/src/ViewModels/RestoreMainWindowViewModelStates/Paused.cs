@@ -16,10 +16,10 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreMainWindowViewModelSt
 
         internal override async Task OnRestoreManagerStateChanged(WorkingState state)
         {
-            if (state != WorkingState.Working)
+            if (state == WorkingState.Working)
             {
-                // A manager leaving the working state while paused moves the window back to
-                // Restoring.
+                // A manager working again while paused moves the window back to Restoring; a
+                // stopped manager going idle keeps the pause.
                 base.ViewModel.CurrentState = new Restoring(this);
             }
             await Task.FromResult<bool>(true);

@@ -55,8 +55,8 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
         }
 
         // A17: the clean-backup wizard deletes the ticked deserted items on the server, children
-        // before parents (the server refuses an id it no longer holds), and records each in the
-        // history.
+        // before parents (the server refuses an id it no longer holds), records each in the
+        // history and offers them no more.
         [Fact]
         public async Task CleanBackupDeletesTheChosenItemsAndRecordsThem()
         {
@@ -84,6 +84,11 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
             Assert.DoesNotContain((await core.ListServerAsync()).Dirs, d => d.Id == old.Id || d.Id == sub.Id);
             var history = await core.Resolve<ITransferHistoryDao>().GetAllAsync(10, None);
             Assert.Equal(2, history.Count(h => h.Type == TransferHistoryItemType.Delete));
+
+            // Opened again before any scan, the wizard no longer offers the deleted items.
+            var again = core.Resolve<DeleteWizardViewModel>();
+            await again.LoadViewModelDataAsync(None);
+            Assert.Empty(again.SelectFilesViewModel.DeleteItems);
 
             // The next scan takes the deleted items off the deserted list.
             await core.Resolve<BackupHelper>().BuildUploadQueueAsync(None);
