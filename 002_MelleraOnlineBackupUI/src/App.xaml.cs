@@ -397,7 +397,7 @@ namespace Mellera.OnlineBackup.UI
             bool result = false;
             try
             {
-                using (var ts = new TransactionScope())
+                using (var ts = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     // Any failure while counting is logged and treated as an empty queue.
                     int queueCount = await Container.Resolve<IRestoreQueueDao>().CountAsync(cancellationToken);

@@ -297,9 +297,7 @@ namespace Mellera.OnlineBackup.UI
 			// The view-model state is moved to error only when handling the error itself threw,
 			// not for the original error.
 			if (exceptionOccurs)
-				Task.Run(() => {
-					ViewModel.CurrentState.OnError();
-				}).Wait();
+				ViewModel.CurrentState.OnError();
 		}
 
 		/// <summary>

@@ -25,11 +25,10 @@ namespace Mellera.OnlineBackup.UI.Assemblers
 				Version version = new Version(versionNode.Attributes["version"].Value);
 				Version fromVersion = new Version(versionNode.Attributes["from"].Value);
 				Version toVersion = new Version(versionNode.Attributes["to"].Value);
-				// "//Setup" searches from the document root, so every entry takes the first Setup
-				// element in the whole manifest.
-				XmlNode setupNode = versionNode.SelectNodes("//Setup")[0];
-				// Path.Combine joins the download location and setup file name as path segments.
-				string updateUrl = Path.Combine(versionNode.Attributes["downloaduri"].Value, setupNode.Attributes["name"].Value);
+				// Each entry takes the first Setup element inside its own Version element.
+				XmlNode setupNode = versionNode.SelectNodes(".//Setup")[0];
+				// The setup file name is joined to the download location as a web address.
+				string updateUrl = versionNode.Attributes["downloaduri"].Value.TrimEnd('/') + "/" + setupNode.Attributes["name"].Value;
 				// A missing mandatory attribute, or any value other than "1", leaves the entry
 				// optional.
 				bool isMandatory = versionNode.Attributes["mandatory"]?.Value == "1";

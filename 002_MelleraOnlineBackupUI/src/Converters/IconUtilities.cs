@@ -24,7 +24,9 @@ namespace Mellera.OnlineBackup.UI.Converters
         {
             // GetHbitmap creates a GDI handle that the garbage collector never frees, so it must
             // be deleted below.
-            IntPtr hBitmap = icon.ToBitmap().GetHbitmap();
+            IntPtr hBitmap;
+            using (var bitmap = icon.ToBitmap())
+                hBitmap = bitmap.GetHbitmap();
 
             ImageSource wpfBitmap = Imaging.CreateBitmapSourceFromHBitmap(hBitmap,
                 IntPtr.Zero,

@@ -24,9 +24,8 @@ namespace Mellera.OnlineBackup.UI.Converters
             bool convertLastToVisible = false;
             bool isLastStepVisible = lastStep.Equals(step);
 
-            // Any parameter that parses as a boolean, "True" or "False" alike, inverts the result;
-            // the parsed value itself is not used.
-            if ((parameter is not null) && bool.TryParse(parameter.ToString(), out convertLastToVisible))
+            // A parameter that parses as true inverts the result; false leaves it as it is.
+            if ((parameter is not null) && bool.TryParse(parameter.ToString(), out convertLastToVisible) && convertLastToVisible)
             {
                 isLastStepVisible = !isLastStepVisible;
             }

@@ -96,9 +96,9 @@ namespace Mellera.OnlineBackup.UI.Entities
                     // whatever Equals the item type has.
                     BackupSetItem bsItem = new BackupSetItem(e);
 
-                    // SingleOrDefault throws if the other list holds two matching items. That is
-                    // caught below, so such sets are never equal.
-                    if (backupSet.IncludedPaths.SingleOrDefault(i => bsItem.Equals(i)) == null)
+                    // Each item must occur as often in the other list as in this one, so the
+                    // comparison gives the same answer either way round.
+                    if (backupSet.IncludedPaths.Count(i => bsItem.Equals(i)) != IncludedPaths.Count(i => bsItem.Equals(i)))
                         return false;
                 }
 
@@ -108,7 +108,7 @@ namespace Mellera.OnlineBackup.UI.Entities
                 {
                     BackupSetItem bsItem = new BackupSetItem(e);
 
-                    if (backupSet.ExcludedPaths.SingleOrDefault(i => bsItem.Equals(i)) == null)
+                    if (backupSet.ExcludedPaths.Count(i => bsItem.Equals(i)) != ExcludedPaths.Count(i => bsItem.Equals(i)))
                         return false;
                 }
             }
@@ -123,7 +123,7 @@ namespace Mellera.OnlineBackup.UI.Entities
 
         /// <summary>
         /// Adds the terms together, so the path items' order does not change the hash, just as it
-        /// does not change Equals. Overflow wraps silently in the default unchecked context, for
+        /// does not change Equals; each path item is hashed field-wise, as Equals compares it. Overflow wraps silently in the default unchecked context, for
         /// example 1000000007 * 3 wraps past int.MaxValue.
         /// </summary>
         public override int GetHashCode()
@@ -140,10 +140,10 @@ namespace Mellera.OnlineBackup.UI.Entities
                 hash += 1000000021 * Name.GetHashCode();
 
             if (ExcludedPaths != null)
-                ExcludedPaths.ToList().ForEach(e => hash += 1000000033 * e.GetHashCode());
+                ExcludedPaths.ToList().ForEach(e => hash += 1000000033 * new BackupSetItem(e).GetHashCode());
 
             if (IncludedPaths != null)
-                IncludedPaths.ToList().ForEach(e => hash += 1000000087 * e.GetHashCode());
+                IncludedPaths.ToList().ForEach(e => hash += 1000000087 * new BackupSetItem(e).GetHashCode());
 
             return hash;
         }

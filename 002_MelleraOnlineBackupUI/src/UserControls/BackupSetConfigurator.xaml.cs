@@ -255,12 +255,12 @@ namespace Mellera.OnlineBackup.UI.UserControls
             var cleanBackupSet = new System.Collections.Generic.List<IBackupSetItem>();
             foreach (var item in ViewModel.BackupSetItemList.OrderBy(b => b.Path))
             {
-                //Clean up handshakes with exclude.
+                //Clean up an exclude that lies under no include: it changes nothing.
                 if (item.Type.Equals(BackupSetItemType.Excluded))
                 {
-                    //Any include with a path that has this path as its head.
-                    if (ViewModel.BackupSetItemList.Where(b => b.Type.Equals(BackupSetItemType.Included))
-                                                   .Any(include => item.Path.StartsWith(include.Path)))
+                    //No include that holds this path.
+                    if (!ViewModel.BackupSetItemList.Where(b => b.Type.Equals(BackupSetItemType.Included))
+                                                   .Any(include => item.IsContainedIn(include)))
                     {
                         continue;
                     }

@@ -116,6 +116,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 		/// </summary>
 		public async void UpdateSummery(IBackupSet backupSet, CancellationToken cancelationToken = default)
 		{
+			CancellationTokenSource cancellationTokenSource = null;
 			try
 			{
 				if (backupSet != null)
@@ -127,18 +128,18 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
 					// The linked source cancels on either the caller's token or a newer call; it
 					// is disposed at the end of the using block.
-					using (this.m_CancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancelationToken))
+					using (cancellationTokenSource = this.m_CancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancelationToken))
 					{
 						try
 						{
 							var helper = Container.Instance.Resolve<BackupHelper>();
 							var policy = (await m_BackupClientsService.GetPolicyAsync()).ToPolicy();
-							await UpdateValuesAsync(this, helper, backupSet, policy, this.m_CancellationTokenSource.Token);
+							await UpdateValuesAsync(this, helper, backupSet, policy, cancellationTokenSource.Token);
 						}
 						catch (Exception)
 						{
 							// Cancels before rethrowing so work still tied to this token stops.
-							this.m_CancellationTokenSource.Cancel();
+							cancellationTokenSource.Cancel();
 							throw;
 						}
 					}
@@ -150,9 +151,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 			}
 			finally
 			{
-				// Cleared so the next call does not cancel a disposed source. A newer overlapping
-				// call may have replaced it, and this clears that source too.
-				this.m_CancellationTokenSource = null;
+				// Cleared so the next call does not cancel a disposed source, unless a newer
+				// overlapping call has replaced it with its own.
+				if (this.m_CancellationTokenSource == cancellationTokenSource)
+					this.m_CancellationTokenSource = null;
 			}
 			await Task.FromResult(true);
 		}

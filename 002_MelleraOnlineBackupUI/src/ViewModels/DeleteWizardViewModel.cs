@@ -166,8 +166,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                 {
                     ActiveWizardStep = WizardStepList[nextSetScetionIndex];
 
-                    // This load passes no token, so cancelling the wizard does not reach it.
-                    await GetActiveViewModel().LoadViewModelDataAsync(m_ContextObject);
+                    // The wizard's token, so cancelling the wizard reaches this load too.
+                    await GetActiveViewModel().LoadViewModelDataAsync(m_ContextObject, m_CancellationTokenSource.Token);
                 }
             }
             catch (Exception ex)
@@ -209,10 +209,9 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             try
             {
                 OnViewModelWorking(0);
-                // On the last step NextImplementation only commits the summary step, because there
-                // is no further step. NextImplementation catches its own errors, so
-                // OnViewModelSaved still runs after a failed commit.
-                await NextImplementation();
+                // On the last step only the summary step commits, because there is no further
+                // step. A failed commit throws here, so OnViewModelSaved does not run.
+                await GetActiveViewModel().NextStepImplementationAsync();
                 OnViewModelSaved();
             }
             catch (Exception ex)

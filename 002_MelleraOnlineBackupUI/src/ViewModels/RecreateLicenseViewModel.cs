@@ -109,7 +109,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         /// </summary>
         private async Task RegisterLicense(CancellationToken cancellationToken)
         {
-            using (var tx = new TransactionScope())
+            using (var tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 m_BackupSet.LicenseId = Guid.NewGuid();
                 m_BackupSet.Name = BackupSetName;
@@ -120,8 +120,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
                 m_ServiceOptions.SetLicenseHeader(m_BackupSet.LicenseId);
 
-                // The scope is created without async flow, so only work on the starting thread
-                // enlists in it. Without Complete, any enlisted work rolls back on dispose.
+                // The scope flows across the awaits. Without Complete, any enlisted work rolls back
+                // on dispose.
                 tx.Complete();
             }
         }

@@ -51,7 +51,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                 this.LastStatus = backupSet.LastStatus;
                 this.ExcludedPaths = backupSet.ExcludedPaths;
                 this.IncludedPaths = backupSet.IncludedPaths;
-                this.LastStatus = backupSet.LastStatus;
+                this.LastScan = backupSet.LastScan;
             }
 
             public int Id { get; private set; }
@@ -128,7 +128,14 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
             public async void Execute(object parameter)
             {
-                await m_ViewModel.PreviousImplementationAsync();
+                try
+                {
+                    await m_ViewModel.PreviousImplementationAsync();
+                }
+                catch (Exception ex)
+                {
+                    m_ViewModel.OnViewModelError(ex);
+                }
             }
         }
 
@@ -365,7 +372,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                     // A new context object is created on every load, so earlier wizard input is
                     // discarded.
                     this.ContextObject = new WizardContexObject();
-                    var user = await m_UsersService.GetMeAsync(cancellationToken);
+                    var user = await m_UsersService.GetMeAsync(innerCancellationToken);
 
 
                     this.ContextObject.Policy = (await this.m_BackupClientService.GetPolicyAsync()).ToPolicy();
@@ -550,7 +557,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             // The schedule, both automatic deletion values and the backup set are written inside
             // one scope. Complete is reached only after all four calls have returned without
             // throwing.
-            using (TransactionScope tx = new TransactionScope())
+            using (TransactionScope tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await this.m_ApplicationHelper.SetBackupScheduleAsync(m_WizardContextObject.BackupSchedule, cancellationToken);
                 await this.m_ApplicationHelper.SetIsAutomaticDeleteActiveAsync(m_WizardContextObject.IsAutomaticDeleteActive, cancellationToken);

@@ -133,8 +133,9 @@ namespace Mellera.OnlineBackup.UI.Views
 		/// </summary>
 		private void Window_Closing(object sender, CancelEventArgs e)
 		{
-			DetachEvents();
-			// Null-conditional because the parameterless constructor leaves DataContext unset.
+			// Null checks because the parameterless constructor leaves DataContext unset.
+			if (ViewModel != null)
+				DetachEvents();
 			ViewModel?.Dispose();
 			this.m_CancellationTokenSource?.Cancel();
 			this.m_CancellationTokenSource?.Dispose();

@@ -29,12 +29,13 @@ namespace MelleraOnlineBackup.Tests.MainApp
             File.Delete(UpdateManager.GetInstallationFileFullName());
             IUpdateManager updateManager = new UpdateManager(null, null, null, configurationHelper);
 
-            WriteManifest(server, manifestUrl, $@"<Version version=""{current}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}/"" />");
+            WriteManifest(server, manifestUrl, $@"<Version version=""{current}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}/""><Setup name=""Setup.exe"" /></Version>");
 
             Assert.Null(await updateManager.CheckForUpdateAsync());
             Assert.False(File.Exists(UpdateManager.GetInstallationFileFullName()));
 
-            WriteManifest(server, manifestUrl, $@"<Version version=""{newer}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}/"" mandatory=""1"" />");
+            // each version downloads its own installer
+            WriteManifest(server, manifestUrl, $@"<Version version=""{current}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}/""><Setup name=""Old.exe"" /></Version><Version version=""{newer}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}"" mandatory=""1""><Setup name=""Setup.exe"" /></Version>");
 
             var found = await updateManager.CheckForUpdateAsync();
 
@@ -45,7 +46,7 @@ namespace MelleraOnlineBackup.Tests.MainApp
 
         private static void WriteManifest(string server, Uri manifestUrl, string version)
         {
-            File.WriteAllText(Path.Combine(server, manifestUrl.Segments.Last()), $@"<Update>{version}<Setup name=""Setup.exe"" /></Update>");
+            File.WriteAllText(Path.Combine(server, manifestUrl.Segments.Last()), $"<Update>{version}</Update>");
         }
 
         /// <summary>

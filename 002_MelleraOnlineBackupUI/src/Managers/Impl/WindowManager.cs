@@ -101,7 +101,17 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 				};
 				m_RecreateLicenseInstance = dialog;
 				dialog.Owner = owner;
-				await dialog.ViewModel.LoadViewModelDataAsync(cancellationToken);
+				try
+				{
+					await dialog.ViewModel.LoadViewModelDataAsync(cancellationToken);
+				}
+				catch
+				{
+					// A dialog that is never shown never closes, so it is released here.
+					Container.Instance.Release(dialog);
+					m_RecreateLicenseInstance = null;
+					throw;
+				}
 				// ShowDialog blocks until the dialog closes, so Result is read after the user has
 				// finished.
 				dialog.ShowDialog();

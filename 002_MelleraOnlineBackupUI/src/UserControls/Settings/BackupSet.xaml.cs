@@ -40,8 +40,13 @@ namespace Mellera.OnlineBackup.UI.UserControls.Settings
             // Skipped in the designer, where the DataContext is not a real view model.
             if (!ExtensionsForDesignTime.IsInDesignTime(this))
             {
-                // Each DataContext change subscribes again to the new view model without detaching
-                // from the old one.
+                // Each DataContext change detaches from the old view model and subscribes to the
+                // new one.
+                if (e.OldValue is BackupSetViewModel oldViewModel)
+                {
+                    oldViewModel.ViewModelEditAsync -= ViewModel_ViewModelEditAsync;
+                    oldViewModel.ViewModelError -= ViewModel_ViewModelError;
+                }
                 this.AttachEvents();
             }
         }

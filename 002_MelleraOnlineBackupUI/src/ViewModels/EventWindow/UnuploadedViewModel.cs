@@ -94,8 +94,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels.EventWindow
         }
 
         /// <summary>
-        /// Setting this reloads the list synchronously before notifying, so the list already
-        /// matches the new value when the view reacts.
+        /// Setting this reloads the list on the thread pool and waits for it before notifying, so
+        /// the list already matches the new value when the view reacts.
         /// </summary>
         public bool ShowNonCrucial
         {
@@ -103,7 +103,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.EventWindow
             set
             {
                 m_ShowNonCrucial = value;
-                RefreshListAsync().Wait();
+                Task.Run(() => RefreshListAsync()).Wait();
                 RaisePropertyChanged(() => ShowNonCrucial);
             }
         }

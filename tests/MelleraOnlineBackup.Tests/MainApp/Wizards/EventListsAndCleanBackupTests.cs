@@ -4,6 +4,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
 using Mellera.Api4.Wrapper.Entities;
+using Mellera.Api4.Wrapper.Exceptions;
 using Mellera.Api4.Wrapper.Services;
 using Mellera.OnlineBackup.Common.Dao;
 using Mellera.OnlineBackup.Common.Entities;
@@ -94,6 +95,29 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
             await core.Resolve<BackupHelper>().BuildUploadQueueAsync(None);
 
             Assert.DoesNotContain(await core.Resolve<IDesertedFileListDao>().GetAllAsync(None), d => d.FullPath.StartsWith(@"C:\Old"));
+        }
+
+        // A17: a delete the server refuses (the item went since the wizard listed it) is reported
+        // as an error, not as a finished clean-up.
+        [Fact]
+        public async Task CleanBackupReportsARefusedDelete()
+        {
+            using var core = await WizardsContext.CreateAsync();
+            var files = core.Resolve<IFilesService>();
+            var clientFolder = (await core.Resolve<IBackupClientsService>().GetClientAsync(core.LicenseId, None)).FolderId;
+            var drive = await files.CreateFolderAsync(new FolderMetadata { ParentId = clientFolder, Name = "C" }, None);
+            var gone = await files.CreateFolderAsync(new FolderMetadata { ParentId = drive.Id, Name = "Gone" }, None);
+            await core.Resolve<IDesertedFileListDao>().SaveAsync(new[] { new Deserted(@"C:\Gone", gone.Id) }, None);
+            var wizard = core.Resolve<DeleteWizardViewModel>();
+            var saved = false;
+            wizard.ViewModelSaved += (s, e) => saved = true;
+            await wizard.LoadViewModelDataAsync(None);
+            wizard.SelectFilesViewModel.CheckAll.Execute(false);
+            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.ActiveWizardStep == DeleteWizardViewModel.WizardStep.Summary));
+            await files.DeletePathAsync(gone.Id, None);
+
+            Assert.IsType<ApiException>(await RunAsync(wizard, wizard.Finish, () => saved));
+            Assert.False(saved);
         }
 
         // A15: the default schedule's 12:00 stays 12:00 when the Schedule tab loads and saves it.

@@ -235,14 +235,13 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Extensions
                     else ++cntNull;
                 }
                 // Any mixed or indeterminate child makes this item indeterminate. A fully
-                // unchecked set of children only clears a true state to null and does not force
-                // false.
+                // unchecked set of children unchecks it.
                 if (cntNull > 0) IsChecked = null;
                 else if (cntChecked > 0 && cntUnchecked == 0) IsChecked = true;
                 else if (cntChecked > 0) IsChecked = null;
                 else if (cntUnchecked > 0)
                 {
-                    if (IsChecked == true) IsChecked = null;
+                    IsChecked = false;
                 }
             }
 

@@ -193,6 +193,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
             catch (Exception exception)
             {
                 OnViewModelError(exception);
+                // Rethrown so that the wizard's Finish does not report the delete as done.
+                throw;
             }
             finally
             {
@@ -239,9 +241,8 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
         private async Task AddTransferToHistory(IDeleteItem item, CancellationToken cancellationToken)
         {
             var historyItem = new UploadHistoryItem(item);
-            // Default TransactionScope does not flow across await; the save and Complete must
-            // finish on a path where the scope stays valid.
-            using (var scope = new TransactionScope())
+            // The scope flows across the await, so it stays valid wherever the save resumes.
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await m_TransferHistoryDao.SaveAsync(historyItem, cancellationToken);
                 scope.Complete();

@@ -56,7 +56,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl
                     m_WizardContextObject = contextObject;
                     // The configurator is loaded from the set built here, so the policy fetch has
                     // to finish first.
-                    m_WizardContextObject.BackupSet = await BuildBackupSet();
+                    m_WizardContextObject.BackupSet = await BuildBackupSet(innerCancellationToken);
                     await BackupSetConfiguratorViewModel.LoadViewModelData(m_WizardContextObject.BackupSet, innerCancellationToken);
                     BackupSetConfiguratorViewModel.BackupSetSummaryViewModel.UpdateSummery(BackupSetConfiguratorViewModel.GetBackupSet(), innerCancellationToken);
                     OnWizardStepChanged();
@@ -134,11 +134,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl
             };
         }
 
-        private async Task<IBackupSet> BuildBackupSet()
+        private async Task<IBackupSet> BuildBackupSet(CancellationToken cancellationToken)
         {
             // The default backup set comes from the account's policy, so every run of this step
             // starts from the server defaults.
-            var policy = (await m_BackupClientsService.GetPolicyAsync(CancellationToken.None)).ToPolicy();
+            var policy = (await m_BackupClientsService.GetPolicyAsync(cancellationToken)).ToPolicy();
             return BuildBackupSet(policy.DefaultBackupSetNodes);
         }
 
