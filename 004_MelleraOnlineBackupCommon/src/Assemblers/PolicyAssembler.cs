@@ -92,8 +92,8 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 		#region Regexp
 
 		/// <summary>
-		/// Only these characters are translated; other regex metacharacters such as '+', '(' or '['
-		/// pass through unescaped.
+		/// Only these characters are translated; the text between them is escaped, so '+', '(' or
+		/// '[' match themselves.
 		/// </summary>
 		private static readonly char[] regexSpecChars = new char[] { '*', '?', '.', '$' };
 
@@ -117,10 +117,10 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 				int pos = wexp.IndexOfAny(regexSpecChars, start);
 				if (pos == -1)
 				{
-					ret.Append(wexp, start, wexp.Length - start);
+					ret.Append(Regex.Escape(wexp.Substring(start)));
 					break;
 				}
-				ret.Append(wexp, start, pos - start);
+				ret.Append(Regex.Escape(wexp.Substring(start, pos - start)));
 				if (wexp[pos] == '.')
 					ret.Append("\\.");
 				else if (wexp[pos] == '*')

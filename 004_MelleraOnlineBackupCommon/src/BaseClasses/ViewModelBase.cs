@@ -151,8 +151,7 @@ namespace Mellera.OnlineBackup.Common.BaseClasses
 			if (ViewModelError != null)
 				ViewModelError(this, new ViewModelErrorEventArgs(ex));
 
-			// OnViewModelWorkCompleted sets HasError back to false, so after the error handlers
-			// have run HasError reads false again.
+			// HasError stays true until the next work, save, create, delete or edit clears it.
 			OnViewModelWorkCompleted();
 		}
 
@@ -171,7 +170,6 @@ namespace Mellera.OnlineBackup.Common.BaseClasses
 		protected virtual void OnViewModelWorkCompleted()
 		{
 			IsBusy = false;
-			HasError = false;
 
 			if (ViewModelWorkCompleted != null)
 				ViewModelWorkCompleted(this, EventArgs.Empty);

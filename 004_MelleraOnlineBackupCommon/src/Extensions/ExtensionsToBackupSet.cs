@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -34,8 +35,8 @@ namespace Mellera.OnlineBackup.Common.Extensions
 		{
 			foreach (var includedPath in backupSet.IncludedPaths)
 			{
-				// The prefix test is textual, so "C:\Data" also matches "C:\Data2".
-				if (path.StartsWith(includedPath.Path, StringComparison.OrdinalIgnoreCase) && !IsPathExcludedFromBackupset(backupSet, path))
+				// The prefix test ends at a separator, so "C:\Data" does not match "C:\Data2".
+				if ((path + Path.DirectorySeparatorChar).StartsWith(includedPath.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) && !IsPathExcludedFromBackupset(backupSet, path))
 					return true;
 			}
 
@@ -69,7 +70,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
 				{
 					foreach (var includedPath in backupSet.IncludedPaths)
 					{
-						if (path.StartsWith(includedPath.Path, StringComparison.OrdinalIgnoreCase) && (longestMatch.Length < includedPath.Path.Length))
+						if ((path + Path.DirectorySeparatorChar).StartsWith(includedPath.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) && (longestMatch.Length < includedPath.Path.Length))
 						{
 							longestMatch = includedPath.Path;
 						}

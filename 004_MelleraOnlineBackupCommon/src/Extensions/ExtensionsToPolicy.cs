@@ -367,13 +367,13 @@ namespace Mellera.OnlineBackup.Common.Extensions
             }
 
             // Drive names end with a backslash, for example "C:\", which matches what
-            // Path.GetPathRoot returns for a local path.
-            drive = m_drives.SingleOrDefault(d => d.Name.Equals(rootName));
+            // Path.GetPathRoot returns for a local path, in either letter case.
+            drive = m_drives.SingleOrDefault(d => d.Name.Equals(rootName, StringComparison.OrdinalIgnoreCase));
 
             if (drive == null)
             {
                 m_drives = DriveInfo.GetDrives();
-                drive = m_drives.SingleOrDefault(d => d.Name.Equals(rootName));
+                drive = m_drives.SingleOrDefault(d => d.Name.Equals(rootName, StringComparison.OrdinalIgnoreCase));
             }
 
             return drive;

@@ -52,7 +52,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
                         DeleteDatabase();
                     }
 
-                    using(TransactionScope tx = new TransactionScope())
+                    using(TransactionScope tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                     {
                         // Steps are skipped for 0.0 because the file was just deleted and there is
                         // nothing to migrate.
@@ -92,9 +92,10 @@ namespace Mellera.OnlineBackup.Common.Helpers
                     throw new Exception("Failed to update database to current version!", ex);
                 }
 
-                // The async lambdas are not awaited by ForEach, so the version below can be stored
-                // before validation finishes, and validation errors are not seen here.
-                Container.Instance.ResolveAll<IDaoBase>().ToList().ForEach(async d => await d.ValidateTableAsync(cancellationToken));
+                // Every validation is awaited, so the version below is stored only after they all
+                // finish, and a validation error fails the update.
+                foreach (var d in Container.Instance.ResolveAll<IDaoBase>())
+                    await d.ValidateTableAsync(cancellationToken);
 
                 // The new version is written last, outside the transaction, so it is stored only
                 // after the steps and the validation calls above.

@@ -3,6 +3,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Extensions;
+using Mellera.OnlineBackup.UI.ViewModels;
+using MelleraOnlineBackup.Tests.MainApp.Wizards;
 using Xunit;
 
 namespace MelleraOnlineBackup.Tests.Common
@@ -25,6 +27,21 @@ namespace MelleraOnlineBackup.Tests.Common
             Assert.Equal("0 15 21 ? * 4", (await helper.GetBackupScheduleAsync(None)).GetCronExpression());
             Assert.False(await helper.GetIsAutomaticDeleteActiveAsync(PolicyTests.ServerPolicy("/nowhere", "/nowhere").ToPolicy(), None));
             Assert.True(await helper.GetIsAutomaticDeleteActiveAsync(PolicyTests.ServerPolicy("/nowhere", "/nowhere", userCanChangeDelete: false).ToPolicy(), None));
+        }
+
+        // A13: recreating the licence with no free licence left fails, and the view model still
+        // shows the error once its work has completed.
+        [Fact]
+        public async Task ViewModelKeepsItsErrorWhenItsWorkCompletes()
+        {
+            using var core = await WizardsContext.CreateAsync();
+            var recreate = core.Resolve<RecreateLicenseViewModel>();
+            await recreate.LoadViewModelDataAsync(None);
+
+            await recreate.RecreateLicenseImplementation(None);
+
+            Assert.True(recreate.HasError);
+            Assert.False(recreate.IsBusy);
         }
 
         private class BackupSchedule : IBackupSchedule

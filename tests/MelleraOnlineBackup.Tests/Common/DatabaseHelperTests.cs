@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Mellera.OnlineBackup.Common.Dao;
+using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Helpers;
 using Xunit;
 
@@ -53,6 +54,34 @@ namespace MelleraOnlineBackup.Tests.Common
             Assert.Equal(0L, database.Sql("SELECT COUNT(*) FROM UploadQueue"));
             Assert.Equal("0001-01-01 00:00:00", database.Sql("SELECT LastScan FROM BackupSet"));
             Assert.Equal(ApplicationHelper.GetCurrentVersion(), await database.ApplicationHelper.GetDatabaseVersionAsync(CancellationToken.None));
+        }
+
+        // The transfer history reads its times back as stored, whatever the user's culture.
+        [Fact]
+        public async Task HistoryReadsItsTimesBackInAnyCulture()
+        {
+            using var database = await LocalDatabase.CreateAsync();
+            var history = database.Container.Resolve<ITransferHistoryDao>();
+            var time = new DateTime(2024, 5, 1, 10, 30, 0, DateTimeKind.Utc);
+            await history.SaveAsync(new HistoryItem("/a", time, TransferHistoryItemType.Upload));
+
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal(time, Assert.Single(await history.GetAllAsync()).Time);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        private record HistoryItem(string FullPath, DateTime Time, TransferHistoryItemType Type) : ITransferHistoryItem
+        {
+            public int Id => 0;
+            public bool IsDirectory => false;
+            public long Size => 1;
         }
     }
 }

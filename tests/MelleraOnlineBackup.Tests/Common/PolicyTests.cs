@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mellera.Api4.Wrapper.Entities;
 using Mellera.OnlineBackup.Common.Assemblers;
 using Mellera.OnlineBackup.Common.Entities;
@@ -20,7 +22,7 @@ namespace MelleraOnlineBackup.Tests.Common
             {
                 Blacklist = new BackupBlacklist
                 {
-                    Files = new BackupBlacklistFiles { File = new List<string> { "*.tmp" } },
+                    Files = new BackupBlacklistFiles { File = new List<string> { "*.tmp", "* (1).txt" } },
                     Dirs = new BackupBlacklistDirs { Dir = new List<string> { @"\node_modules" } },
                     AbsolutePaths = new List<BackupBlacklistAbsolutePaths> { new BackupBlacklistAbsolutePaths { Type = PlatformType.Pc, AbsolutePath = new List<string> { excludedPath } } },
                     MaxFileSize = 100
@@ -68,6 +70,7 @@ namespace MelleraOnlineBackup.Tests.Common
                 }
                 Assert.Equal(BlackListReason.None, Reason(File("keep.txt", 99)));
                 Assert.Equal(BlackListReason.BlackListedFileName, Reason(File("a.tmp", 1)));
+                Assert.Equal(BlackListReason.BlackListedFileName, Reason(File("notes (1).txt", 1)));
                 Assert.Equal(BlackListReason.FileSize, Reason(File("big.bin", 100)));
                 Assert.Equal(BlackListReason.BlacklistedParent, Reason(File(Path.Combine("node_modules", "x.txt"), 1)));
                 Assert.Equal(BlackListReason.BlacklistedParent, Reason(File(Path.Combine("excluded", "y.txt"), 1)));
@@ -77,6 +80,36 @@ namespace MelleraOnlineBackup.Tests.Common
             {
                 Directory.Delete(root, true);
             }
+        }
+
+        // A6: a path is in the backup set when it is an included folder or lies below one, not
+        // when it lies in a sibling folder whose name starts the same.
+        [Fact]
+        public void BackupSetIncludesOnlyWhatIsBelowItsFolders()
+        {
+            var data = Path.Combine(Path.GetTempPath(), "Data");
+            var backupSet = new BackupSet { IncludedPaths = new[] { new BackupSetItem(data) } };
+
+            Assert.True(backupSet.IsPathIncludedInBackupset(data));
+            Assert.True(backupSet.IsPathIncludedInBackupset(Path.Combine(data, "a.txt")));
+            Assert.False(backupSet.IsPathIncludedInBackupset(Path.Combine(data + "2", "a.txt")));
+        }
+
+        private class BackupSet : IBackupSet
+        {
+            public int Id => 1;
+            public Guid LicenseId => Guid.Empty;
+            public string Name => "PC";
+            public IEnumerable<IBackupSetItem> IncludedPaths { get; set; }
+            public IEnumerable<IBackupSetItem> ExcludedPaths => Enumerable.Empty<IBackupSetItem>();
+            public LastStatus LastStatus => LastStatus.Ok;
+            public DateTime LastScan => DateTime.MinValue;
+        }
+
+        private record BackupSetItem(string Path) : IBackupSetItem
+        {
+            public bool IsDirectory => true;
+            public BackupSetItemType Type => BackupSetItemType.Include;
         }
     }
 }

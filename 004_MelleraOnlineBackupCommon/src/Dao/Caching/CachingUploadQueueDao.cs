@@ -44,9 +44,10 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
         public System.Threading.Tasks.Task<bool> AnyAsync(CancellationToken cancellationToken)
         {
             // A cached count lets this answer without a query. Without a cached count it falls
-            // through to the database.
-            if (QueueCountCache.HasValue)
-                return System.Threading.Tasks.Task.FromResult(QueueCountCache > 0);
+            // through to the database. It is read once, as the timer can clear it on another thread.
+            var count = QueueCountCache;
+            if (count.HasValue)
+                return System.Threading.Tasks.Task.FromResult(count > 0);
             return m_Inner.AnyAsync(cancellationToken);
         }
 
@@ -57,12 +58,13 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
 
         public async System.Threading.Tasks.Task<int> CountAsync(CancellationToken cancellationToken)
         {
-            if (!QueueCountCache.HasValue)
+            var count = QueueCountCache;
+            if (!count.HasValue)
             {
-                var count = await m_Inner.CountAsync(cancellationToken);
+                count = await m_Inner.CountAsync(cancellationToken);
                 QueueCountCache = count;
             }
-            return QueueCountCache.Value;
+            return count.Value;
         }
 
         public System.Threading.Tasks.Task<int> CountFailedAsync(CancellationToken cancellationToken)
@@ -140,12 +142,13 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
 
         public async System.Threading.Tasks.Task<long> TotalQueueSizeAsync(CancellationToken cancellationToken)
         {
-            if (!TotalQueueSizeCache.HasValue)
+            var size = TotalQueueSizeCache;
+            if (!size.HasValue)
             {
-                var size = await m_Inner.TotalQueueSizeAsync(cancellationToken);
+                size = await m_Inner.TotalQueueSizeAsync(cancellationToken);
                 TotalQueueSizeCache = size;
             }
-            return TotalQueueSizeCache.Value;
+            return size.Value;
         }
 
         public System.Threading.Tasks.Task ValidateTableAsync(CancellationToken cancellationToken)

@@ -119,10 +119,9 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 
                 var time = DaoHelper.GetValue<string>(reader, "Time");
 
-                // Convert.ToDateTime uses the current culture, but the stored yyyy-MM-dd HH:mm:ss
-                // form is the one it reads back. The parsed value is then tagged Utc, matching how
-                // it was written.
-                Time = DateTime.SpecifyKind(Convert.ToDateTime(time), DateTimeKind.Utc);
+                // Parsed with the invariant culture it was written with, then tagged Utc,
+                // matching how it was written.
+                Time = DateTime.SpecifyKind(DateTime.Parse(time, CultureInfo.InvariantCulture), DateTimeKind.Utc);
 
                 // Type is stored by enum name, so renaming a TransferHistoryItemType member breaks
                 // reading existing rows.
