@@ -28,14 +28,14 @@ namespace Mellera.OnlineBackup.CommonUI.Views
 
         public async Task<string> GetAuthorizationCode(string username, CancellationToken cancellationToken)
         {
+            // Stopping a listener left by an earlier call makes its pending GetContextAsync
+            // fail with error 995, so the newer login takes over the port.
+            _httpListener?.Stop();
+            // Waits until the earlier call has left its finally block; cancellation only
+            // applies while waiting here, not while waiting for the browser.
+            await _semaphore.WaitAsync(cancellationToken);
             try
             {
-                // Stopping a listener left by an earlier call makes its pending GetContextAsync
-                // fail with error 995, so the newer login takes over the port.
-                _httpListener?.Stop();
-                // Waits until the earlier call has left its finally block; cancellation only
-                // applies while waiting here, not while waiting for the browser.
-                await _semaphore.WaitAsync(cancellationToken);
                 using (_httpListener = new HttpListener())
                 {
                     try
@@ -49,6 +49,8 @@ namespace Mellera.OnlineBackup.CommonUI.Views
                         // the listener is accepting requests.
                         LaunchAuthorizeUrl(username);
                         var context = await _httpListener.GetContextAsync();
+                        // Ends the browser's request before the listener stops.
+                        context.Response.Close();
                         // Returns null when the redirect has no code parameter; the caller passes
                         // that value on unchanged.
                         return ExtractCodeFromRequest(context.Request);

@@ -56,7 +56,7 @@ namespace Mellera.OnlineBackup.CommonUI.Views
             // Settings are meant to be kept only if every step, including the account check,
             // succeeds; an exception before Complete rolls back what takes part in the
             // transaction.
-            using (var tx = new TransactionScope())
+            using (var tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await _applicationHelper.SetIsResourceOwnerFlowAsync(false, cancellationToken);
 
@@ -64,10 +64,19 @@ namespace Mellera.OnlineBackup.CommonUI.Views
                 var apiUrl = identityToken.WebUrlApi;
                 await _applicationHelper.SetHostnameAsync(apiUrl, cancellationToken);
                 // BaseUri is updated before the user lookup, so GetMeAsync calls the host returned
-                // in the identity token.
+                // in the identity token; a failed sign-in sets it back.
+                var previousBaseUri = _serviceOptions.BaseUri;
                 _serviceOptions.BaseUri = new Uri(apiUrl);
 
-                await SaveToken(token, cancellationToken);
+                try
+                {
+                    await SaveToken(token, cancellationToken);
+                }
+                catch
+                {
+                    _serviceOptions.BaseUri = previousBaseUri;
+                    throw;
+                }
 
                 tx.Complete();
             }

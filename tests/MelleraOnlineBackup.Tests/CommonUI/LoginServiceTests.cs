@@ -24,7 +24,8 @@ namespace MelleraOnlineBackup.Tests.CommonUI
     {
         private static readonly CancellationToken None = CancellationToken.None;
 
-        // A2: signing in through the browser stores token, host and account; another account is refused.
+        // A2: signing in through the browser stores token, host and account; another account is refused;
+        // a cancelled sign-in leaves later ones taking turns.
         [Fact]
         public async Task BrowserSignInStoresAccountAndRefusesAnotherOne()
         {
@@ -60,18 +61,24 @@ namespace MelleraOnlineBackup.Tests.CommonUI
                 await Assert.ThrowsAsync<LoggedInToOtherAccountException>(() => loginService.Login("bert@example.com", None));
                 Assert.Equal(accountId, await applicationHelper.GetAccountIdAsync(None));
                 Assert.Equal(token, (await tokenStore.GetAsync(None)).AccessToken);
+
+                // A cancelled sign-in takes no turn, so a newer sign-in still waits for the one it stops.
+                await Assert.ThrowsAnyAsync<OperationCanceledException>(() => loginService.Login("anna@example.com", new CancellationToken(true)));
+                var held = loginService.Login("hold", None);
+                Assert.True(await loginService.Login("anna@example.com", None));
+                await Assert.ThrowsAnyAsync<Exception>(() => held);
             }
         }
 
         /// <summary>
         /// Process.Start of a URL opens it with xdg-open on Linux; this one requests the URL, as a
-        /// browser would.
+        /// browser would, except for the user "hold", whose browser never comes back.
         /// </summary>
         private static IDisposable BrowserOnPath(string root)
         {
             string bin = Directory.CreateDirectory(Path.Combine(root, "bin")).FullName;
             string opener = Path.Combine(bin, "xdg-open");
-            File.WriteAllText(opener, "#!/bin/sh\nexec curl -s -o /dev/null \"$1\"\n");
+            File.WriteAllText(opener, "#!/bin/sh\ncase \"$1\" in *code=hold) ;; *) exec curl -s -o /dev/null \"$1\" ;; esac\n");
             File.SetUnixFileMode(opener, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", bin + Path.PathSeparator + path);
