@@ -60,7 +60,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
             int deleteQuaranineDays = await m_ApplicationHelper.GetSelectedAutomaticDeleteSettingAsync(m_Policy, cancellationToken);
 
             IEnumerable<IDesertedFileItem> allDesertedItems;
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 allDesertedItems = await m_DesertedFileListDao.GetAllAsync(cancellationToken);
                 scope.Complete();
@@ -98,7 +98,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
                         logger.Info($"File not found. Accepting error as a success. Id: {item.RemoteId}");
                     }
 
-                    await UpdateItemAsDeleted(item, cancellationToken);
+                    await UpdateItemAsDeleted(item, CancellationToken.None);
                 }
                 else
                 {
@@ -139,7 +139,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
             UploadHistoryItem uploadHistoryItem = new UploadHistoryItem(item);
 
             // and to the transferhistory.
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await m_TransferHistoryDao.SaveAsync(uploadHistoryItem, cancellationToken);
                 await m_DesertedFileListDao.DeleteAsync(item.Id, cancellationToken);

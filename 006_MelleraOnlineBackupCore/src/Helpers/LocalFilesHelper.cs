@@ -175,8 +175,15 @@ namespace Mellera.OnlineBackup.Core.Helpers
                     {
                         logger.Warn("Failed due to unknown reason to process file: " + fileInfo.FullName + ".", ex);
                         // An unexpected failure on one file marks only that file and lets the loop
-                        // go on to its siblings.
-                        AddToResult(GetResourceItem(fileInfo, BlackListReason.Unknown));
+                        // go on to its siblings; a file that cannot be read even so is left out.
+                        try
+                        {
+                            AddToResult(GetResourceItem(fileInfo, BlackListReason.Unknown));
+                        }
+                        catch (Exception)
+                        {
+                            logger.Error("File could not be collected: " + fileInfo.FullName, ex);
+                        }
                     }
 
                     m_CancellationToken.ThrowIfCancellationRequested();

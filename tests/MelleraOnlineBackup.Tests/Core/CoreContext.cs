@@ -156,12 +156,13 @@ namespace MelleraOnlineBackup.Tests.Core
         }
 
         /// <summary>
-        /// Saves the backup set over Folder (as an update once it exists).
+        /// Saves the backup set over Folder and any other given folders (as an update once it
+        /// exists).
         /// </summary>
-        public async Task SetBackupSetAsync(DateTime lastScan)
+        public async Task SetBackupSetAsync(DateTime lastScan, params string[] otherFolders)
         {
             var id = (await ApplicationHelper.GetBackupSetAsync(None))?.Id ?? 0;
-            await ApplicationHelper.SetBackupSetAsync(new BackupSet { Id = id, LicenseId = LicenseId, IncludedPaths = new[] { new BackupSetItem(Folder) }, LastScan = lastScan }, None);
+            await ApplicationHelper.SetBackupSetAsync(new BackupSet { Id = id, LicenseId = LicenseId, IncludedPaths = otherFolders.Prepend(Folder).Select(f => new BackupSetItem(f)).ToArray(), LastScan = lastScan }, None);
         }
 
         public void Dispose()

@@ -7,6 +7,8 @@ using Mellera.Api4.Wrapper.Services;
 using Mellera.OnlineBackup.Common.Dao;
 using Mellera.OnlineBackup.Common.Entities;
 using Mellera.OnlineBackup.Common.Enumerators;
+using Mellera.OnlineBackup.Common.Messaging;
+using Mellera.OnlineBackup.Common.Messaging.Messages;
 using Mellera.OnlineBackup.Core.Helpers;
 using Mellera.OnlineBackup.Core.Managers;
 using Mellera.OnlineBackup.Core.Watchers;
@@ -70,22 +72,39 @@ namespace MelleraOnlineBackup.Tests.Core
             }
         }
 
-        // A8
+        // A8: the backup set also holds a folder beside Folder whose name begins with Folder's.
         [Fact]
-        public async Task WatcherQueuesAFileCreatedAfterItStarts()
+        public async Task WatcherQueuesWhatIsCreatedOrMovedInAfterItStarts()
         {
             using var core = await CoreContext.CreateAsync();
-            var watcher = core.Resolve<IRealTimeBackupWatcher>();
-            var queueChanged = core.NextAsync(bus => bus.OnUploadQueueChanged);
-            await watcher.StartAsync(None);
+            var sibling = Directory.CreateDirectory(core.Folder + "2").FullName;
+            await core.SetBackupSetAsync(DateTime.MinValue, sibling);
+            var queue = core.Resolve<IUploadQueueDao>();
+            await core.Resolve<IRealTimeBackupWatcher>().StartAsync(None);
 
-            var created = core.File("new.txt", 4);
+            foreach (var created in new[] { Path.Combine(core.Folder, "new.txt"), Path.Combine(sibling, "new.txt") })
+            {
+                var queueChanged = core.NextAsync(bus => bus.OnUploadQueueChanged);
+                File.WriteAllBytes(created, new byte[4]);
+                await queueChanged;
+                Assert.True(await queue.ExsistsAsync(created, None));
+            }
 
-            await queueChanged;
-            Assert.True(await core.Resolve<IUploadQueueDao>().ExsistsAsync(created, None));
+            // A folder moved in is one event; its files get none of their own.
+            var outside = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(core.Folder), "outside")).FullName;
+            foreach (var i in Enumerable.Range(0, MovedFiles))
+                File.WriteAllBytes(Path.Combine(outside, i + ".txt"), new byte[1]);
+            var movedIn = core.NextAsync(bus => bus.OnUploadQueueChanged);
+            Directory.Move(outside, Path.Combine(core.Folder, "moved"));
+            await movedIn;
+            Assert.Equal(MovedFiles + 3, (await queue.GetAllAsync(MovedFiles + 3, None)).Count());
         }
 
-        // A9: 30 days chosen; the last scan found both items missing.
+        // Enough that queueing them takes over a second.
+        private const int MovedFiles = 10000;
+
+        // A9: 30 days chosen; the last scan found both items missing. The manager is paused and
+        // the setting saved again before it resumes.
         [Fact]
         public async Task AutomaticDeleteRemovesDesertedItemsPastTheirQuarantine()
         {
@@ -105,8 +124,17 @@ namespace MelleraOnlineBackup.Tests.Core
             await core.SetBackupSetAsync(DateTime.UtcNow);
             await core.Resolve<IScheduler>().Start();
             var deleteEnded = core.NextAsync(bus => bus.OnDeleteJobEnded);
+            var deleteManager = core.Resolve<IDeleteManager>();
+            await deleteManager.StartAsync(None);
+            await deleteManager.StopAsync(None);
 
-            await core.Resolve<IDeleteManager>().StartAsync(None);
+            // As the settings page does; no delete may run while paused (one is due 10 s on).
+            core.Resolve<IMessageBus>().OnDeleteSettingsChanged.Publish(new EmptyMessage());
+            await Task.WhenAny(deleteEnded, Task.Delay(TimeSpan.FromSeconds(15)));
+            Assert.False(deleteEnded.IsCompleted);
+            Assert.Contains("old", (await core.ListServerAsync()).Dirs.Select(d => d.Name));
+
+            await deleteManager.StartAsync(None);
 
             Assert.Null((await deleteEnded).Error);
             Assert.Equal(new[] { "recent" }, (await core.ListServerAsync()).Dirs.Select(d => d.Name).Where(n => n != ""));
@@ -115,7 +143,8 @@ namespace MelleraOnlineBackup.Tests.Core
             Assert.Equal(Path.Combine(core.Folder, "recent"), Assert.Single(await desertedFiles.GetAllAsync(None)).FullPath);
         }
 
-        // C3: the restore wizard has queued two uploaded files and one the server no longer has.
+        // C3: the restore wizard has queued two uploaded files and one the server no longer has;
+        // then the large file once more, its server copy cut short.
         [Fact]
         public async Task RestoreDownloadsTheQueueAndSkipsWhatTheServerLacks()
         {
@@ -147,6 +176,22 @@ namespace MelleraOnlineBackup.Tests.Core
                 Assert.Equal(File.GetLastWriteTimeUtc(path).ToString("s"), File.GetLastWriteTimeUtc(restored).ToString("s"));
             }
             Assert.False(File.Exists(Path.Combine(destination, "gone.txt")));
+
+            // The server's copy of the large file now ends halfway through its listed size.
+            var blob = Directory.GetFiles(core.ServiceOptions.BaseUri.LocalPath, "*", SearchOption.AllDirectories).Single(f => new FileInfo(f).Length == 150_000);
+            using (var stream = File.OpenWrite(blob))
+                stream.SetLength(75_000);
+            await core.Resolve<IRestoreQueueDao>().SaveAsync(queue.Where(q => q.Size == 150_000), None);
+            restoreEnded = core.NextAsync(bus => bus.OnRestoreEnded);
+
+            // Paused and resumed, as the restore window does.
+            await core.Resolve<IRestoreManager>().StopAsync(None);
+            await core.Resolve<IRestoreManager>().StartAsync(None);
+
+            ended = await restoreEnded;
+            Assert.NotNull(ended.Error);
+            Assert.Equal(0, ended.RestoredItems);
+            Assert.Equal(1, await core.Resolve<IRestoreQueueDao>().CountAsync(None));
         }
 
         private record DesertedFileItem(Guid RemoteId, string FullPath, DateTime DetectedDate) : IDesertedFileItem

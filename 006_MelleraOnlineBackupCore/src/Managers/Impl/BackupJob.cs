@@ -201,7 +201,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         /// </summary>
         private async Task UpdateBackupSetLastStatus(LastStatus status, CancellationToken cancellationToken = new CancellationToken())
         {
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 BackupSet newBackupSet = new BackupSet(await m_ApplicationHelper.GetBackupSetAsync(cancellationToken));
 

@@ -119,7 +119,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             {
                 bool hasFilesBeenPutBack = false;
 
-                using (var scope = new TransactionScope())
+                using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     using (var cancellationTokenSource = new CancellationTokenSource())
                     {

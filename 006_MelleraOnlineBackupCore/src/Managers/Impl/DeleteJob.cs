@@ -161,7 +161,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             // The count is read inside a transaction so it sees the committed state of the queue.
             // A count of zero or below counts as empty.
-            using (var scope = new System.Transactions.TransactionScope())
+            using (var scope = new System.Transactions.TransactionScope(System.Transactions.TransactionScopeAsyncFlowOption.Enabled))
             {
                 var count = await m_UploadQueueDao.CountAsync(cancellationToken);
                 scope.Complete();

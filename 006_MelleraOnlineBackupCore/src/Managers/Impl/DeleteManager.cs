@@ -221,7 +221,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
       var wasStarted = m_IsStarted;
       await StopAsync (cancellationToken);
 
-      using (var scope = new TransactionScope ()) {
+      using (var scope = new TransactionScope (TransactionScopeAsyncFlowOption.Enabled)) {
         await m_DesertedFileListDao.EmptyQueueAsync (cancellationToken);
         scope.Complete ();
       }
@@ -259,6 +259,10 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         // its triggers must be removed first, or every reschedule after the first would fail.
         await m_Scheduler.DeleteJob (deleteJobKey, cancellationToken);
         await m_Scheduler.ScheduleJob (job, trigger, cancellationToken);
+        // A stopped manager keeps the new job paused until StartAsync resumes it.
+        if (!m_IsStarted) {
+          await m_Scheduler.PauseJob (deleteJobKey, cancellationToken);
+        }
 
         logger.InfoFormat ("Delete job scheduled to {0}.", trigger.GetNextFireTimeUtc ().ToString ());
       }
@@ -267,7 +271,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
     private async Task<IDesertedFileItem> GetOldestDeleteItemAsync (CancellationToken cancellationToken) {
       IEnumerable<IDesertedFileItem> desertedFiles;
 
-      using (var scope = new TransactionScope ()) {
+      using (var scope = new TransactionScope (TransactionScopeAsyncFlowOption.Enabled)) {
         desertedFiles = await m_DesertedFileListDao.GetAllAsync (cancellationToken);
         scope.Complete ();
       }

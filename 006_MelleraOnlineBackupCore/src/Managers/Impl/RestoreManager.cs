@@ -118,7 +118,14 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             logger.Info("Stopping manager...");
             // This only requests cancellation. DoWork puts the current item back and sets the
             // state to Idle itself.
-            m_CancellationTokenSource?.Cancel();
+            try
+            {
+                m_CancellationTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The run has just ended and disposed its source; there is nothing to cancel.
+            }
             m_IsStarted = false;
             return Task.FromResult(true);
         }
@@ -268,10 +275,12 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                         WorkingState = WorkingState.Working;
 
                         // Reading is bounded by the reported file.Size. A zero-byte file skips the
-                        // loop and leaves an empty file.
+                        // loop and leaves an empty file; a stream that ends early fails the attempt.
                         while (bytesLeft > 0)
                         {
                             bytesRead = await ps.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
+                            if (bytesRead == 0)
+                                throw new EndOfStreamException($"Download of {file.Id} ended {bytesLeft} bytes short of its size.");
 
                             await fileStream.WriteAsync(buffer, 0, bytesRead, cancellationToken);
 
@@ -296,7 +305,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                     // Cancellation is never retried.
                     throw;
                 }
-                catch (ApiException ex) when (ex.StatusCode == StatusCode.OK)
+                catch (ApiException ex) when (ex.StatusCode == StatusCode.RESOURCE_DOES_NOT_EXIST)
                 {
                     throw;
                 }
@@ -332,7 +341,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             IRestoreQueueItem restoreQueueItem = null;
 
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 restoreQueueItem = await m_RestoreQueueDao.PeekAsync(cancellationToken);
 
@@ -344,7 +353,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
         private async Task PutItemBackInQueueAsync(IRestoreQueueItem restoreQueueItem, CancellationToken cancellationToken = default(CancellationToken))
         {
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await m_RestoreQueueDao.SaveAsync(restoreQueueItem, cancellationToken);
 
@@ -358,7 +367,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             // rather than from the downloaded file.
             RestoreHistoryItem transferHistoryItem = new RestoreHistoryItem(resourceItem);
 
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await m_TransferHistoryDao.SaveAsync(transferHistoryItem, cancellationToken);
                 scope.Complete();
@@ -371,7 +380,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             Int32 itemsInQueue = 0;
             Int64 queueSize = 0;
 
-            using (TransactionScope scope = new TransactionScope())
+            using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 itemsInQueue = await m_RestoreQueueDao.CountAsync(cancellationToken);
                 queueSize = await m_RestoreQueueDao.TotalQueueSizeAsync(cancellationToken);

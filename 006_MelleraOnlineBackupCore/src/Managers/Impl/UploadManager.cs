@@ -54,6 +54,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         private WorkingState m_WorkingState;
         // Set by every DoWork call; a run that ends finding it set runs again (see DoWork).
         private int m_IsWorkRequested;
+        private readonly object m_WorkLock = new object();
         private IChannel<UploadTransferProgressMessage> OnUploadFileTransferProgress { get; set; }
 
         #endregion
@@ -228,7 +229,14 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
         public Task StopAsync(CancellationToken cancellationToken)
         {
-            m_CancellationTokenSource?.Cancel();
+            try
+            {
+                m_CancellationTokenSource?.Cancel();
+            }
+            catch (ObjectDisposedException)
+            {
+                // The run has just ended and disposed its source; there is nothing to cancel.
+            }
 
             return Task.FromResult(true);
         }
@@ -238,14 +246,17 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         public async Task DoWork()
         {
             // Guards against overlapping runs, since both StartAsync and every queue-change
-            // message call this method. The check and the state change are not atomic.
+            // message call this method. The check and the state change are made under one lock.
             Interlocked.Exchange(ref m_IsWorkRequested, 1);
-            if (WorkingState != WorkingState.Idle)
+            lock (m_WorkLock)
             {
-                return;
-            }
+                if (WorkingState != WorkingState.Idle)
+                {
+                    return;
+                }
 
-            WorkingState = WorkingState.Starting;
+                WorkingState = WorkingState.Starting;
+            }
             Interlocked.Exchange(ref m_IsWorkRequested, 0);
             // Each run takes the queue in order again; only a run that finds the account full takes
             // the smallest items, which leaves folder rows behind.
@@ -493,7 +504,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
         private async Task PutResourceItemInQueueAsync(IResourceItem resourceItem, CancellationToken cancellationToken = default)
         {
-            using (var scope = new TransactionScope())
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 if (!await m_UploadQueueDao.ExsistsAsync(resourceItem.FullPath, cancellationToken))
                 {
@@ -506,7 +517,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
         private async Task PutResourceItemInFailedListAsync(IResourceItem resourceItem, CancellationToken cancellationToken = default)
         {
-            using (var scope = new TransactionScope())
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 if (!await m_UploadQueueDao.ExsistsAsync(resourceItem.FullPath, cancellationToken))
                 {
@@ -521,7 +532,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             var uploadHistoryItem = new UploadHistoryItem(resourceItem);
 
-            using (var scope = new TransactionScope())
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 await m_TransferHistoryDao.SaveAsync(uploadHistoryItem, cancellationToken);
 
@@ -603,7 +614,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                                 // database, so there is no row to delete.
                                 if (resumableUpload.Id > 0)     // Only delete resumable upload if it was stored in the database
                                 {
-                                    using (var scope = new TransactionScope())
+                                    using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                                     {
                                         await m_ResumableUploadDao.DeleteAsync(resumableUpload, cancellationToken);
 
@@ -755,7 +766,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             // single chunk has nothing worth resuming and is restarted instead.
             if (resourceItem.Size > CHUNK_SIZE)
             {
-                using (var scope = new TransactionScope())
+                using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     result = await m_ResumableUploadDao.InsertAsync(result, cancellationToken);
 
@@ -776,7 +787,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
             try
             {
-                using (var scope = new TransactionScope())
+                using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     resumableUpload = await m_ResumableUploadDao.GetResumableUploadAsync(resourceItem.FullPath, cancellationToken);
 
@@ -823,7 +834,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             // and the not-found case.
             if (removeUpload)
             {
-                using (var scope = new TransactionScope())
+                using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     await m_ResumableUploadDao.DeleteAsync(resumableUpload, cancellationToken);
 
@@ -1038,7 +1049,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             int itemsInQueue = 0;
             long queueSize = 0;
 
-            using (var scope = new TransactionScope())
+            using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
                 itemsInQueue = await m_UploadQueueDao.CountAsync(cancellationToken);          // Number of items in ongoing upload
                 queueSize = await m_UploadQueueDao.TotalQueueSizeAsync(cancellationToken);    // Size of items in ongoing upload

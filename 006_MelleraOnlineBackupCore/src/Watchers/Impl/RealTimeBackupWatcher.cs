@@ -104,9 +104,9 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
                 // every include and does not depend on this order.
                 foreach (IBackupSetItem include in backupSet.IncludedPaths.OrderBy(i => i.Path))
                 {
-                    // StartsWith on raw strings also treats a sibling such as "C:\Data2" as under
-                    // "C:\Data", so that include gets no watcher of its own.
-                    if (backupSet.IncludedPaths.Any(i => i.Path != include.Path && include.Path.StartsWith(i.Path)))
+                    // The separator keeps a sibling such as "C:\Data2" from counting as under
+                    // "C:\Data", so that include gets a watcher of its own.
+                    if (backupSet.IncludedPaths.Any(i => i.Path != include.Path && include.Path.StartsWith(i.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar)))
                         //This include is already handled by including a parent directory, so we can leave it out.
                         continue;
 
@@ -209,8 +209,6 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
                 List<IResourceItem> itemsToPutInQueue = new List<IResourceItem>();
 
                 IBackupSet bs = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
-                // The policy is fetched with no cancellation token, so the one second budget does
-                // not bound this call.
                 IPolicy policy = (await m_BackupClientsService.GetPolicyAsync(default(CancellationToken))).ToPolicy();
                 CoreHelper helper = new CoreHelper(bs, policy);
 
@@ -235,9 +233,8 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
                 }
 
                 // The exists check and insert for every item share one transaction, so the batch
-                // is saved together or not at all. The default scope cannot flow across await; the
-                // awaits here rely on that not throwing.
-                using (TransactionScope tx = new TransactionScope())
+                // is saved together or not at all.
+                using (TransactionScope tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
                 {
                     foreach (IResourceItem item in itemsToPutInQueue)
                     {
@@ -377,22 +374,19 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
             }
         }
         /// <summary>
-        /// Async void is tolerated because every exception is caught and logged here; an escaping
-        /// one would not reach the fiber.
+        /// Runs each event to its end on the fiber, so events are handled one at a time. Every
+        /// exception is caught and logged here.
         /// </summary>
-        private async void OnFileSystemEvent(FileSystemEventMessage message)
+        private void OnFileSystemEvent(FileSystemEventMessage message)
         {
             try
             {
                 //No need to do anything if a directory's size has changed, because adding and removing files will generate events having the same directory path.
                 if (message.Type.Equals(FileSystemEventMessage.EventType.Change) && Directory.Exists(message.FilePath))
                     return;
-                // Each event gets a one second budget; if the backup set, queue checks or saves
-                // overrun it, the event is logged and dropped rather than retried.
-                using (CancellationTokenSource cancellationTokenSource = new CancellationTokenSource(1000))
-                {
-					await AddToUploadQueue(message.FilePath, cancellationTokenSource.Token);
-                }
+                // A created or renamed folder is queued with all its contents, however long that
+                // takes.
+                AddToUploadQueue(message.FilePath, CancellationToken.None).GetAwaiter().GetResult();
 
             }
             catch (Exception ex)
