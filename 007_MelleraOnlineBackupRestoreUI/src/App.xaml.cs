@@ -125,7 +125,7 @@ namespace Mellera.OnlineBackup.RestoreUI
 
 		private async Task<bool> HasRestoreItemsInQueue(CancellationToken cancellationToken)
 		{
-			using (var scope = new TransactionScope())
+			using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
 			{
 				int count = await Container.Resolve<IRestoreQueueDao>().CountAsync(cancellationToken);
 				scope.Complete();

@@ -279,11 +279,10 @@ namespace Mellera.OnlineBackup.RestoreUI.Assemblers
 					return;
 				}
 
-				// All children unchecked clears a checked parent only to partial; with no children
-				// nothing changes.
-				if(uncheckedCount > 0 && IsChecked == true)
+				// All children unchecked clears the parent; with no children nothing changes.
+				if(uncheckedCount > 0)
 				{
-					IsChecked = null;
+					IsChecked = false;
 				}
 			}
 

@@ -175,7 +175,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 			// only after that.
 			await StopAndWaitUntilIdleAsync();
 
-			using (var scope = new TransactionScope())
+			using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
 			{
 				await m_RestoreQueueDao.EmptyQueueAsync(cancellationToken);
 				scope.Complete();

@@ -161,7 +161,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 
 				await ActiveViewModel.NextStepImplementationAsync(m_CancellationTokenSource.Token);
 
-				using (var scope = new TransactionScope())
+				using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
 				{
 					await m_RestoreQueueDao.SaveAsync(m_ContextObject.RestoreQueue, m_CancellationTokenSource.Token);
 					await m_ApplicationHelper.SetRestoreLicenseIdAsync(m_ContextObject.BackupClient.Id, m_CancellationTokenSource.Token);

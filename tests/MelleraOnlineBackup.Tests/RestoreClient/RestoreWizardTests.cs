@@ -46,6 +46,26 @@ namespace MelleraOnlineBackup.Tests.RestoreClient
             Assert.Equal(modified, a.ModifyDate.ToUniversalTime());
             var b = tree.First().Children.Single();
             Assert.Equal((20L, "/C/Data/Sub/b.txt"), (b.Size, b.FullName));
+
+            // Unticking a folder's every child unticks the folder, so it is not restored.
+            b.IsChecked = false;
+            Assert.False(tree.First().IsChecked);
+        }
+
+        // A backup whose folder chain ends in one file shows that file.
+        [Fact]
+        public async Task FilesStepShowsASingleFileAtTheEndOfAFolderChain()
+        {
+            using var core = await CoreContext.CreateAsync();
+            var client = await core.Resolve<IBackupClientsService>().GetClientAsync(core.LicenseId, None);
+            var drive = await core.Resolve<IFilesService>().CreateFolderAsync(new FolderMetadata { ParentId = client.FolderId, Name = "C" }, None);
+            await UploadAsync(core, drive.Id, "a.txt", 10, DateTime.UtcNow);
+            core.Container.Register(Component.For<RestoreWizardStepFilesViewModel>().LifestyleTransient());
+            var step = core.Resolve<RestoreWizardStepFilesViewModel>();
+
+            await step.LoadViewModelDataAsync(new WizardContext { BackupClient = client, DestinationPath = "/restored" }, None);
+
+            Assert.Equal("/C/a.txt", step.RemoteItems.Single().FullName);
         }
 
         private class WizardContext : IRestoreWizardContextObject

@@ -58,9 +58,9 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreMainWindowViewModelSt
 
         internal virtual async Task OnRestoreComplete()
         {
-            // Managers are started before the state becomes RestoreComplete; later events are then
+            // Managers are stopped before the state becomes RestoreComplete; later events are then
             // ignored.
-            await ViewModel.StartAllManagersAsync();
+            await ViewModel.StopAllManagersAsync();
             ViewModel.CurrentState = new RestoreComplete(this);
         }
 

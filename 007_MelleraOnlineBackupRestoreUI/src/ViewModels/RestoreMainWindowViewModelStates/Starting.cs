@@ -19,9 +19,9 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreMainWindowViewModelSt
 
         internal override async Task OnRestoreManagerStateChanged(WorkingState state)
         {
-            if (state != WorkingState.Working)
+            if (state == WorkingState.Working)
             {
-                // The first manager report of a non-working state moves the window into Restoring.
+                // The first manager report of a working state moves the window into Restoring.
                 base.ViewModel.CurrentState = new Restoring(this);
             }
             await Task.FromResult<bool>(true);

@@ -101,9 +101,8 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                 IEnumerable<IRemoteItem> remoteItem = await GetRemoteFilesAsync(contextObject.BackupClient, cancellationToken);
                 // Strips single-root wrapper levels so the list opens at the first level that has
                 // more than one entry. Example: one root holding one folder holding three files
-                // shows the three files. An empty result ends the loop at once and gives an empty
-                // list.
-                while (remoteItem.Count<IRemoteItem>() == 1)
+                // shows the three files. A single file or an empty result ends the loop at once.
+                while (remoteItem.Count<IRemoteItem>() == 1 && remoteItem.First<IRemoteItem>().IsDirectory)
                 {
                     remoteItem = remoteItem.First<IRemoteItem>().Children;
                 }
