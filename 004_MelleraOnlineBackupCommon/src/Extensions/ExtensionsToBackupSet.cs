@@ -35,8 +35,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
 		{
 			foreach (var includedPath in backupSet.IncludedPaths)
 			{
-				// The prefix test ends at a separator, so "C:\Data" does not match "C:\Data2".
-				if ((path + Path.DirectorySeparatorChar).StartsWith(includedPath.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) && !IsPathExcludedFromBackupset(backupSet, path))
+				if (IsAtOrBelow(path, includedPath.Path) && !IsPathExcludedFromBackupset(backupSet, path))
 					return true;
 			}
 
@@ -52,6 +51,15 @@ namespace Mellera.OnlineBackup.Common.Extensions
 			}
 
 			return sb.ToString();
+		}
+
+		/// <summary>
+		/// The folder itself or anything below it; the prefix test ends at a separator, so
+		/// "C:\Data" does not match "C:\Data2".
+		/// </summary>
+		static bool IsAtOrBelow(string path, string folder)
+		{
+			return (path + Path.DirectorySeparatorChar).StartsWith(folder.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase);
 		}
 
 		static bool IsPathExcludedFromBackupset(this IBackupSet backupSet, string path)
@@ -70,7 +78,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
 				{
 					foreach (var includedPath in backupSet.IncludedPaths)
 					{
-						if ((path + Path.DirectorySeparatorChar).StartsWith(includedPath.Path.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase) && (longestMatch.Length < includedPath.Path.Length))
+						if (IsAtOrBelow(path, includedPath.Path) && (longestMatch.Length < includedPath.Path.Length))
 						{
 							longestMatch = includedPath.Path;
 						}
