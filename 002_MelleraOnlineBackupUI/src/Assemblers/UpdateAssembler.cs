@@ -25,8 +25,9 @@ namespace Mellera.OnlineBackup.UI.Assemblers
 				Version version = new Version(versionNode.Attributes["version"].Value);
 				Version fromVersion = new Version(versionNode.Attributes["from"].Value);
 				Version toVersion = new Version(versionNode.Attributes["to"].Value);
-				// Each entry takes the first Setup element inside its own Version element.
-				XmlNode setupNode = versionNode.SelectNodes(".//Setup")[0];
+				// Each entry takes the first Setup element inside its own Version element, or the
+				// manifest's first Setup element where its Version element holds none.
+				XmlNode setupNode = versionNode.SelectNodes(".//Setup")[0] ?? versionNode.SelectNodes("//Setup")[0];
 				// The setup file name is joined to the download location as a web address.
 				string updateUrl = versionNode.Attributes["downloaduri"].Value.TrimEnd('/') + "/" + setupNode.Attributes["name"].Value;
 				// A missing mandatory attribute, or any value other than "1", leaves the entry

@@ -41,6 +41,13 @@ namespace MelleraOnlineBackup.Tests.MainApp
 
             Assert.Equal((newer, true), (found.Version, found.IsMandatory));
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(UpdateManager.GetInstallationFileFullName()));
+
+            // a version without a Setup of its own downloads the manifest's Setup
+            File.Delete(UpdateManager.GetInstallationFileFullName());
+            WriteManifest(server, manifestUrl, $@"<Version version=""{newer}"" from=""0.0"" to=""{current}"" downloaduri=""https://{manifestUrl.Host}/"" /><Setup name=""Setup.exe"" />");
+
+            Assert.Equal(newer, (await updateManager.CheckForUpdateAsync()).Version);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(UpdateManager.GetInstallationFileFullName()));
             Directory.Delete(server, true);
         }
 
