@@ -37,7 +37,7 @@ namespace Mellera.OnlineBackup.Branding.Mellera
 
         public Guid ClientSecret => new Guid( "00000000-0000-0000-0000-000000000000" );
 
-        public string DataFoldeCompanyrName => "Mellera";
+        public string DataFolderCompanyName => "Mellera";
 
         public string DataFolderName => "OnlineBackup2";
 

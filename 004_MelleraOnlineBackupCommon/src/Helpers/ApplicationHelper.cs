@@ -111,7 +111,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
         {
             string directory = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                m_ConfigurationHelper.DataFoldeCompanyrName,
+                m_ConfigurationHelper.DataFolderCompanyName,
                 m_ConfigurationHelper.DataFolderName);
 
             Directory.CreateDirectory(directory);

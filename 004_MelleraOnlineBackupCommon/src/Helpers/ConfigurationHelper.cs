@@ -79,9 +79,9 @@ namespace Mellera.OnlineBackup.Common.Helpers
 			get { return Configuration.UpdateManifestUrl; }
 		}
 
-		public string DataFoldeCompanyrName
+		public string DataFolderCompanyName
 		{
-			get { return Configuration.DataFoldeCompanyrName; }
+			get { return Configuration.DataFolderCompanyName; }
 		}
 
 		public string DataFolderName

@@ -36,7 +36,7 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         /// <summary>
         /// Name kept as it stands, since implementations and callers use it.
         /// </summary>
-        string DataFoldeCompanyrName { get; }
+        string DataFolderCompanyName { get; }
         string DataFolderName { get; }
         string ProgramFolderCompanyName { get; }
         string ProgramFolderName { get; }

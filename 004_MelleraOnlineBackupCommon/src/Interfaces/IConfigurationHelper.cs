@@ -20,7 +20,7 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         string AutostoreMigrationPath { get; }
         string CompanyName { get; }
         string CopyrightHolder { get; }
-        string DataFoldeCompanyrName { get; }
+        string DataFolderCompanyName { get; }
         string DataFolderName { get; }
         string FullProductName { get; }
         string Hostname { get; }
