@@ -18,7 +18,6 @@ namespace Mellera.OnlineBackup.BaseResources
         private static volatile ResourceManager m_ApplicationResourceManager = null;
         private static String m_BrandingAssemblyName = null;
         private static String m_Version = null;
-        private static Resource _myres = new Resource();
         public static IConfigurationHelper ConfigurationHelper { get; set; }
         public static IApplicationHelper ApplicationHelper { get; set; }
 
