@@ -45,7 +45,7 @@ namespace Mellera.OnlineBackup.RalriTec
 				// migration logic can start here
 
 				// check if migration is needed -> Is there a Galbemex Autostore install?
-				if (IsMigarationNeeded())
+				if (IsMigrationNeeded())
 				{
 					// kill processes that is accossiated with autostore (Autostore.exe)
 					KillAutoStoreProcesses();
@@ -54,7 +54,7 @@ namespace Mellera.OnlineBackup.RalriTec
 					MoveCurrentMelleraConfiguration();
 
 					// move design/settings/scripts between ProgramData folders
-					MoveGalbemexConnfiguration();
+					MoveGalbemexConfiguration();
 				}
 
 				// Exit with OK exit code
@@ -89,16 +89,16 @@ namespace Mellera.OnlineBackup.RalriTec
 		/// Checks if migration is needed
 		/// </summary>
 		/// <returns>true if mirgration should be done, otherwise false</returns>
-		private static bool IsMigarationNeeded()
+		private static bool IsMigrationNeeded()
 		{
 			// find "Galbemex Autostore" installation
 			if (File.Exists(Path.Combine(GalbemexAutostoreSettingsDir, @"Config.xml")))
 			{
-				Logger.LogInfo("[IsMigarationNeeded] - Found Galbemex Autostore config.");
+				Logger.LogInfo("[IsMigrationNeeded] - Found Galbemex Autostore config.");
 				return true;
 			}
 
-			Logger.LogInfo("[IsMigarationNeeded] - No Galbemex Autostore config was found.");
+			Logger.LogInfo("[IsMigrationNeeded] - No Galbemex Autostore config was found.");
 			return false;
 		}
 
@@ -141,12 +141,12 @@ namespace Mellera.OnlineBackup.RalriTec
 		/// <summary>
 		/// Moves content from Galbemex configuration dir to Mellera configuration dir
 		/// </summary>
-		private static void MoveGalbemexConnfiguration()
+		private static void MoveGalbemexConfiguration()
 		{
-			Logger.LogInfo("[MoveGalbemexConnfiguration] - About to move folder configuration folder from \"" + GalbemexAutostoreSettingsDir + "\" to \"" + MelleraAutostoreSettingsDir + "\".");
+			Logger.LogInfo("[MoveGalbemexConfiguration] - About to move folder configuration folder from \"" + GalbemexAutostoreSettingsDir + "\" to \"" + MelleraAutostoreSettingsDir + "\".");
 			MoveDirContent(GalbemexAutostoreSettingsDir, MelleraAutostoreSettingsDir);
 			Directory.Delete(GalbemexAutostoreSettingsDir);
-			Logger.LogInfo("[MoveGalbemexConnfiguration] - Folder was successfuly moved.");
+			Logger.LogInfo("[MoveGalbemexConfiguration] - Folder was successfuly moved.");
 		}
 
 		/// <summary>
@@ -183,10 +183,10 @@ namespace Mellera.OnlineBackup.RalriTec
 			}
 
 			// Move files directly located in root
-			foreach (string file_dir in Directory.GetFiles(sourcePath, "*.*", SearchOption.TopDirectoryOnly))
+			foreach (string file in Directory.GetFiles(sourcePath, "*.*", SearchOption.TopDirectoryOnly))
 			{
-				Logger.LogInfo("[MoveDirContent] - Moving file: " + file_dir);
-				File.Move(file_dir, file_dir.Replace(sourcePath, destinationPath));
+				Logger.LogInfo("[MoveDirContent] - Moving file: " + file);
+				File.Move(file, file.Replace(sourcePath, destinationPath));
 			}
 		}
 
