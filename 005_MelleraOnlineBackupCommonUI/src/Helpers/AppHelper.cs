@@ -76,8 +76,8 @@ namespace Mellera.OnlineBackup.CommonUI.Helpers
 
         public static bool GetIsBackgroundBackup(string[] args)
         {
-            var isAutostart = Array.Find(args, s => s.Contains("/backgroundbackup"));
-            if (isAutostart != null)
+            var backgroundBackup = Array.Find(args, s => s.Contains("/backgroundbackup"));
+            if (backgroundBackup != null)
             {
                 return true;
             }
