@@ -62,9 +62,9 @@ namespace Mellera.OnlineBackup.CommonUI.Views
                     }
                 }
             }
-            catch (HttpListenerException rce) when (rce.ErrorCode == 995)
+            catch (HttpListenerException listenerException) when (listenerException.ErrorCode == 995)
             {
-                throw new HttpListenerAbortedException("The HttpListener was aborted by another login action.", rce);
+                throw new HttpListenerAbortedException("The HttpListener was aborted by another login action.", listenerException);
             }
             finally
             {
@@ -79,9 +79,9 @@ namespace Mellera.OnlineBackup.CommonUI.Views
             LaunchBrowser(authorizeUrl);
         }
 
-        private static string ExtractCodeFromRequest(HttpListenerRequest requestContext)
+        private static string ExtractCodeFromRequest(HttpListenerRequest request)
         {
-            return requestContext.QueryString.Get("code");
+            return request.QueryString.Get("code");
         }
 
         private void LaunchBrowser(string url)
