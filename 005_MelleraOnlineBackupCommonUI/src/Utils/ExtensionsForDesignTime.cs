@@ -18,7 +18,7 @@ namespace Mellera.OnlineBackup.CommonUI.Utils
             return DesignerProperties.GetIsInDesignMode(new DependencyObject());
         }
 
-        public static bool IsInDesignTime(this ViewModelBase control)
+        public static bool IsInDesignTime(this ViewModelBase viewModel)
         {
             return DesignerProperties.GetIsInDesignMode(new DependencyObject());
         }
