@@ -10,13 +10,13 @@ namespace Mellera.OnlineBackup.Core.Utils
         public string FilePath { get; private set; }
         public long TotalFileSize { get; private set; }
         public long TransferedData { get; private set; }
-        public ProgressChanagedType Type { get; private set; }
+        public ProgressChangedType Type { get; private set; }
 
         /// <summary>
         /// The argument order puts transferred bytes before the total size; the properties keep the
         /// same values.
         /// </summary>
-        public ProgressChangedEventArgs(string filePath, long transferredData, long totalFileSize, ProgressChanagedType type)
+        public ProgressChangedEventArgs(string filePath, long transferredData, long totalFileSize, ProgressChangedType type)
         {
             this.FilePath = filePath;
             this.TransferedData = transferredData;
