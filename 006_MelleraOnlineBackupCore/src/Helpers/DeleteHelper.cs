@@ -57,7 +57,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
                 return new List<IDesertedFileItem>();
             }
 
-            int deleteQuaranineDays = await m_ApplicationHelper.GetSelectedAutomaticDeleteSettingAsync(m_Policy, cancellationToken);
+            int deleteQuarantineDays = await m_ApplicationHelper.GetSelectedAutomaticDeleteSettingAsync(m_Policy, cancellationToken);
 
             IEnumerable<IDesertedFileItem> allDesertedItems;
             using (TransactionScope scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
@@ -69,7 +69,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
             // The filter is lazy and reads LastScan when enumerated. An item detected on day 1
             // with 30 days of quarantine qualifies only if the last scan is after day 31.
             return allDesertedItems
-                .Where(d => d.DetectedDate.AddDays(deleteQuaranineDays) < m_BackupSet.LastScan);
+                .Where(d => d.DetectedDate.AddDays(deleteQuarantineDays) < m_BackupSet.LastScan);
         }
 
         /// <summary>

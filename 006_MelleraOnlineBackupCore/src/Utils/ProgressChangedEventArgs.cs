@@ -9,7 +9,7 @@ namespace Mellera.OnlineBackup.Core.Utils
     {
         public string FilePath { get; private set; }
         public long TotalFileSize { get; private set; }
-        public long TransferedData { get; private set; }
+        public long TransferredData { get; private set; }
         public ProgressChangedType Type { get; private set; }
 
         /// <summary>
@@ -19,7 +19,7 @@ namespace Mellera.OnlineBackup.Core.Utils
         public ProgressChangedEventArgs(string filePath, long transferredData, long totalFileSize, ProgressChangedType type)
         {
             this.FilePath = filePath;
-            this.TransferedData = transferredData;
+            this.TransferredData = transferredData;
             this.TotalFileSize = totalFileSize;
             this.Type = type;
         }

@@ -85,7 +85,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                         IDesertedFileListDao desertedFileListDao,
                         IUploadQueueDao uploadQueueDao,
                         IBlackListDao blackListDao,
-                        BackupHelper backupHelepr,
+                        BackupHelper backupHelper,
                         IMessageBus messageBus)
         {
             if (backupClientsService == null) throw new ArgumentNullException("backupClientsService");
@@ -93,7 +93,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             if (desertedFileListDao == null) throw new ArgumentNullException("desertedFileListDao");
             if (uploadQueueDao == null) throw new ArgumentNullException("uploadQueueDao");
             if (blackListDao == null) throw new ArgumentNullException("blackListDao");
-            if (backupHelepr == null) throw new ArgumentNullException("backupHelepr");
+            if (backupHelper == null) throw new ArgumentNullException("backupHelper");
             if (messageBus == null) throw new ArgumentNullException("messageBus");
 
             m_BackupClientsService = backupClientsService;
@@ -101,7 +101,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             m_DesertedFilesDao = desertedFileListDao;
             m_UploadQueueDao = uploadQueueDao;
             m_BlackListDao = blackListDao;
-            m_BackupHelper = backupHelepr;
+            m_BackupHelper = backupHelper;
             m_MessageBus = messageBus;
         }
         #endregion

@@ -329,7 +329,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             try
             {
                 // ReSharper disable once ConstantNullCoalescingCondition
-                OnUploadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(args.FilePath, args.TransferedData, args.TotalFileSize));
+                OnUploadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(args.FilePath, args.TransferredData, args.TotalFileSize));
             }
             catch (Exception e)
             {

@@ -161,7 +161,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         #endregion
 
         #region Constructor
-        public UploadManager(IApplicationHelper applicationHelper, IUploadService uploadService, IBackupClientsService backupClientsService, IFilesService filesService, IUploadQueueDao uploadQueueDao, IResumableUploadDao resumableUploadUploadDao, ITransferHistoryDao transferHistoryDao, IMessageBus messageBus = null)
+        public UploadManager(IApplicationHelper applicationHelper, IUploadService uploadService, IBackupClientsService backupClientsService, IFilesService filesService, IUploadQueueDao uploadQueueDao, IResumableUploadDao resumableUploadDao, ITransferHistoryDao transferHistoryDao, IMessageBus messageBus = null)
         {
             if (applicationHelper == null)
             {
@@ -183,9 +183,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             {
                 throw new ArgumentNullException(nameof(uploadQueueDao));
             }
-            if (resumableUploadUploadDao == null)
+            if (resumableUploadDao == null)
             {
-                throw new ArgumentNullException(nameof(resumableUploadUploadDao));
+                throw new ArgumentNullException(nameof(resumableUploadDao));
             }
             if (transferHistoryDao == null)
             {
@@ -197,7 +197,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             m_BackupClientsService = backupClientsService;
             m_FileService = filesService;
             m_UploadQueueDao = uploadQueueDao;
-            m_ResumableUploadDao = resumableUploadUploadDao;
+            m_ResumableUploadDao = resumableUploadDao;
             m_TransferHistoryDao = transferHistoryDao;
 
             m_MessageBus = messageBus;
@@ -731,7 +731,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                 // reporting failure never aborts a transfer.
                 if (OnUploadFileTransferProgress != null)
                 {
-                    OnUploadFileTransferProgress.Publish(new UploadTransferProgressMessage(args.FilePath, args.TransferedData, args.TotalFileSize));
+                    OnUploadFileTransferProgress.Publish(new UploadTransferProgressMessage(args.FilePath, args.TransferredData, args.TotalFileSize));
                 }
             }
             catch (Exception exception)

@@ -39,7 +39,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
         private List<FileSystemWatcher> m_FileSystemWatchers;
         private bool m_IsStarted;
 
-        private IChannel<FileSystemEventMessage> FileSystemEventChanel { get; set; }
+        private IChannel<FileSystemEventMessage> FileSystemEventChannel { get; set; }
 
         public RealTimeBackupWatcher(IApplicationHelper applicationHelper, IUploadQueueDao uploadQueueDao, IBackupClientsService backupClientsService, IMessageBus messageBus)
         {
@@ -59,8 +59,8 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
 
             m_Fiber = new PoolFiber();
             m_Fiber.Start();
-            FileSystemEventChanel = new Channel<FileSystemEventMessage>();
-            FileSystemEventChanel.Subscribe(m_Fiber, OnFileSystemEvent);
+            FileSystemEventChannel = new Channel<FileSystemEventMessage>();
+            FileSystemEventChannel.Subscribe(m_Fiber, OnFileSystemEvent);
         }
 
         private class FileSystemEventMessage
@@ -320,7 +320,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
             try
             {
                 logger.Debug("Old path: " + e.OldFullPath + " \nNew path: " + e.FullPath);
-                FileSystemEventChanel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Rename));
+                FileSystemEventChannel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Rename));
 
             }
             catch (Exception ex)
@@ -335,7 +335,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
             try
             {
                 logger.Debug("File created: " + e.FullPath);
-                FileSystemEventChanel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Create));
+                FileSystemEventChannel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Create));
             }
             catch (Exception ex)
             {
@@ -349,7 +349,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
             try
             {
                 logger.Debug("File changed: " + e.FullPath);
-                FileSystemEventChanel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Change));
+                FileSystemEventChannel.Publish(new FileSystemEventMessage(e.FullPath, FileSystemEventMessage.EventType.Change));
             }
             catch (Exception ex)
             {
