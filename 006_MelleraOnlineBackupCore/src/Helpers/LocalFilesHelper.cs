@@ -392,9 +392,9 @@ namespace Mellera.OnlineBackup.Core.Helpers
                             // Any other collision keeps the first item's data but marks it
                             // DuplicatesFound; the new item is dropped.
                             m_Result.Remove(normalizedKey);
-                            var reason = new ResourceItem(existingIResourceItem);
-                            reason.BlackListReason = BlackListReason.DuplicatesFound;
-                            m_Result.Add(normalizedKey, reason);
+                            var markedItem = new ResourceItem(existingIResourceItem);
+                            markedItem.BlackListReason = BlackListReason.DuplicatesFound;
+                            m_Result.Add(normalizedKey, markedItem);
                         }
                         catch (Exception e)
                         {
@@ -408,9 +408,9 @@ namespace Mellera.OnlineBackup.Core.Helpers
                 try
                 {
                     normalizedKey = Guid.NewGuid().ToString("N");
-                    var reason = new ResourceItem(resourceItem);
-                    reason.BlackListReason = BlackListReason.PathNull;
-                    m_Result.Add(normalizedKey, reason);
+                    var markedItem = new ResourceItem(resourceItem);
+                    markedItem.BlackListReason = BlackListReason.PathNull;
+                    m_Result.Add(normalizedKey, markedItem);
                 }
                 catch (Exception e)
                 {

@@ -42,7 +42,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         private WorkingState m_WorkingState = WorkingState.Idle;
         private Boolean m_Disposed = false;
 
-        private IChannel<DownloadTransferProgressMessage> OnUploadFileTransferProgress { get; set; }
+        private IChannel<DownloadTransferProgressMessage> OnDownloadFileTransferProgress { get; set; }
 
 
         public Task<WorkingState> GetWorkingState(CancellationToken cancellationToken) 
@@ -92,11 +92,11 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             m_Fiber = new PoolFiber();
             m_Fiber.Start();
 
-            OnUploadFileTransferProgress = new Channel<DownloadTransferProgressMessage>();
+            OnDownloadFileTransferProgress = new Channel<DownloadTransferProgressMessage>();
             // Only the latest progress message in each 200 ms window reaches OnTransferProgress on
             // the fiber. Per-chunk publishes are collapsed, so queue statistics are queried at
             // most about five times a second.
-            OnUploadFileTransferProgress.SubscribeToLast(m_Fiber, this.OnTransferProgress, 200);
+            OnDownloadFileTransferProgress.SubscribeToLast(m_Fiber, this.OnTransferProgress, 200);
         }
 
         public Task StartAsync(CancellationToken cancellationToken)
@@ -234,7 +234,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             Directory.SetLastWriteTime(restoreQueueItem.LocalPath, restoreQueueItem.ModifyDate);
 
             // A directory counts as a single unit, reported as 1 of 1.
-            OnUploadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(restoreQueueItem.LocalPath, 1, 1));
+            OnDownloadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(restoreQueueItem.LocalPath, 1, 1));
         }
 
         private async Task DownloadFile(IRestoreQueueItem restoreQueueItem, CancellationToken cancellationToken)
@@ -288,7 +288,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
                             // With a 150000-byte file, the first full 64 KiB read reports 65536 of
                             // 150000.
-                            OnUploadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(restoreQueueItem.LocalPath, file.Size - bytesLeft, file.Size));
+                            OnDownloadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(restoreQueueItem.LocalPath, file.Size - bytesLeft, file.Size));
                            
                             cancellationToken.ThrowIfCancellationRequested();
                         }
@@ -329,7 +329,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             try
             {
                 // ReSharper disable once ConstantNullCoalescingCondition
-                OnUploadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(args.FilePath, args.TransferredData, args.TotalFileSize));
+                OnDownloadFileTransferProgress?.Publish(new DownloadTransferProgressMessage(args.FilePath, args.TransferredData, args.TotalFileSize));
             }
             catch (Exception e)
             {

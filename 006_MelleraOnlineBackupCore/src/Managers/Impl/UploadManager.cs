@@ -371,9 +371,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
 
                             logger.InfoFormat("File seems to be locked. Putting file in retry queue. Path: {0}", resourceItem.FullPath);
                         }
-                        catch (DirectoryNotFoundException unauthorizedAccessException)
+                        catch (DirectoryNotFoundException directoryNotFoundException)
                         {
-                            logger.Error($"Item could not be found. Skipping item. Path: {resourceItem.FullPath}", unauthorizedAccessException);
+                            logger.Error($"Item could not be found. Skipping item. Path: {resourceItem.FullPath}", directoryNotFoundException);
                         }
                         catch (Exception exception)
                         {
