@@ -425,7 +425,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
             try
             {
 				this.Stop();
-                ((IDisposable)m_Fiber).Dispose();
+                m_Fiber.Dispose();
             }
             catch
             {
