@@ -301,9 +301,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         /// <returns></returns>
         private async Task<bool> IsScanNeededNowAsync(CancellationToken cancellationToken)
         {
-            var bs = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
+            var backupSet = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
 
-            var lastScan = bs.LastScan;
+            var lastScan = backupSet.LastScan;
 
             var schedule = await m_ApplicationHelper.GetBackupScheduleAsync(cancellationToken);
             var cronExpression = schedule.GetCronExpression();
@@ -315,9 +315,9 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                 return true;
             
 
-            if (bs.LastStatus == LastStatus.Aborted ||
-                bs.LastStatus == LastStatus.Error ||
-                bs.LastStatus == LastStatus.Scanning)
+            if (backupSet.LastStatus == LastStatus.Aborted ||
+                backupSet.LastStatus == LastStatus.Error ||
+                backupSet.LastStatus == LastStatus.Scanning)
             {
                 return true;
             }

@@ -104,7 +104,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
             {
                 var cancellationToken = context.CancellationToken;
 
-                var bs = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
+                var backupSet = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
                 var policy = m_BackupClientsService.GetPolicy(cancellationToken);
 
                 var isAutomaticActive = await m_ApplicationHelper.GetIsAutomaticDeleteActiveAsync(policy, cancellationToken);
@@ -120,7 +120,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                     // Set only after both checks pass, so a skipped run never shows as working.
                     IsWorking = true;
 
-                    m_DeleteHelper = new DeleteHelper(bs,
+                    m_DeleteHelper = new DeleteHelper(backupSet,
                                                       policy,
                                                       m_DesertedFileListDao,
                                                       m_TransferHistoryDao,

@@ -208,9 +208,9 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
                 bool insertHasBeenDone = false;
                 List<IResourceItem> itemsToPutInQueue = new List<IResourceItem>();
 
-                IBackupSet bs = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
+                IBackupSet backupSet = await m_ApplicationHelper.GetBackupSetAsync(cancellationToken);
                 IPolicy policy = (await m_BackupClientsService.GetPolicyAsync(default(CancellationToken))).ToPolicy();
-                CoreHelper helper = new CoreHelper(bs, policy);
+                CoreHelper helper = new CoreHelper(backupSet, policy);
 
 
 
