@@ -119,7 +119,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels
 
 		/// <summary>
 		/// The active step commits to the context, then the next step loads from it. A step that
-		/// throws (e.g. ResoreWizardException for too long paths) keeps the wizard where it is.
+		/// throws (e.g. RestoreWizardException for too long paths) keeps the wizard where it is.
 		/// </summary>
 		private async Task NextImplementation()
 		{

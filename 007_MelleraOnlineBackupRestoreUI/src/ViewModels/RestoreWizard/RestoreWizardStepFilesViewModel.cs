@@ -134,7 +134,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                         select r);
                     // The message lists each offending item's intended path, one per line, so the
                     // user can see which files to shorten.
-                    throw new ResoreWizardException(ResoreWizardExceptionStatusCode.DestinationPathTooLong, string.Concat("One or more restore files has a path, file name, or both that are too long. The fully qualified file name must be less than 260 characters, and the directory name must be less than 248 characters. Files: \n", string.Join("\n", from i in restoreWizardQueueItems
+                    throw new RestoreWizardException(RestoreWizardExceptionStatusCode.DestinationPathTooLong, string.Concat("One or more restore files has a path, file name, or both that are too long. The fully qualified file name must be less than 260 characters, and the directory name must be less than 248 characters. Files: \n", string.Join("\n", from i in restoreWizardQueueItems
                                                                                                                                                                                                                                                                           select i.IntendedLocalPath)));
                 }
                 // Only reached when every path passed the length check, so a failed check leaves

@@ -5,11 +5,11 @@ namespace Mellera.OnlineBackup.RestoreUI.Exceptions
 	/// <summary>
 	/// A restore wizard step refused to go on; the message is shown to the user.
 	/// </summary>
-	public class ResoreWizardException : Exception
+	public class RestoreWizardException : Exception
 	{
-		public ResoreWizardExceptionStatusCode StatusCode { get; private set; }
+		public RestoreWizardExceptionStatusCode StatusCode { get; private set; }
 
-		public ResoreWizardException(ResoreWizardExceptionStatusCode statusCode, string message)
+		public RestoreWizardException(RestoreWizardExceptionStatusCode statusCode, string message)
 			: base(message)
 		{
 			StatusCode = statusCode;
