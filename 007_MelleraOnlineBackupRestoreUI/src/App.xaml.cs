@@ -34,7 +34,7 @@ namespace Mellera.OnlineBackup.RestoreUI
 		public static readonly string PRODUCTNAME = "MelleraOnlineBackupRestore";
 		private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-		private static bool m_ApplicationIsShutingDown = false;
+		private static bool m_ApplicationIsShuttingDown = false;
 
 		private IConfigurationHelper m_ConfigurationHelper;
 		private IApplicationHelper m_ApplicationHelper;
@@ -42,9 +42,9 @@ namespace Mellera.OnlineBackup.RestoreUI
 		/// <summary>
 		/// Set by ExitApplication; the restore window then closes without asking.
 		/// </summary>
-		public static bool IsApplicationIsShutingDown
+		public static bool IsApplicationShuttingDown
 		{
-			get { return m_ApplicationIsShutingDown; }
+			get { return m_ApplicationIsShuttingDown; }
 		}
 
 		protected async override void OnStartup(StartupEventArgs e)
@@ -157,7 +157,7 @@ namespace Mellera.OnlineBackup.RestoreUI
 			try
 			{
 				logger.Info("Restore client shutdown!");
-				m_ApplicationIsShutingDown = true;
+				m_ApplicationIsShuttingDown = true;
 				Container.Dispose();
 				Current.Shutdown();
 			}

@@ -46,12 +46,12 @@ namespace Mellera.OnlineBackup.RestoreUI
             Language = XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.Name);
         }
 
-        public RestoreMainWindow(RestoreMainWindowViewModel resoreMainWindowViewModel, IMessageBus bus, IApplicationHelper applicationHelper, IRestoreQueueDao restoreQueueDao, IWindowManager windowManager)
+        public RestoreMainWindow(RestoreMainWindowViewModel restoreMainWindowViewModel, IMessageBus bus, IApplicationHelper applicationHelper, IRestoreQueueDao restoreQueueDao, IWindowManager windowManager)
             : this()
         {
             // DataContext must be set before AttachEvents, because ViewModel casts it. Any other
             // view model type fails that cast with InvalidCastException.
-            DataContext = resoreMainWindowViewModel;
+            DataContext = restoreMainWindowViewModel;
             m_MessageBus = bus;
             m_ApplicationHelper = applicationHelper;
             m_RestoreQueueDao = restoreQueueDao;
@@ -69,7 +69,7 @@ namespace Mellera.OnlineBackup.RestoreUI
             ViewModel.ViewModelError += ViewModel_ViewModelError;
         }
 
-        private void DetatchEvents()
+        private void DetachEvents()
         {
             ViewModel.ViewModelError -= ViewModel_ViewModelError;
         }
@@ -141,7 +141,7 @@ namespace Mellera.OnlineBackup.RestoreUI
         {
             // During application shutdown the confirmation is skipped. In both cases a confirmed
             // close ends in ExitApplication.
-            if (!App.IsApplicationIsShutingDown)
+            if (!App.IsApplicationShuttingDown)
             {
                 MessageBoxResult result = MessageBox.Show(this, PhraseHelper.RestoreMainWindow_ExitDialog_Message, PhraseHelper.RestoreMainWindow_ExitDialog_Header, MessageBoxButton.OKCancel, MessageBoxImage.Asterisk);
 

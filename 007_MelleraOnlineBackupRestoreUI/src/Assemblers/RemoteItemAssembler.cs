@@ -88,7 +88,7 @@ namespace Mellera.OnlineBackup.RestoreUI.Assemblers
 		/// <summary>
 		/// Recurses once per directory level; directories come before files in each returned list.
 		/// </summary>
-		private static IEnumerable<IRemoteItem> GetRemoteItemFromDirectoryId(System.Guid directoryId, Dictionary<System.Guid, List<XmlNode>> dirs, Dictionary<System.Guid, List<XmlNode>> files, IRemoteItem parnet = null)
+		private static IEnumerable<IRemoteItem> GetRemoteItemFromDirectoryId(System.Guid directoryId, Dictionary<System.Guid, List<XmlNode>> dirs, Dictionary<System.Guid, List<XmlNode>> files, IRemoteItem parent = null)
 		{
 			var remoteItems = new List<IRemoteItem>();
 
@@ -109,7 +109,7 @@ namespace Mellera.OnlineBackup.RestoreUI.Assemblers
 						Name = name,
 						ModifyDate = modifyDate,
 						IsDirectory = true,
-						Parent = parnet
+						Parent = parent
 					};
 					// Parent must be set before recursing so children can build FullName and
 					// propagate check state upward.
@@ -138,7 +138,7 @@ namespace Mellera.OnlineBackup.RestoreUI.Assemblers
 						Size = size,
 						ModifyDate = modifyDate,
 						IsDirectory = false,
-						Parent = parnet
+						Parent = parent
 					};
 					remoteItems.Add(remoteItem);
 				}
