@@ -67,7 +67,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
         /// </summary>
         public RestoreWizardStepFilesViewModel()
         {
-            if (!(((ViewModelBase)this).IsInDesignTime()))
+            if (!this.IsInDesignTime())
             {
                 throw new ArgumentException("Design time ctor used out of design time.");
             }
@@ -102,9 +102,9 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                 // Strips single-root wrapper levels so the list opens at the first level that has
                 // more than one entry. Example: one root holding one folder holding three files
                 // shows the three files. A single file or an empty result ends the loop at once.
-                while (remoteItem.Count<IRemoteItem>() == 1 && remoteItem.First<IRemoteItem>().IsDirectory)
+                while (remoteItem.Count() == 1 && remoteItem.First().IsDirectory)
                 {
-                    remoteItem = remoteItem.First<IRemoteItem>().Children;
+                    remoteItem = remoteItem.First().Children;
                 }
 
                 // A fresh collection is assigned rather than filled in place, so the setter raises
@@ -126,7 +126,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                 IEnumerable<IRestoreWizardQueueItem> iRestoreWizardQueueItems = RestoreQueueItemAssembler.Convert(RemoteItems, m_ContextObject.DestinationPath, m_ContextObject.BackupClient);
                 // Any queue item whose local path exceeds 248 characters stops the wizard here,
                 // before the queue is stored on the context.
-                if (iRestoreWizardQueueItems.Any<IRestoreWizardQueueItem>((IRestoreWizardQueueItem r) => r.LocalPath.Length > 248))
+                if (iRestoreWizardQueueItems.Any(r => r.LocalPath.Length > 248))
                 {
                     IEnumerable<IRestoreWizardQueueItem> restoreWizardQueueItems = (
                         from r in iRestoreWizardQueueItems
@@ -165,18 +165,18 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
         {
             // Only the top-level items are set directly; how that reaches their children depends
             // on the item type.
-            RemoteItems.ToList<IRemoteItem>().ForEach((IRemoteItem e) =>
+            RemoteItems.ToList().ForEach(e =>
             {
-                e.IsChecked = new bool?(true);
+                e.IsChecked = true;
                 return;
             });
         }
 
         private void UncheckAllImplementation()
         {
-            RemoteItems.ToList<IRemoteItem>().ForEach((IRemoteItem e) =>
+            RemoteItems.ToList().ForEach(e =>
             {
-                e.IsChecked = new bool?(false);
+                e.IsChecked = false;
                 return;
             });
         }
@@ -196,7 +196,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
             public CheckAllCommand(RestoreWizardStepFilesViewModel viewModel)
             {
                 m_ViewModel = viewModel;
-                ((NotificationObject)m_ViewModel).PropertyChanged += new PropertyChangedEventHandler((object s, PropertyChangedEventArgs e) =>
+                m_ViewModel.PropertyChanged += new PropertyChangedEventHandler((object s, PropertyChangedEventArgs e) =>
                 {
                     if (CanExecuteChanged != null)
                     {

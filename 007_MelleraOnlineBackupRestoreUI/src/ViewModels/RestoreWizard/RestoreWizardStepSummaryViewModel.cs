@@ -41,11 +41,9 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
             }
             set
             {
-                int? mNumberOfRestoreItems = this.m_NumberOfRestoreItems;
-                int? nullable = value;
                 // Raises a change when either the value or its presence differs, so going from
                 // null to 0 still notifies.
-                if ((mNumberOfRestoreItems.GetValueOrDefault() != nullable.GetValueOrDefault() ? true : mNumberOfRestoreItems.HasValue != nullable.HasValue))
+                if (this.m_NumberOfRestoreItems != value)
                 {
                     this.m_NumberOfRestoreItems = value;
                     this.RaisePropertyChanged<int?>(() => this.NumberOfRestoreItems);
@@ -61,10 +59,8 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
             }
             set
             {
-                long? mTotalRestoreData = this.m_TotalRestoreData;
-                long? nullable = value;
                 // Same null-aware comparison as the item count, so null to 0 bytes notifies.
-                if ((mTotalRestoreData.GetValueOrDefault() != nullable.GetValueOrDefault() ? true : mTotalRestoreData.HasValue != nullable.HasValue))
+                if (this.m_TotalRestoreData != value)
                 {
                     this.m_TotalRestoreData = value;
                     this.RaisePropertyChanged<long?>(() => this.TotalRestoreData);
@@ -139,11 +135,11 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                 DestinationPath = contextObject.DestinationPath;
                 BackupName = contextObject.BackupClient.Name;
                 // Totals the Size of every queue item in bytes; an empty queue gives 0, not null.
-                TotalRestoreData = new long?(((IEnumerable<IRestoreWizardQueueItem>)contextObject.RestoreQueue).ToList<IRestoreWizardQueueItem>().Sum<IRestoreWizardQueueItem>((IRestoreWizardQueueItem r) => r.Size));
-                NumberOfRestoreItems = new int?(contextObject.RestoreQueue.Count<IRestoreWizardQueueItem>());
+                TotalRestoreData = contextObject.RestoreQueue.ToList().Sum(r => r.Size);
+                NumberOfRestoreItems = contextObject.RestoreQueue.Count();
                 // An item whose final local path differs from its intended one marks that at least
                 // one path was changed from what was asked for, which the view can flag.
-                TooLongPathItemsExsists = contextObject.RestoreQueue.Any<IRestoreWizardQueueItem>((IRestoreWizardQueueItem r) => r.IntendedLocalPath != r.LocalPath);
+                TooLongPathItemsExsists = contextObject.RestoreQueue.Any(r => r.IntendedLocalPath != r.LocalPath);
                 await Task.FromResult<bool>(true);
             }
             finally
