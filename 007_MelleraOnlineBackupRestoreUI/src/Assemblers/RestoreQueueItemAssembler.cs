@@ -34,13 +34,13 @@ namespace Mellera.OnlineBackup.RestoreUI.Assemblers
 		/// </summary>
 		public static IEnumerable<IRestoreWizardQueueItem> Convert(IEnumerable<IRemoteItem> remoteItems, string destinationPath, BackupClient backupClient)
 		{			
-			var rationaliseRemoteItems = RationaliseRemoteItems(remoteItems);
+			var rationalisedRemoteItems = RationaliseRemoteItems(remoteItems);
 
 			var pathToRationalise = GetStringToRationalise(remoteItems);
 
 			var restoreQueueItemAssembler = new RestoreQueueItemAssembler(destinationPath, backupClient, pathToRationalise);
 
-			return restoreQueueItemAssembler.Convert(rationaliseRemoteItems);
+			return restoreQueueItemAssembler.Convert(rationalisedRemoteItems);
 
 		}
 

@@ -98,18 +98,18 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                     RemoteItems.Clear();
                 }
                 m_ContextObject = contextObject;
-                IEnumerable<IRemoteItem> remoteItem = await GetRemoteFilesAsync(contextObject.BackupClient, cancellationToken);
+                IEnumerable<IRemoteItem> remoteItems = await GetRemoteFilesAsync(contextObject.BackupClient, cancellationToken);
                 // Strips single-root wrapper levels so the list opens at the first level that has
                 // more than one entry. Example: one root holding one folder holding three files
                 // shows the three files. A single file or an empty result ends the loop at once.
-                while (remoteItem.Count() == 1 && remoteItem.First().IsDirectory)
+                while (remoteItems.Count() == 1 && remoteItems.First().IsDirectory)
                 {
-                    remoteItem = remoteItem.First().Children;
+                    remoteItems = remoteItems.First().Children;
                 }
 
                 // A fresh collection is assigned rather than filled in place, so the setter raises
                 // the property change for the new tree.
-                RemoteItems = new ObservableCollection<IRemoteItem>(remoteItem);
+                RemoteItems = new ObservableCollection<IRemoteItem>(remoteItems);
                 await Task.FromResult<bool>(true);
             }
             finally
@@ -123,23 +123,23 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
             try
             {
                 OnViewModelWorking(0);
-                IEnumerable<IRestoreWizardQueueItem> iRestoreWizardQueueItems = RestoreQueueItemAssembler.Convert(RemoteItems, m_ContextObject.DestinationPath, m_ContextObject.BackupClient);
+                IEnumerable<IRestoreWizardQueueItem> restoreQueueItems = RestoreQueueItemAssembler.Convert(RemoteItems, m_ContextObject.DestinationPath, m_ContextObject.BackupClient);
                 // Any queue item whose local path exceeds 248 characters stops the wizard here,
                 // before the queue is stored on the context.
-                if (iRestoreWizardQueueItems.Any(r => r.LocalPath.Length > 248))
+                if (restoreQueueItems.Any(r => r.LocalPath.Length > 248))
                 {
-                    IEnumerable<IRestoreWizardQueueItem> restoreWizardQueueItems = (
-                        from r in iRestoreWizardQueueItems
+                    IEnumerable<IRestoreWizardQueueItem> tooLongPathItems = (
+                        from r in restoreQueueItems
                         where r.LocalPath.Length > 248
                         select r);
                     // The message lists each offending item's intended path, one per line, so the
                     // user can see which files to shorten.
-                    throw new RestoreWizardException(RestoreWizardExceptionStatusCode.DestinationPathTooLong, string.Concat("One or more restore files has a path, file name, or both that are too long. The fully qualified file name must be less than 260 characters, and the directory name must be less than 248 characters. Files: \n", string.Join("\n", from i in restoreWizardQueueItems
+                    throw new RestoreWizardException(RestoreWizardExceptionStatusCode.DestinationPathTooLong, string.Concat("One or more restore files has a path, file name, or both that are too long. The fully qualified file name must be less than 260 characters, and the directory name must be less than 248 characters. Files: \n", string.Join("\n", from i in tooLongPathItems
                                                                                                                                                                                                                                                                           select i.IntendedLocalPath)));
                 }
                 // Only reached when every path passed the length check, so a failed check leaves
                 // any earlier queue on the context untouched.
-                m_ContextObject.RestoreQueue = iRestoreWizardQueueItems;
+                m_ContextObject.RestoreQueue = restoreQueueItems;
                 await Task.FromResult<bool>(true);
             }
             finally
