@@ -31,7 +31,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
 
         private IRestoreWizardContextObject m_WizardContextObject;
 
-        private bool m_TooLongPathItemsExsists;
+        private bool m_TooLongPathItemsExist;
 
         public int? NumberOfRestoreItems
         {
@@ -68,18 +68,18 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
             }
         }
 
-        public bool TooLongPathItemsExsists
+        public bool TooLongPathItemsExist
         {
             get
             {
-                return this.m_TooLongPathItemsExsists;
+                return this.m_TooLongPathItemsExist;
             }
             set
             {
-                if (this.m_TooLongPathItemsExsists != value)
+                if (this.m_TooLongPathItemsExist != value)
                 {
-                    this.m_TooLongPathItemsExsists = value;
-                    this.RaisePropertyChanged<bool>(() => this.TooLongPathItemsExsists);
+                    this.m_TooLongPathItemsExist = value;
+                    this.RaisePropertyChanged<bool>(() => this.TooLongPathItemsExist);
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreWizard
                 NumberOfRestoreItems = contextObject.RestoreQueue.Count();
                 // An item whose final local path differs from its intended one marks that at least
                 // one path was changed from what was asked for, which the view can flag.
-                TooLongPathItemsExsists = contextObject.RestoreQueue.Any(r => r.IntendedLocalPath != r.LocalPath);
+                TooLongPathItemsExist = contextObject.RestoreQueue.Any(r => r.IntendedLocalPath != r.LocalPath);
                 await Task.FromResult<bool>(true);
             }
             finally
