@@ -44,7 +44,6 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreMainWindowViewModelSt
 
         internal virtual async Task OnRestoreError(RestoreManagerException ex)
         {
-            _ = ex.StatusCode;
             // Any state moves to Error first, then managers are stopped and the restart timer
             // started.
             ViewModel.CurrentState = new Error(this);

@@ -17,7 +17,6 @@ namespace Mellera.OnlineBackup.RestoreUI.ViewModels.RestoreMainWindowViewModelSt
 
         internal override async Task OnRestoreManagerStateChanged(WorkingState state)
         {
-            _ = state;
             await Task.FromResult<bool>(true);
         }
 
