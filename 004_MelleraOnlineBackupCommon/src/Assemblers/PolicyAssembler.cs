@@ -58,7 +58,7 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 
 				IList<Regex> tempHiddenPatternData = backupPolicy.Blacklist.GetFiles();
 				IList<string> tempHiddenDirectroyBlaclist = backupPolicy.Blacklist.GetDirs();
-				IList<string> tempAbsolutePathBlaclist = backupPolicy.Blacklist.GetAbsoultPcPaths();
+				IList<string> tempAbsolutePathBlaclist = backupPolicy.Blacklist.GetAbsolutePcPaths();
 				IList<IBackupSetItem> tempDefaultPcBackupSet = backupPolicy.GetDefaultPcBackupSet();
 				#endregion
 
@@ -176,7 +176,7 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 			return tempHiddenDirectroyBlaclist;
 		}
 
-		private static IList<string> GetAbsoultPcPaths(this BackupBlacklist blackList)
+		private static IList<string> GetAbsolutePcPaths(this BackupBlacklist blackList)
 		{
 			var tempHiddenDirectroyBlaclist = new List<string>();
 			// Single throws when there is no PC entry or more than one; Convert then wraps that

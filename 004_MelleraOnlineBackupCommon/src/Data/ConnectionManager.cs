@@ -76,7 +76,7 @@ namespace Mellera.OnlineBackup.Common.Data
             return enlisted;
         }
 
-        public void CloseAllConections()
+        public void CloseAllConnections()
         {
             foreach (SQLiteConnection connection in m_ThreadConnections.Values)
             {
@@ -86,7 +86,7 @@ namespace Mellera.OnlineBackup.Common.Data
 
         public void Dispose()
         {
-            CloseAllConections();
+            CloseAllConnections();
         }
     }
 }

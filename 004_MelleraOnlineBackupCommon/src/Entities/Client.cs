@@ -41,7 +41,7 @@ namespace Mellera.OnlineBackup.Common.Entities
             Id = ResourceOwnerClientId;
         }
 
-        public void SetClietnToCodeFlow()
+        public void SetClientToCodeFlow()
         {
             Id = CodeFlowClientId;
         }

@@ -10,7 +10,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
         /// Output uses two-space indentation and CRLF line breaks, and newlines inside text are
         /// normalised to CRLF as well.
         /// </summary>
-        public static string GetFormatedXml(this XmlDocument doc)
+        public static string GetFormattedXml(this XmlDocument doc)
         {
             StringBuilder sb = new StringBuilder();
 

@@ -18,13 +18,13 @@ namespace Mellera.OnlineBackup.Common.Extensions
 			{
 				// Any entry that is gone from disk or now blacklisted by the policy counts as
 				// missing.
-				if (!backupSetItem.ExsistOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
+				if (!backupSetItem.ExistsOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
 					return true;
 			}
 
 			foreach (var backupSetItem in backupSet.ExcludedPaths)
 			{
-				if (!backupSetItem.ExsistOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
+				if (!backupSetItem.ExistsOnDisk() || policy.IsPathBlacklisted(backupSetItem.Path))
 					return true;
 			}
 

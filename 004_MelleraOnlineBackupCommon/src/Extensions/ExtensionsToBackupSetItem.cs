@@ -19,7 +19,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
             return false;
         }
 		
-		public static bool ExsistOnDisk(this IBackupSetItem backupSetItem)
+		public static bool ExistsOnDisk(this IBackupSetItem backupSetItem)
 		{
 			if (backupSetItem.IsDirectory && Directory.Exists(backupSetItem.Path))
 				return true;

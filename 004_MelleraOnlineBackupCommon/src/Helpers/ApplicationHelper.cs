@@ -338,14 +338,14 @@ namespace Mellera.OnlineBackup.Common.Helpers
             };
         }
 
-        public async Task SetProxySettingsAsync(IProxySetting proxysetting, CancellationToken cancellationToken)
+        public async Task SetProxySettingsAsync(IProxySetting proxySetting, CancellationToken cancellationToken)
         {
-            await SetSettingAsync(ProxySettingModeKey, proxysetting.ProxySettingMode.ToString(), cancellationToken);
-            await SetSettingAsync(ProxyServerKey, proxysetting.Server, cancellationToken);
-            await SetIntAsync(ProxyServerPortKey, proxysetting.ServerPort, cancellationToken);
-            await SetBoolAsync(ProxyRequiresAuthKey, proxysetting.ProxyRequiresAuth, cancellationToken);
-            await SetSettingAsync(ProxyUsernameKey, proxysetting.Username, cancellationToken);
-            await SetSettingAsync(ProxyPasswordKey, proxysetting.Password?.ToSecureString().EncryptString(), cancellationToken);
+            await SetSettingAsync(ProxySettingModeKey, proxySetting.ProxySettingMode.ToString(), cancellationToken);
+            await SetSettingAsync(ProxyServerKey, proxySetting.Server, cancellationToken);
+            await SetIntAsync(ProxyServerPortKey, proxySetting.ServerPort, cancellationToken);
+            await SetBoolAsync(ProxyRequiresAuthKey, proxySetting.ProxyRequiresAuth, cancellationToken);
+            await SetSettingAsync(ProxyUsernameKey, proxySetting.Username, cancellationToken);
+            await SetSettingAsync(ProxyPasswordKey, proxySetting.Password?.ToSecureString().EncryptString(), cancellationToken);
         }
 
         #endregion
@@ -445,9 +445,9 @@ namespace Mellera.OnlineBackup.Common.Helpers
         /// <summary>
         /// The saved number of days when it is one of the available ones, else the first available.
         /// </summary>
-        public async Task<int> GetSelectedAutomaticDeleteSettingAsync(IEnumerable<int> availibleDeleteSettings, CancellationToken cancellationToken)
+        public async Task<int> GetSelectedAutomaticDeleteSettingAsync(IEnumerable<int> availableDeleteSettings, CancellationToken cancellationToken)
         {
-            List<int> available = availibleDeleteSettings.ToList();
+            List<int> available = availableDeleteSettings.ToList();
             string value = await GetSettingAsync(SelectedAutomaticDeleteSettingKey, cancellationToken);
 
             if (value != null && available.Contains(int.Parse(value, CultureInfo.InvariantCulture)))

@@ -172,12 +172,12 @@ namespace Mellera.OnlineBackup.Common.Helpers
 		{
 			// Environment variables in the configured path are expanded against the current
 			// process's environment.
-			get { return GetAbsoultePath(Configuration.AutostoreMigrationPath); }
+			get { return GetAbsolutePath(Configuration.AutostoreMigrationPath); }
 		}
 
 		public string OnlineBackupMigrationPath
 		{
-			get { return GetAbsoultePath(Configuration.OnlineBackupMigrationPath); }
+			get { return GetAbsolutePath(Configuration.OnlineBackupMigrationPath); }
 		}
 
 
@@ -187,7 +187,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
 		/// Only expands environment variables such as %APPDATA%; a relative path stays relative,
 		/// and null or empty is returned unchanged.
 		/// </summary>
-		private string GetAbsoultePath(string path)
+		private string GetAbsolutePath(string path)
 		{
 			if (!string.IsNullOrEmpty(path))
 				path = Environment.ExpandEnvironmentVariables(path);

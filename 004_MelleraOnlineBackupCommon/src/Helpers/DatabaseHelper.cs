@@ -118,7 +118,7 @@ namespace Mellera.OnlineBackup.Common.Helpers
         private void DeleteDatabase()
         {
             // Connections are closed first so the file is not held open when it is deleted.
-            m_ConnectionManager.CloseAllConections();
+            m_ConnectionManager.CloseAllConnections();
             string databasePath = ConnectionManager.GetDatabasePath(m_ApplicationHelper);
 
             File.Delete(databasePath);

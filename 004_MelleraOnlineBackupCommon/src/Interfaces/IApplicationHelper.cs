@@ -43,7 +43,7 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         /// <summary>
         /// Same as the policy overload, but with the list of allowed values given directly.
         /// </summary>
-        Task<int> GetSelectedAutomaticDeleteSettingAsync(IEnumerable<int> availibleDeleteSettings, CancellationToken cancellationToken);
+        Task<int> GetSelectedAutomaticDeleteSettingAsync(IEnumerable<int> availableDeleteSettings, CancellationToken cancellationToken);
         Task<bool> GetShowNotificationAsync(CancellationToken cancellationToken);
         Task<string> GetSupportUrlAsync(CancellationToken cancellationToken = default(CancellationToken));
         /// <summary>
@@ -74,7 +74,7 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         Task SetHostnameAsync(string value, CancellationToken cancellationToken);
         Task SetIsAutomaticDeleteActiveAsync(bool value, CancellationToken cancellationToken);
         Task SetIsResourceOwnerFlowAsync(bool value, CancellationToken cancellationToken);
-        Task SetProxySettingsAsync(IProxySetting proxysetting, CancellationToken cancellationToken);
+        Task SetProxySettingsAsync(IProxySetting proxySetting, CancellationToken cancellationToken);
         Task SetSelectedAutomaticDeleteSettingAsync(int limit, CancellationToken cancellationToken);
         Task SetShowNotificationAsync(bool value, CancellationToken cancellationToken);
         Task SetSupportUrlAsync(string value, CancellationToken cancellationToken = default(CancellationToken));

@@ -11,6 +11,6 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         /// <summary>
         /// Call before the database file is deleted or replaced, so no open handle holds it.
         /// </summary>
-        void CloseAllConections();
+        void CloseAllConnections();
     }
 }

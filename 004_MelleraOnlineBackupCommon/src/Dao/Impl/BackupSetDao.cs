@@ -329,7 +329,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 				m_IncludedPaths.Add(item);
 			}
 
-			public void RemoveInclud(IBackupSetItem item)
+			public void RemoveInclude(IBackupSetItem item)
 			{
 				m_IncludedPaths.Remove(item);
 			}
