@@ -10,7 +10,7 @@ using System.Threading;
 
 namespace Mellera.OnlineBackup.Common.Extensions
 {
-	public static class ExtensionsFoFileList
+	public static class ExtensionsToFileList
 	{
 
 		public static IList<IResourceItem> ToResourceItemList(this Root fileList, CancellationToken cancellationToken)

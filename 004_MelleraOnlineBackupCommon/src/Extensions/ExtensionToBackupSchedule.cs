@@ -6,7 +6,7 @@ using log4net;
 
 namespace Mellera.OnlineBackup.Common.Extensions
 {
-	public static class ExtenstionToBackupSchedule
+	public static class ExtensionToBackupSchedule
 	{
 		/// <summary>
 		/// Builds a six-field Quartz cron expression (seconds minutes hours day-of-month month
