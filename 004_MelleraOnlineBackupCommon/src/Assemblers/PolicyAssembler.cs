@@ -29,17 +29,17 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 		static PolicyAssembler()
 		{
 			// Setup invalid filename/path (for windows filesystem) chars. We need this later on
-			List<char> tempLst = Path.GetInvalidFileNameChars().ToList();
+			List<char> invalidChars = Path.GetInvalidFileNameChars().ToList();
 			// '*' and '\' are allowed in policy entries because they stand for wildcards and
 			// directory separators.
-			tempLst.Remove('*');
-			tempLst.Remove('\\');
-			invalidFileNameChars = tempLst.ToArray();
+			invalidChars.Remove('*');
+			invalidChars.Remove('\\');
+			invalidFileNameChars = invalidChars.ToArray();
 
-			tempLst = Path.GetInvalidPathChars().ToList();
-			tempLst.Remove('*');
-			tempLst.Remove('\\');
-			invalidPathChars = tempLst.ToArray();
+			invalidChars = Path.GetInvalidPathChars().ToList();
+			invalidChars.Remove('*');
+			invalidChars.Remove('\\');
+			invalidPathChars = invalidChars.ToArray();
 		}
 
 		#endregion
@@ -56,10 +56,10 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 			{
 				#region Wash pattern data
 
-				IList<Regex> tempHiddenPatternData = backupPolicy.Blacklist.GetFiles();
-				IList<string> tempHiddenDirectroyBlaclist = backupPolicy.Blacklist.GetDirs();
-				IList<string> tempAbsolutePathBlaclist = backupPolicy.Blacklist.GetAbsolutePcPaths();
-				IList<IBackupSetItem> tempDefaultPcBackupSet = backupPolicy.GetDefaultPcBackupSet();
+				IList<Regex> fileBlackList = backupPolicy.Blacklist.GetFiles();
+				IList<string> directoryBlackList = backupPolicy.Blacklist.GetDirs();
+				IList<string> absolutePathBlackList = backupPolicy.Blacklist.GetAbsolutePcPaths();
+				IList<IBackupSetItem> defaultPcBackupSet = backupPolicy.GetDefaultPcBackupSet();
 				#endregion
 
 				return new Policy
@@ -69,10 +69,10 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 					BlackListExternalDrives = backupPolicy.Blacklist.External,
 					BlackListNetwork = backupPolicy.Blacklist.Network,
 					BlackListSystem = backupPolicy.Blacklist.System,
-					FileBlackList = tempHiddenPatternData,
-					DirectoryBlackList = tempHiddenDirectroyBlaclist,
-					AbsolutePathBlackList = tempAbsolutePathBlaclist,
-					DefaultBackupSetNodes = tempDefaultPcBackupSet,
+					FileBlackList = fileBlackList,
+					DirectoryBlackList = directoryBlackList,
+					AbsolutePathBlackList = absolutePathBlackList,
+					DefaultBackupSetNodes = defaultPcBackupSet,
 					RealTimeBackupAvailible = backupPolicy.BackupSchedule.RealTimeBackupAvailible,
 					AutomaticDeleteDefaultValue = backupPolicy.AutomaticDelete.IsEnabledDefaultValue,
 					AutomaticDeleteCanUserChange = backupPolicy.AutomaticDelete.UserCanChange,
@@ -102,38 +102,38 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 		/// becomes "^.*\.tmp$" and "a?.log" becomes "^a.\.log$". It returns null for a null or
 		/// empty pattern.
 		/// </summary>
-		public static Regex PolicyWildcardPatternToRegexp(string wexp)
+		public static Regex PolicyWildcardPatternToRegexp(string wildcardPattern)
 		{
-			if (string.IsNullOrEmpty(wexp))
+			if (string.IsNullOrEmpty(wildcardPattern))
 				return null;
 
-			StringBuilder ret = new StringBuilder();
-			ret.Append("^");
+			StringBuilder regexPattern = new StringBuilder();
+			regexPattern.Append("^");
 			int start = 0;
-			while (start < wexp.Length)
+			while (start < wildcardPattern.Length)
 			{
 				// Copies the literal text up to the next special character, then appends its regex
 				// equivalent.
-				int pos = wexp.IndexOfAny(regexSpecChars, start);
+				int pos = wildcardPattern.IndexOfAny(regexSpecChars, start);
 				if (pos == -1)
 				{
-					ret.Append(Regex.Escape(wexp.Substring(start)));
+					regexPattern.Append(Regex.Escape(wildcardPattern.Substring(start)));
 					break;
 				}
-				ret.Append(Regex.Escape(wexp.Substring(start, pos - start)));
-				if (wexp[pos] == '.')
-					ret.Append("\\.");
-				else if (wexp[pos] == '*')
-					ret.Append(".*");
-				else if (wexp[pos] == '?')
-					ret.Append('.');
-				else if (wexp[pos] == '$')
-					ret.Append("\\$");
+				regexPattern.Append(Regex.Escape(wildcardPattern.Substring(start, pos - start)));
+				if (wildcardPattern[pos] == '.')
+					regexPattern.Append("\\.");
+				else if (wildcardPattern[pos] == '*')
+					regexPattern.Append(".*");
+				else if (wildcardPattern[pos] == '?')
+					regexPattern.Append('.');
+				else if (wildcardPattern[pos] == '$')
+					regexPattern.Append("\\$");
 
 				start = pos + 1;
 			}
-			ret.Append("$");
-			return new Regex(ret.ToString(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
+			regexPattern.Append("$");
+			return new Regex(regexPattern.ToString(), RegexOptions.IgnoreCase | RegexOptions.Compiled);
 		}
 
 		#endregion
@@ -142,7 +142,7 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 
 		private static IList<Regex> GetFiles(this BackupBlacklist blackList)
 		{
-			var tempHiddenPatternData = new List<Regex>();
+			var fileBlackList = new List<Regex>();
 			// Entries holding characters that are invalid in a file name are skipped and logged,
 			// not treated as errors.
 			foreach (string filename in blackList.Files.File)
@@ -154,14 +154,14 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 					continue;
 				}
 				Regex pattern = PolicyWildcardPatternToRegexp(filename);
-				tempHiddenPatternData.Add(pattern);
+				fileBlackList.Add(pattern);
 			}
-			return tempHiddenPatternData;
+			return fileBlackList;
 		}
 
 		private static IList<string> GetDirs(this BackupBlacklist blackList)
 		{
-			var tempHiddenDirectroyBlaclist = new List<string>();
+			var directoryBlackList = new List<string>();
 			foreach (string dir in blackList.Dirs.Dir)
 			{
 				// Dirs in \Dir\* are tested agains invalidFileNameChars (\ and * being exeptions)
@@ -171,14 +171,14 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 					logger.DebugFormat("Skipping \"{0}\" from policy blacklisted directories because it's is not a valid Windows file/directory name.", dirname);
 					continue;
 				}
-				tempHiddenDirectroyBlaclist.Add(dirname);
+				directoryBlackList.Add(dirname);
 			}
-			return tempHiddenDirectroyBlaclist;
+			return directoryBlackList;
 		}
 
 		private static IList<string> GetAbsolutePcPaths(this BackupBlacklist blackList)
 		{
-			var tempHiddenDirectroyBlaclist = new List<string>();
+			var absolutePathBlackList = new List<string>();
 			// Single throws when there is no PC entry or more than one; Convert then wraps that
 			// error.
 			foreach (string dir in blackList.AbsolutePaths.Single(a => a.Type == PlatformType.Pc).AbsolutePath)
@@ -194,10 +194,10 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 				// "%APPDATA%\x" become absolute paths.
 				dirname = Environment.ExpandEnvironmentVariables(dirname);
 				dirname = System.IO.Path.GetFullPath(dirname);
-				tempHiddenDirectroyBlaclist.Add(dirname);
+				absolutePathBlackList.Add(dirname);
 			}
 
-			return tempHiddenDirectroyBlaclist;
+			return absolutePathBlackList;
 
 		}
 
@@ -208,7 +208,7 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 		private static IList<IBackupSetItem> GetDefaultPcBackupSet(this BackupPolicy policy)
 		{
 			var defaultBackupSet = policy.DefaultBackupSet.Single(d => d.Type == PlatformType.Pc);
-			var blackListItems = new List<IBackupSetItem>();
+			var backupSetItems = new List<IBackupSetItem>();
 			foreach (var item in policy.DefaultBackupSet.Single(d => d.Type == PlatformType.Pc).BackupSetItem)
 			{
 				var path = item;
@@ -223,7 +223,7 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 						IsDirectory = true,
 						Type = BackupSetItemType.Include
 					};
-					blackListItems.Add(temp);
+					backupSetItems.Add(temp);
 				}
 				else if (File.Exists(path))
 				{
@@ -233,11 +233,11 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 						IsDirectory = false,
 						Type = BackupSetItemType.Include
 					};
-					blackListItems.Add(temp);
+					backupSetItems.Add(temp);
 				}
 
 			}
-			return blackListItems;
+			return backupSetItems;
 		}
 
 		#region Fields

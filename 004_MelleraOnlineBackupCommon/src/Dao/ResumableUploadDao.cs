@@ -137,8 +137,8 @@ namespace Mellera.OnlineBackup.Common.Dao
                 command.CommandType = CommandType.Text;
                 command.CommandText = "DELETE FROM [ResumableUpload] WHERE Id = @Id";
 
-                DbParameter param1 = command.Parameters.Add("@Id", DbType.Int32);
-                param1.Value = id;
+                DbParameter idParameter = command.Parameters.Add("@Id", DbType.Int32);
+                idParameter.Value = id;
 
                 await command.ExecuteNonQueryAsync(cancellationToken);
             }

@@ -15,13 +15,13 @@ namespace Mellera.OnlineBackup.Common.Extensions
 	{
 		public static IPolicy GetPolicy(this IBackupClientsService backupClientsService, CancellationToken cancellationToken = new CancellationToken())
 		{
-			Task<BackupPolicy> t;
+			Task<BackupPolicy> policyTask;
 			try
 			{
 				// Run on the thread pool and blocked on, so that a caller's synchronization
 				// context cannot deadlock the async call.
-				t = Task.Run(() => backupClientsService.GetPolicyAsync(cancellationToken), cancellationToken);
-				return t.Result.ToPolicy();
+				policyTask = Task.Run(() => backupClientsService.GetPolicyAsync(cancellationToken), cancellationToken);
+				return policyTask.Result.ToPolicy();
 			}
 			catch (AggregateException aex)
 			{

@@ -14,8 +14,8 @@ namespace Mellera.OnlineBackup.Common.Extensions
             if (!other.IsDirectory) return false;
             // The trailing separators stop "C:\Ab" from matching inside "C:\A".
             var backupSetDir = backupSetItem.Path + "\\";
-            var other_path_dir = other.IsDirectory ? other.Path + "\\" : other.Path;
-            if (backupSetDir.StartsWith(other_path_dir)) return true;
+            var otherDir = other.IsDirectory ? other.Path + "\\" : other.Path;
+            if (backupSetDir.StartsWith(otherDir)) return true;
             return false;
         }
 		

@@ -150,20 +150,20 @@ namespace Mellera.OnlineBackup.Common.Extensions
                 return false;
             }
 
-            bool isTroughCache = false;
+            bool isBlacklisted = false;
             if (policy.IsDirectorynameBlackListedDueToDirectoryRule(dirinfo))
             {
                 reason = BlackListReason.BlackListedDirectoryName;
-                isTroughCache = true;
+                isBlacklisted = true;
             }
             else if (dirinfo.Parent != null && policy.IsDirectoryBlacklisted(dirinfo.Parent, cache))
             {
                 reason = BlackListReason.BlacklistedParent;
-                isTroughCache = true;
+                isBlacklisted = true;
             }
             else
             {
-                isTroughCache = policy.IsFileSysInfoBlacklisted(dirinfo, out reason);
+                isBlacklisted = policy.IsFileSysInfoBlacklisted(dirinfo, out reason);
             }
 
             // Every evaluated folder is cached, including kept ones with reason None. Reading from
@@ -171,7 +171,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
             // only run after a cache miss.
             cache.AddPath(path, reason);
 
-            return isTroughCache;
+            return isBlacklisted;
         }
 
         /// <summary>

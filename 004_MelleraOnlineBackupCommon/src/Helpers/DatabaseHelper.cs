@@ -94,8 +94,8 @@ namespace Mellera.OnlineBackup.Common.Helpers
 
                 // Every validation is awaited, so the version below is stored only after they all
                 // finish, and a validation error fails the update.
-                foreach (var d in Container.Instance.ResolveAll<IDaoBase>())
-                    await d.ValidateTableAsync(cancellationToken);
+                foreach (var dao in Container.Instance.ResolveAll<IDaoBase>())
+                    await dao.ValidateTableAsync(cancellationToken);
 
                 // The new version is written last, outside the transaction, so it is stored only
                 // after the steps and the validation calls above.

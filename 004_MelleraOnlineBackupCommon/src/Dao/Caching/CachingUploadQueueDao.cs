@@ -122,22 +122,22 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
 
         public async System.Threading.Tasks.Task<IUploadQueueItem> TakeFirstAsync(CancellationToken cancellationToken)
         {
-            var r = await m_Inner.TakeFirstAsync(cancellationToken);
+            var item = await m_Inner.TakeFirstAsync(cancellationToken);
             // A null result means nothing was taken, and the caches are left as they are.
-            DecreaseCache(r);
-            return r;
+            DecreaseCache(item);
+            return item;
         }
 		public async System.Threading.Tasks.Task<IUploadQueueItem> TakeSmallestAsync(CancellationToken cancellationToken)
         {
-            var r = await m_Inner.TakeSmallestAsync(cancellationToken);
-            DecreaseCache(r);
-            return r;
+            var item = await m_Inner.TakeSmallestAsync(cancellationToken);
+            DecreaseCache(item);
+            return item;
         }
 		public async System.Threading.Tasks.Task<IUploadQueueItem> TakeFromPathAsync(string fullPath, CancellationToken cancellationToken)
         {
-            var r = await m_Inner.TakeFromPathAsync(fullPath, cancellationToken);
-            DecreaseCache(r);
-            return r;
+            var item = await m_Inner.TakeFromPathAsync(fullPath, cancellationToken);
+            DecreaseCache(item);
+            return item;
         }
 
         public async System.Threading.Tasks.Task<long> TotalQueueSizeAsync(CancellationToken cancellationToken)

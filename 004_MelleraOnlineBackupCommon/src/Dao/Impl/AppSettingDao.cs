@@ -41,8 +41,8 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
                 command.CommandType = CommandType.Text;
                 command.CommandText = "DELETE FROM AppSettings WHERE Id = @Id";
 
-                DbParameter param1 = command.Parameters.Add("@Id", DbType.String);
-                param1.Value = key;
+                DbParameter idParameter = command.Parameters.Add("@Id", DbType.String);
+                idParameter.Value = key;
 
                 await command.ExecuteNonQueryAsync(cancellationToken);
             }
@@ -68,8 +68,8 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
                 command.CommandType = CommandType.Text;
                 command.CommandText = "SELECT Id, Value FROM AppSettings WHERE Id = @Id";
 
-                DbParameter param1 = command.Parameters.Add("@Id", DbType.String);
-                param1.Value = key;
+                DbParameter idParameter = command.Parameters.Add("@Id", DbType.String);
+                idParameter.Value = key;
 
                 using (DbDataReader reader = await command.ExecuteReaderAsync(cancellationToken))
                 {

@@ -50,7 +50,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 		public async Task<IEnumerable<IBackupSet>> GetAllAsync(CancellationToken cancellationToken)
 		{
 			List<IBackupSet> result = new List<IBackupSet>();
-			List<BackupSetItem> itens = new List<BackupSetItem>();
+			List<BackupSetItem> items = new List<BackupSetItem>();
 
 			using (var command = m_ConnectionManager.GetConnection().CreateCommand())
 			{
@@ -63,7 +63,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 				{
 					while (await reader.ReadAsync())
 					{
-						itens.Add(new BackupSetItem(reader));
+						items.Add(new BackupSetItem(reader));
 					}
 				}
 
@@ -73,12 +73,12 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 				{
 					while (await reader.ReadAsync())
 					{
-						var bs = new BackupSet(reader);
+						var backupSet = new BackupSet(reader);
 						// Items whose Type is neither Exclude nor Include, or whose BackupSetId
 						// has no set, are loaded but attached to nothing.
-						bs.AddExclude(itens.Where(e => e.BackupSetId.Equals(bs.Id) && e.Type.Equals(BackupSetItemType.Exclude)));
-						bs.AddInclude(itens.Where(e => e.BackupSetId.Equals(bs.Id) && e.Type.Equals(BackupSetItemType.Include)));
-						result.Add(bs);
+						backupSet.AddExclude(items.Where(e => e.BackupSetId.Equals(backupSet.Id) && e.Type.Equals(BackupSetItemType.Exclude)));
+						backupSet.AddInclude(items.Where(e => e.BackupSetId.Equals(backupSet.Id) && e.Type.Equals(BackupSetItemType.Include)));
+						result.Add(backupSet);
 					}
 				}
 			}

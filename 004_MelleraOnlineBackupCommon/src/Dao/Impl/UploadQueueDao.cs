@@ -342,7 +342,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
         /// </summary>
         public async Task SaveAsync(IEnumerable<IResourceItem> uploadQueueItems, CancellationToken cancellationToken)
         {
-            foreach (var q in uploadQueueItems) await SaveAsync(q, cancellationToken);
+            foreach (var item in uploadQueueItems) await SaveAsync(item, cancellationToken);
         }
 
         public async Task EmptyQueueAsync(CancellationToken cancellationToken)
