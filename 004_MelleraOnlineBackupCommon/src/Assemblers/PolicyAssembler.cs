@@ -209,31 +209,28 @@ namespace Mellera.OnlineBackup.Common.Assemblers
 		{
 			var defaultBackupSet = policy.DefaultBackupSet.Single(d => d.Type == PlatformType.Pc);
 			var backupSetItems = new List<IBackupSetItem>();
-			foreach (var item in policy.DefaultBackupSet.Single(d => d.Type == PlatformType.Pc).BackupSetItem)
+			foreach (var item in defaultBackupSet.BackupSetItem)
 			{
-				var path = item;
-				path = Environment.ExpandEnvironmentVariables(path);
+				var path = Environment.ExpandEnvironmentVariables(item);
 				// The directory check comes first, so a path that exists as a directory is never
 				// recorded as a file.
 				if (Directory.Exists(path))
 				{
-					var temp = new BackupSetItem
+					backupSetItems.Add(new BackupSetItem
 					{
 						Path = path,
 						IsDirectory = true,
 						Type = BackupSetItemType.Include
-					};
-					backupSetItems.Add(temp);
+					});
 				}
 				else if (File.Exists(path))
 				{
-					var temp = new BackupSetItem
+					backupSetItems.Add(new BackupSetItem
 					{
 						Path = path,
 						IsDirectory = false,
 						Type = BackupSetItemType.Include
-					};
-					backupSetItems.Add(temp);
+					});
 				}
 
 			}

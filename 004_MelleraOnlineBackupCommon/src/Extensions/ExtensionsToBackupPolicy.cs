@@ -7,13 +7,11 @@ using System;
 
 using log4net;
 
-using Policy = Mellera.Api4.Wrapper.Entities;
-
 namespace Mellera.OnlineBackup.Common.Extensions
 {
 	public static class ExtensionsToBackupPolicy
 	{
-		public static IPolicy ToPolicy(this Policy.BackupPolicy backupPolicy)
+		public static IPolicy ToPolicy(this BackupPolicy backupPolicy)
 		{
 			// Mapping from the API entity to the client policy is left to PolicyAssembler.
 			return PolicyAssembler.Convert(backupPolicy);

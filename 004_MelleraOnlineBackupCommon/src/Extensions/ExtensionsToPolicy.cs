@@ -76,8 +76,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
         /// </summary>
         public static bool IsFileBlacklisted(this IPolicy policy, FileInfo fileinfo, IsBlackListedCache cache)
         {
-            BlackListReason reason = BlackListReason.Unknown;
-            return IsFileBlacklisted(policy, fileinfo, cache, out reason);
+            return IsFileBlacklisted(policy, fileinfo, cache, out _);
         }
 
         /// <summary>
@@ -122,9 +121,7 @@ namespace Mellera.OnlineBackup.Common.Extensions
         /// </summary>
         public static bool IsDirectoryBlacklisted(this IPolicy policy, DirectoryInfo dirinfo, IsBlackListedCache cache)
         {
-            BlackListReason reason = BlackListReason.Unknown;
-
-            return IsDirectoryBlacklisted(policy, dirinfo, cache, out reason);
+            return IsDirectoryBlacklisted(policy, dirinfo, cache, out _);
         }
 
         public static bool IsDirectoryBlacklisted(this IPolicy policy, DirectoryInfo dirinfo, IsBlackListedCache cache, out BlackListReason reason)

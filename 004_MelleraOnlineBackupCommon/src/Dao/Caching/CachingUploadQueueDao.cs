@@ -153,7 +153,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
 
         public System.Threading.Tasks.Task ValidateTableAsync(CancellationToken cancellationToken)
         {
-            return ((IDaoBase)m_Inner).ValidateTableAsync(cancellationToken);
+            return m_Inner.ValidateTableAsync(cancellationToken);
         }
 
         /// <summary>
