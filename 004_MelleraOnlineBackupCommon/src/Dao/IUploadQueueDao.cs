@@ -32,7 +32,7 @@ namespace Mellera.OnlineBackup.Common.Dao
         /// <summary>
         /// Reports whether a path is already queued, so it can be checked before adding it again.
         /// </summary>
-        Task<bool> ExsistsAsync(string path, CancellationToken cancellationToken = default);
+        Task<bool> ExistsAsync(string path, CancellationToken cancellationToken = default);
 
         Task<bool> AnyAsync(CancellationToken cancellationToken = default);
 

@@ -87,7 +87,7 @@ namespace MelleraOnlineBackup.Tests.Core
                 var queueChanged = core.NextAsync(bus => bus.OnUploadQueueChanged);
                 File.WriteAllBytes(created, new byte[4]);
                 await queueChanged;
-                Assert.True(await queue.ExsistsAsync(created, None));
+                Assert.True(await queue.ExistsAsync(created, None));
             }
 
             // A folder moved in is one event; its files get none of their own.

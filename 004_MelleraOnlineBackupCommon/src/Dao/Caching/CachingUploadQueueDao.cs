@@ -78,9 +78,9 @@ namespace Mellera.OnlineBackup.Common.Dao.Caching
             ClearCache();
         }
 
-        public System.Threading.Tasks.Task<bool> ExsistsAsync(string path, CancellationToken cancellationToken)
+        public System.Threading.Tasks.Task<bool> ExistsAsync(string path, CancellationToken cancellationToken)
         {
-            return m_Inner.ExsistsAsync(path, cancellationToken);
+            return m_Inner.ExistsAsync(path, cancellationToken);
         }
 
         public System.Threading.Tasks.Task<IEnumerable<IUploadQueueItem>> GetAllAsync(int limit = 100000, CancellationToken cancellationToken = default(CancellationToken))

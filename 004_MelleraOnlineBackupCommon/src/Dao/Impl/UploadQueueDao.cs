@@ -197,7 +197,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
         /// Checks pending and failed rows alike, so a path counts as queued even after it has been
         /// marked failed.
         /// </summary>
-        public async Task<bool> ExsistsAsync(string path, CancellationToken cancellationToken)
+        public async Task<bool> ExistsAsync(string path, CancellationToken cancellationToken)
         {
             bool result = false;
 

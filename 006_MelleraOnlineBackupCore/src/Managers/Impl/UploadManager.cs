@@ -506,7 +506,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
-                if (!await m_UploadQueueDao.ExsistsAsync(resourceItem.FullPath, cancellationToken))
+                if (!await m_UploadQueueDao.ExistsAsync(resourceItem.FullPath, cancellationToken))
                 {
                     await m_UploadQueueDao.SaveAsync(resourceItem, cancellationToken);
                 }
@@ -519,7 +519,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
         {
             using (var scope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
-                if (!await m_UploadQueueDao.ExsistsAsync(resourceItem.FullPath, cancellationToken))
+                if (!await m_UploadQueueDao.ExistsAsync(resourceItem.FullPath, cancellationToken))
                 {
                     await m_UploadQueueDao.SaveFailedAsync(resourceItem, cancellationToken);
                 }

@@ -240,7 +240,7 @@ namespace Mellera.OnlineBackup.Core.Watchers.Impl
                     {
                         // Paths already in the queue are skipped, so repeated events for one file
                         // add one entry.
-                        if (!await m_UploadQueueDao.ExsistsAsync(item.FullPath, cancellationToken))
+                        if (!await m_UploadQueueDao.ExistsAsync(item.FullPath, cancellationToken))
                         {
                             await m_UploadQueueDao.SaveAsync(item, cancellationToken);
                             insertHasBeenDone = true;
