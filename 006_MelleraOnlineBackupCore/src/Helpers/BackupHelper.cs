@@ -172,7 +172,7 @@ namespace Mellera.OnlineBackup.Core.Helpers
 
             // The server keeps whole seconds.
             return remoteFile.Size != localFile.Size ||
-                   !remoteFile.Modified.ToUniversalTime().EqualsToWithPrecition(localFile.Modified.ToUniversalTime(), "yyyy-MM-dd HH:mm:ss");
+                   !remoteFile.Modified.ToUniversalTime().EqualsToWithPrecision(localFile.Modified.ToUniversalTime(), "yyyy-MM-dd HH:mm:ss");
         }
 
         private static bool IsAncestor(string directory, string path)

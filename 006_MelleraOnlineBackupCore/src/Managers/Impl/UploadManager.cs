@@ -803,7 +803,7 @@ namespace Mellera.OnlineBackup.Core.Managers.Impl
                     // Timestamps are compared only down to whole seconds. Any change makes the
                     // stored upload invalid, because the server copy holds bytes from the older
                     // content.
-                    if (!resumableUpload.ModifyDate.EqualsToWithPrecition(fileInfo.LastWriteTimeUtc, "yyyy-MM-dd HH:mm:ss"))
+                    if (!resumableUpload.ModifyDate.EqualsToWithPrecision(fileInfo.LastWriteTimeUtc, "yyyy-MM-dd HH:mm:ss"))
                     {
                         removeUpload = true;
 
