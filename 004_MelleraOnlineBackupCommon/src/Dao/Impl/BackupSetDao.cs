@@ -245,7 +245,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 		private class BackupSet : IBackupSet
 		{
 			private List<IBackupSetItem> m_IncludedPaths = new List<IBackupSetItem>();
-			private List<IBackupSetItem> m_ExcludePaths = new List<IBackupSetItem>();
+			private List<IBackupSetItem> m_ExcludedPaths = new List<IBackupSetItem>();
 			public int Id { get; private set; }
 			public Guid LicenseId { get; private set; }
 			public string Name { get; private set; }
@@ -264,7 +264,7 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 			{
 				get
 				{
-					return m_ExcludePaths;
+					return m_ExcludedPaths;
 				}
 			}
 
@@ -308,12 +308,12 @@ namespace Mellera.OnlineBackup.Common.Dao.Impl
 
 			public void AddExclude(IBackupSetItem item)
 			{
-				m_ExcludePaths.Add(item);
+				m_ExcludedPaths.Add(item);
 			}
 
 			public void RemoveExclude(IBackupSetItem item)
 			{
-				m_ExcludePaths.Remove(item);
+				m_ExcludedPaths.Remove(item);
 			}
 
 			public void AddInclude(IEnumerable<IBackupSetItem> items)
