@@ -33,9 +33,6 @@ namespace Mellera.OnlineBackup.Common.Interfaces
         string ListenerUrl { get; }
         string UpdateManifestUrl { get; }
         Guid ClientSecret { get; }
-        /// <summary>
-        /// Name kept as it stands, since implementations and callers use it.
-        /// </summary>
         string DataFolderCompanyName { get; }
         string DataFolderName { get; }
         string ProgramFolderCompanyName { get; }
