@@ -73,7 +73,7 @@ namespace Mellera.OnlineBackup.UI
 
         private IFiber m_Fiber;
 
-        private static bool m_ApplicationIsShutingDown = false;
+        private static bool m_ApplicationIsShuttingDown = false;
 
         #endregion
 
@@ -152,7 +152,7 @@ namespace Mellera.OnlineBackup.UI
             // When an update is accepted, CheckForUpdate ends in ExitApplication, which disposes
             // the container. The flag check below stops startup from going on with it.
             await CheckForUpdate();
-            if (m_ApplicationIsShutingDown)
+            if (m_ApplicationIsShuttingDown)
                 return;
 
             // Nothing here cancels the source. It only supplies a token to the startup calls.
@@ -271,7 +271,7 @@ namespace Mellera.OnlineBackup.UI
                 logger.Info("Application shutdown!");
                 // The flag is set first so that code resuming after an await (startup,
                 // OnProgramUpdateFound) can see the shutdown.
-                m_ApplicationIsShutingDown = true;
+                m_ApplicationIsShuttingDown = true;
                 Container.Dispose();
                 Application.Current.Shutdown();
             }
@@ -492,7 +492,7 @@ namespace Mellera.OnlineBackup.UI
             InstallNewVersion(UpdateManager.GetInstallationFileFullName(), msg.IsMandatory);
             // Reached when an optional update was declined. Update checking is started again, but
             // only if the app is not exiting.
-            if (!m_ApplicationIsShutingDown)
+            if (!m_ApplicationIsShuttingDown)
             {
                 await Container.Instance.Resolve<IUpdateManager>().StartAsync();
             }
