@@ -98,7 +98,7 @@ namespace Mellera.OnlineBackup.UI
 			notifyIcon.TrayBalloonTipClosed += notifyIcon_TrayBalloonTipClosed;
 		}
 		
-		private void DetatchEvents()
+		private void DetachEvents()
 		{
 			ViewModel.ViewModelError -= ViewModel_ViewModelError;
 			notifyIcon.TrayBalloonTipClicked -= notifyIcon_TrayBalloonTipClicked;
@@ -222,17 +222,17 @@ namespace Mellera.OnlineBackup.UI
 
 			try
 			{
-				var ex = e.ViewModelException as BackupManagerException;
+				var backupManagerException = e.ViewModelException as BackupManagerException;
 				var uploadManagerException = e.ViewModelException as UploadManagerException;
 				var deleteManagerException = e.ViewModelException as DeleteManagerException;
 
 				// Login, unauthorized and session-expired errors from backup or upload ask for
 				// credentials again. Backup resumes only when the dialog returns true.
-				if (ex?.StatusCode == BackupManagerExceptionStatusCode.ShowLoginDialog
+				if (backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.ShowLoginDialog
 				    || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.ShowLoginDialog
-				    || ex?.StatusCode == BackupManagerExceptionStatusCode.Unauthorized
+				    || backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.Unauthorized
 				    || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.Unauthorized
-				    || ex?.StatusCode == BackupManagerExceptionStatusCode.SessionExpired
+				    || backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.SessionExpired
 				    || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.SessionExpired)
 				{
 					try
@@ -249,7 +249,7 @@ namespace Mellera.OnlineBackup.UI
 						m_WindowManager.ShowErrorMessage(this, e.ViewModelException);
 					}
 				}
-				else if (ex?.StatusCode == BackupManagerExceptionStatusCode.ConfigurationFileChanged
+				else if (backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.ConfigurationFileChanged
 				         || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.PcIsNotLinked)
 				{
 					// Backup scans again after the licence is recreated, and the account is
@@ -263,10 +263,10 @@ namespace Mellera.OnlineBackup.UI
 				else
 				{
 					// These codes are dropped without any dialog or balloon.
-					var isIgnored = ex?.StatusCode == BackupManagerExceptionStatusCode.FCCMustRenameSource
+					var isIgnored = backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.FCCMustRenameSource
 					                || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.RejectedBackupItemNameRestrictions
 					                || deleteManagerException?.StatusCode == DeleteManagerExceptionStatusCode.RejectedBackupItemNameRestrictions
-					                || ex?.StatusCode == BackupManagerExceptionStatusCode.InternetProtectionContradictsCurrentState
+					                || backupManagerException?.StatusCode == BackupManagerExceptionStatusCode.InternetProtectionContradictsCurrentState
 					                || uploadManagerException?.StatusCode == UploadManagerExceptionStatusCode.UploadIsBlockedByServer
 					                || deleteManagerException?.StatusCode == DeleteManagerExceptionStatusCode.DeleteIsBlockedByServer;
 
@@ -278,7 +278,7 @@ namespace Mellera.OnlineBackup.UI
 						{
 							m_MessageBus?.OnNotification.Publish(new InsufficientStorageNotificationMessage());
 						}
-						else if (ex?.StatusCode != BackupManagerExceptionStatusCode.ConnectionClosed
+						else if (backupManagerException?.StatusCode != BackupManagerExceptionStatusCode.ConnectionClosed
 						         && uploadManagerException?.StatusCode != UploadManagerExceptionStatusCode.ConnectionClosed
 						         && uploadManagerException?.StatusCode != UploadManagerExceptionStatusCode.OperationCanceled
 						         && deleteManagerException?.StatusCode != DeleteManagerExceptionStatusCode.ConnectionClosed)
