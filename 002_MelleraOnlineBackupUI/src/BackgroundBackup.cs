@@ -49,7 +49,7 @@ namespace Mellera.OnlineBackup.UI
 
             // Registration must finish before anything is resolved; it also resolves the hostname,
             // which sets the service base address.
-            await RegisterComponenets(configurationHelper, userAgent, cancellationToken);
+            await RegisterComponents(configurationHelper, userAgent, cancellationToken);
 
             var applicationHelper = Container.Resolve<IApplicationHelper>();
             
@@ -158,7 +158,7 @@ namespace Mellera.OnlineBackup.UI
         private static void ConfigureLogging(IApplicationHelper applicationHelper)
         {
             //Setup log4net to output to file            
-            var hieararchy = (Hierarchy)LogManager.GetRepository();
+            var hierarchy = (Hierarchy)LogManager.GetRepository();
 
             var syncAppender = new RollingFileAppender
             {
@@ -174,7 +174,7 @@ namespace Mellera.OnlineBackup.UI
                 Threshold = Level.Info
             };
             syncAppender.ActivateOptions();
-            hieararchy.Root.AddAppender(syncAppender);
+            hierarchy.Root.AddAppender(syncAppender);
 
             var uiAppender = new ConsoleAppender
             {
@@ -182,15 +182,15 @@ namespace Mellera.OnlineBackup.UI
                 Threshold = Level.Info
             };
             uiAppender.ActivateOptions();
-            hieararchy.Root.AddAppender(uiAppender);
+            hierarchy.Root.AddAppender(uiAppender);
 
             // Marks the repository as configured so log4net stops reporting that no configuration
             // is loaded.
-            hieararchy.Configured = true;
-            hieararchy.RaiseConfigurationChanged(EventArgs.Empty);
+            hierarchy.Configured = true;
+            hierarchy.RaiseConfigurationChanged(EventArgs.Empty);
         }
 
-        private static async Task RegisterComponenets(IConfigurationHelper configurationHelper, UserAgent userAgent, CancellationToken cancellationToken)
+        private static async Task RegisterComponents(IConfigurationHelper configurationHelper, UserAgent userAgent, CancellationToken cancellationToken)
         {
             var serviceOptions = new ServiceOptions
             {
