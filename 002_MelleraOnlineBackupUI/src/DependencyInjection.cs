@@ -42,7 +42,7 @@ namespace Mellera.OnlineBackup.UI
             // components, so they must run after every Register call has completed. Components
             // given no lifestyle use Windsor's default, which is singleton. Only view models,
             // windows and jobs are transient.
-            var result = container
+            return container
                 .Register(
                     Classes
                         .FromAssemblyInDirectory(new AssemblyFilter(""))
@@ -85,7 +85,6 @@ namespace Mellera.OnlineBackup.UI
                 .RegisterCommonUi()
                 .SetupClientId()
                 .ConfigureResourceHelper();
-            return result;
         }
 
         private static IWindsorContainer RegisterQuartz(this IWindsorContainer container)
