@@ -23,7 +23,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
     public class SetupWizardViewModel : ViewModelBase, IDisposable
     {
         #region Wizard Steps context object
-        private class WizardContexObject : ISetupWizardContextObject
+        private class WizardContextObject : ISetupWizardContextObject
         {
             public string Username { get; set; }
             public string Password { get; set; }
@@ -243,7 +243,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         /// Holds the steps ordered by their numeric value, so a step's value equals its index in
         /// this list. Navigation depends on that.
         /// </summary>
-        public static readonly IList<WizardStep> WizardStepList = ((IEnumerable<WizardStep>)Enum.GetValues(typeof(WizardStep))).Cast<WizardStep>().ToList();
+        public static readonly IList<WizardStep> WizardStepList = Enum.GetValues(typeof(WizardStep)).Cast<WizardStep>().ToList();
 
         private readonly IApplicationHelper m_ApplicationHelper;
         private readonly IConfigurationHelper m_ConfigurationHelper;
@@ -324,7 +324,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             IIdentityService identityService,
             IInternalClientService internalClientService,
             ITokenStore tokenStore,
-            ServiceOptions m_serverOptions,
+            ServiceOptions serviceOptions,
             IBackupClientsService backupClientService,
             IUsersService usersService,
             IApplicationHelper applicationHelper,
@@ -344,7 +344,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             m_BackupClientService = backupClientService;
             m_UsersService = usersService;
             m_InternalClientService = internalClientService;
-            m_ServiceOptions = m_serverOptions;
+            m_ServiceOptions = serviceOptions;
 
             m_ApplicationHelper = applicationHelper;
             m_ConfigurationHelper = configurationHelper;
@@ -371,7 +371,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
                     // A new context object is created on every load, so earlier wizard input is
                     // discarded.
-                    this.ContextObject = new WizardContexObject();
+                    this.ContextObject = new WizardContextObject();
                     var user = await m_UsersService.GetMeAsync(innerCancellationToken);
 
 
@@ -536,22 +536,22 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        private async Task SaveContextObjectAsync(ISetupWizardContextObject m_WizardContextObject, CancellationToken cancellationToken)
+        private async Task SaveContextObjectAsync(ISetupWizardContextObject wizardContextObject, CancellationToken cancellationToken)
         {
             // An empty LicenseId means no client has been registered for this set yet.
             // Registration happens before any local save, so the stored set carries the new id. If
             // registration throws, nothing below runs and nothing is saved.
-            if (m_WizardContextObject.BackupSet.LicenseId == Guid.Empty)
+            if (wizardContextObject.BackupSet.LicenseId == Guid.Empty)
             {
                 // A copy is made so the new LicenseId can be set while the name, id and paths come
                 // from the wizard's set. The copy then replaces the set in the context object.
-                BackupSet bs = new BackupSet(m_WizardContextObject.BackupSet)
+                BackupSet bs = new BackupSet(wizardContextObject.BackupSet)
                 {
                     LicenseId = Guid.NewGuid()
                 };
 
                 await m_BackupClientService.RegisterClientAsync(bs.LicenseId, bs.Name);
-                m_WizardContextObject.BackupSet = bs;
+                wizardContextObject.BackupSet = bs;
             }
 
             // The schedule, both automatic deletion values and the backup set are written inside
@@ -559,10 +559,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             // throwing.
             using (TransactionScope tx = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled))
             {
-                await this.m_ApplicationHelper.SetBackupScheduleAsync(m_WizardContextObject.BackupSchedule, cancellationToken);
-                await this.m_ApplicationHelper.SetIsAutomaticDeleteActiveAsync(m_WizardContextObject.IsAutomaticDeleteActive, cancellationToken);
-                await this.m_ApplicationHelper.SetSelectedAutomaticDeleteSettingAsync(m_WizardContextObject.SelectedAutomaticDeleteSetting, cancellationToken);
-                await this.m_ApplicationHelper.SetBackupSetAsync(m_WizardContextObject.BackupSet, cancellationToken);
+                await this.m_ApplicationHelper.SetBackupScheduleAsync(wizardContextObject.BackupSchedule, cancellationToken);
+                await this.m_ApplicationHelper.SetIsAutomaticDeleteActiveAsync(wizardContextObject.IsAutomaticDeleteActive, cancellationToken);
+                await this.m_ApplicationHelper.SetSelectedAutomaticDeleteSettingAsync(wizardContextObject.SelectedAutomaticDeleteSetting, cancellationToken);
+                await this.m_ApplicationHelper.SetBackupSetAsync(wizardContextObject.BackupSet, cancellationToken);
 
                 tx.Complete();
             }
@@ -570,9 +570,9 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             // Logged after the transaction block, so these lines appear only when the save did not
             // throw.
             logger.InfoFormat("Saving backup set to database.\rBackup set nodes: {0}",
-                m_WizardContextObject.BackupSet.GetBackupSetNodesAsReadableString());
+                wizardContextObject.BackupSet.GetBackupSetNodesAsReadableString());
 
-            var schedule = m_WizardContextObject.BackupSchedule;
+            var schedule = wizardContextObject.BackupSchedule;
             logger.Info($"Saving schedule to database.\rInterval: {schedule.Interval}\rMonthday: {schedule.MounthDay}\rWeekday: {schedule.WeekDay}\rTime: {schedule.Time.ToString("t")}");
         }
 
