@@ -272,22 +272,22 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        private WizardStep m_VisableWizardStep;
-        public WizardStep VisableWizardStep
+        private WizardStep m_VisibleWizardStep;
+        public WizardStep VisibleWizardStep
         {
             get
             {
-                return this.m_VisableWizardStep;
+                return this.m_VisibleWizardStep;
             }
 
             set
             {
                 // Raises PropertyChanged only on an actual change. ActiveWizardStep, by contrast,
                 // raises it on every assignment.
-                if (this.m_VisableWizardStep != value)
+                if (this.m_VisibleWizardStep != value)
                 {
-                    this.m_VisableWizardStep = value;
-                    this.RaisePropertyChanged(() => this.VisableWizardStep);
+                    this.m_VisibleWizardStep = value;
+                    this.RaisePropertyChanged(() => this.VisibleWizardStep);
                 }
             }
         }
@@ -446,11 +446,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                             // Skips a hidden step by advancing again. The recursion moves one step
                             // per call and ends once the step after Summary would be past the end
                             // of the list. When the calls unwind, each outer call sets
-                            // VisableWizardStep to the step where the recursion stopped.
+                            // VisibleWizardStep to the step where the recursion stopped.
                             await NextImplementationAsync(innerCancellationToken);
                         }
 
-                        this.VisableWizardStep = this.ActiveWizardStep;
+                        this.VisibleWizardStep = this.ActiveWizardStep;
                     }
                 }
             }
@@ -481,7 +481,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                     await this.PreviousImplementationAsync();
                 }
 
-                this.VisableWizardStep = this.ActiveWizardStep;
+                this.VisibleWizardStep = this.ActiveWizardStep;
             }
         }
 

@@ -32,12 +32,12 @@ namespace MelleraOnlineBackup.Tests.MainApp.Wizards
             await wizard.LoadViewModelDataAsync(None);
             // The account's earlier client "PC" is offered for restore; the user skips it.
             Assert.True(await wizard.RestoreViewModel.ShouldBeShownAsync());
-            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisableWizardStep == WizardStep.License));
+            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisibleWizardStep == WizardStep.License));
             wizard.LicenseViewModel.LicenseName = "Laptop";
-            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisableWizardStep == WizardStep.BackupSet));
+            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisibleWizardStep == WizardStep.BackupSet));
             // The policy's default folders do not exist here; the user ticks the backup folder.
             wizard.BackupSetViewModel.BackupSetConfiguratorViewModel.BackupSetItemList.Add(new Include(core.Folder));
-            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisableWizardStep == WizardStep.Summary));
+            Assert.Null(await RunAsync(wizard, wizard.Next, () => wizard.VisibleWizardStep == WizardStep.Summary));
 
             var error = await RunAsync(wizard, wizard.Finish, () => saved);
             Assert.Equal(StatusCode.PaymentRequired, Assert.IsType<ApiException>(error).StatusCode);

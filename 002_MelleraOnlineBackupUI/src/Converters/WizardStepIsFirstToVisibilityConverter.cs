@@ -14,7 +14,7 @@ namespace Mellera.OnlineBackup.UI.Converters
     /// ';'-separated flag list: "reversed" inverts the result, and "hidden" uses Hidden instead of
     /// Collapsed for the invisible case.
     /// </summary>
-    public abstract class WizardStepIsLastToVisabilityConverter<T> : IValueConverter where T : struct, IConvertible
+    public abstract class WizardStepIsLastToVisibilityConverter<T> : IValueConverter where T : struct, IConvertible
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -63,11 +63,11 @@ namespace Mellera.OnlineBackup.UI.Converters
         }
     }
 
-    public class SetupWizardStepIsLastToVisabilityConverter : WizardStepIsLastToVisabilityConverter<SetupWizardViewModel.WizardStep>
+    public class SetupWizardStepIsLastToVisibilityConverter : WizardStepIsLastToVisibilityConverter<SetupWizardViewModel.WizardStep>
     {
     }
 
-    public class DeleteWizardStepIsLastToVisabilityConverter : WizardStepIsLastToVisabilityConverter<DeleteWizardViewModel.WizardStep>
+    public class DeleteWizardStepIsLastToVisibilityConverter : WizardStepIsLastToVisibilityConverter<DeleteWizardViewModel.WizardStep>
     {
     }
 
@@ -75,7 +75,7 @@ namespace Mellera.OnlineBackup.UI.Converters
     /// Mirror of the last-step converter for the first step, which is the lowest underlying value.
     /// The parameter flags work the same way.
     /// </summary>
-    public abstract class WizardStepIsFirstToVisabilityConverter<T> : IValueConverter
+    public abstract class WizardStepIsFirstToVisibilityConverter<T> : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
@@ -119,11 +119,11 @@ namespace Mellera.OnlineBackup.UI.Converters
         }
     }
 
-    public class SetupWizardStepIsFirstToVisabilityConverter : WizardStepIsFirstToVisabilityConverter<SetupWizardViewModel.WizardStep>
+    public class SetupWizardStepIsFirstToVisibilityConverter : WizardStepIsFirstToVisibilityConverter<SetupWizardViewModel.WizardStep>
     {
     }
 
-    public class DeleteWizardStepIsFirstToVisabilityConverter : WizardStepIsFirstToVisabilityConverter<DeleteWizardViewModel.WizardStep>
+    public class DeleteWizardStepIsFirstToVisibilityConverter : WizardStepIsFirstToVisibilityConverter<DeleteWizardViewModel.WizardStep>
     {
     }
 }
