@@ -77,7 +77,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private readonly IFilesService m_FilesService;
         private readonly ITransferHistoryDao m_TransferHistoryDao;
         private CancellationTokenSource m_CancellationTokenSource;
-        private WizardContexObject m_ContextObject;
+        private WizardContextObject m_ContextObject;
         private WizardStep m_ActiveWizardStep = WizardStep.SelectFiles;
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                 // The linked source lets Cleanup cancel a load still in flight, as well as letting
                 // the caller cancel it.
                 m_CancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
-                m_ContextObject = new WizardContexObject();
+                m_ContextObject = new WizardContextObject();
 
                 await GetActiveViewModel().LoadViewModelDataAsync(m_ContextObject, m_CancellationTokenSource.Token);
 
@@ -161,10 +161,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels
                 // Example: from SelectFiles (0) the next index is 1, which is Summary. From
                 // Summary the index is 2, which equals the count, so the step stays put and
                 // nothing reloads.
-                var nextSetScetionIndex = (int)ActiveWizardStep + 1;
-                if (nextSetScetionIndex < maxSteps)
+                var nextStepIndex = (int)ActiveWizardStep + 1;
+                if (nextStepIndex < maxSteps)
                 {
-                    ActiveWizardStep = WizardStepList[nextSetScetionIndex];
+                    ActiveWizardStep = WizardStepList[nextStepIndex];
 
                     // The wizard's token, so cancelling the wizard reaches this load too.
                     await GetActiveViewModel().LoadViewModelDataAsync(m_ContextObject, m_CancellationTokenSource.Token);
@@ -186,15 +186,15 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         /// </summary>
         private async Task PreviousImplementation()
         {
-            var prevSetScetionIndex = (int)ActiveWizardStep - 1;
+            var previousStepIndex = (int)ActiveWizardStep - 1;
 
-            if (prevSetScetionIndex < 0)
+            if (previousStepIndex < 0)
             {
                 // Nothing to do, illegal index.  
                 return;
             }
 
-            ActiveWizardStep = WizardStepList[prevSetScetionIndex];
+            ActiveWizardStep = WizardStepList[previousStepIndex];
 
             var isVisible = await GetActiveViewModel().ShouldBeShownAsync();
 
@@ -441,7 +441,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        private class WizardContexObject : IDeleteWizardContexObject
+        private class WizardContextObject : IDeleteWizardContextObject
         {
             public IEnumerable<IDeleteItem> FilesToDelete { get; set; }
         }

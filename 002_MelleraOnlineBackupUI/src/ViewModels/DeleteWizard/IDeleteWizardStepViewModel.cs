@@ -8,7 +8,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard
     /// </summary>
     public interface IDeleteWizardStepViewModel
     {
-        Task LoadViewModelDataAsync(IDeleteWizardContexObject contextObject, CancellationToken cancellationToken = default);
+        Task LoadViewModelDataAsync(IDeleteWizardContextObject contextObject, CancellationToken cancellationToken = default);
 
         Task<bool> ShouldBeShownAsync();
 

@@ -29,7 +29,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
 
         private IEnumerable<IDeleteItem> m_DeleteItems = new List<IDeleteItem>();
         private CancellationTokenSource m_CancellationTokenSource;
-        private IDeleteWizardContexObject m_ContextObject;
+        private IDeleteWizardContextObject m_ContextObject;
 
         public IEnumerable<IDeleteItem> DeleteItems
         {
@@ -73,7 +73,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
         }
 
         private bool m_IsViewModelLoaded;
-        public async Task LoadViewModelDataAsync(IDeleteWizardContexObject contextObject, CancellationToken cancellationToken)
+        public async Task LoadViewModelDataAsync(IDeleteWizardContextObject contextObject, CancellationToken cancellationToken)
         {
             if (!m_IsViewModelLoaded)
             {

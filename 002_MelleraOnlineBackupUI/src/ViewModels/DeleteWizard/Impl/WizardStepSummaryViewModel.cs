@@ -24,7 +24,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
     public class WizardStepSummaryViewModel : ViewModelBase, IDisposable, IDeleteWizardStepViewModel
     {
         #region Privates
-        private IDeleteWizardContexObject m_ContextObject;
+        private IDeleteWizardContextObject m_ContextObject;
         private CancellationTokenSource m_CancellationTokenSource;
         private readonly IFilesService m_FilesService;
         private readonly ITransferHistoryDao m_TransferHistoryDao;
@@ -150,7 +150,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
             return true;
         }
 
-        public Task LoadViewModelDataAsync(IDeleteWizardContexObject contextObject, CancellationToken cancellationToken)
+        public Task LoadViewModelDataAsync(IDeleteWizardContextObject contextObject, CancellationToken cancellationToken)
         {
             m_ContextObject = contextObject;
 

@@ -5,7 +5,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard
     /// <summary>
     /// State shared by the delete wizard's steps.
     /// </summary>
-    public interface IDeleteWizardContexObject
+    public interface IDeleteWizardContextObject
     {
         IEnumerable<IDeleteItem> FilesToDelete { get; set; }
     }
