@@ -139,7 +139,7 @@ namespace Mellera.OnlineBackup.UI.UserControls
                     // their effective state.
                     UpdateAllSpecialRootFolders();
 
-                    ViewModel.BackupSetSummaryViewModel.UpdateSummery(ViewModel.GetBackupSet(), m_CancellationTokenSource.Token);
+                    ViewModel.BackupSetSummaryViewModel.UpdateSummary(ViewModel.GetBackupSet(), m_CancellationTokenSource.Token);
                 }
             }
             catch (Exception ex)
@@ -324,8 +324,8 @@ namespace Mellera.OnlineBackup.UI.UserControls
         {
             try
             {
-                //Update the summery the first time to get the data.
-                ViewModel.BackupSetSummaryViewModel.UpdateSummery(ViewModel.GetBackupSet(), m_CancellationTokenSource.Token);
+                //Update the summary the first time to get the data.
+                ViewModel.BackupSetSummaryViewModel.UpdateSummary(ViewModel.GetBackupSet(), m_CancellationTokenSource.Token);
             }
             catch (Exception ex)
             {

@@ -114,7 +114,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 		/// cancels the running count so only the latest set's totals are kept. A null backupSet
 		/// does nothing.
 		/// </summary>
-		public async void UpdateSummery(IBackupSet backupSet, CancellationToken cancelationToken = default)
+		public async void UpdateSummary(IBackupSet backupSet, CancellationToken cancellationToken = default)
 		{
 			CancellationTokenSource cancellationTokenSource = null;
 			try
@@ -128,7 +128,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
 					// The linked source cancels on either the caller's token or a newer call; it
 					// is disposed at the end of the using block.
-					using (cancellationTokenSource = this.m_CancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancelationToken))
+					using (cancellationTokenSource = this.m_CancellationTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken))
 					{
 						try
 						{

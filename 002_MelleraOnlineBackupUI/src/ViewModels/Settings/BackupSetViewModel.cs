@@ -93,7 +93,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
         {
             CurrentBackupSet = backupSet;
             BackupSetItemList = backupSet.IncludedPaths.Concat(backupSet.ExcludedPaths).OrderBy(b => b.Path).ToList();
-            BackupSetSummaryViewModel.UpdateSummery(backupSet);
+            BackupSetSummaryViewModel.UpdateSummary(backupSet);
             return Task.FromResult(true);
         }
 

@@ -58,7 +58,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl
                     // to finish first.
                     m_WizardContextObject.BackupSet = await BuildBackupSet(innerCancellationToken);
                     await BackupSetConfiguratorViewModel.LoadViewModelData(m_WizardContextObject.BackupSet, innerCancellationToken);
-                    BackupSetConfiguratorViewModel.BackupSetSummaryViewModel.UpdateSummery(BackupSetConfiguratorViewModel.GetBackupSet(), innerCancellationToken);
+                    BackupSetConfiguratorViewModel.BackupSetSummaryViewModel.UpdateSummary(BackupSetConfiguratorViewModel.GetBackupSet(), innerCancellationToken);
                     OnWizardStepChanged();
                 }
             }
