@@ -70,8 +70,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             {
                 OnViewModelWorking(0);
 
-                var backupSet = BackupSetConfiguratorViewModel.GetBackupSet();
-                Result = backupSet;
+                Result = BackupSetConfiguratorViewModel.GetBackupSet();
                 OnViewModelSaved();
             }
             catch (Exception ex)

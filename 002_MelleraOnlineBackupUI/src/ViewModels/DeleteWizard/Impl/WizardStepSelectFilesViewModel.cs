@@ -132,8 +132,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.DeleteWizard.Impl
             // Only items ticked exactly true are kept; a null (partially ticked) state counts as
             // unticked. The query is deferred and is evaluated again wherever FilesToDelete is
             // enumerated.
-            var chkItems = DeleteItems.Where(i => i.IsChecked == true);
-            m_ContextObject.FilesToDelete = chkItems;
+            m_ContextObject.FilesToDelete = DeleteItems.Where(i => i.IsChecked == true);
 
             return Task.FromResult(true);
         }
