@@ -27,10 +27,10 @@ namespace Mellera.OnlineBackup.UI.Views {
 			InitializeComponent();
 		}
 
-		public NoFreeLiceses(NoFreeLicesesViewModel eventWindowViewModel, IWindowManager windowManager) : this() {
+		public NoFreeLiceses(NoFreeLicesesViewModel noFreeLicensesViewModel, IWindowManager windowManager) : this() {
 			// Bound dates and numbers follow the user's culture instead of the en-US default.
 			this.Language = System.Windows.Markup.XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.Name);
-			DataContext = eventWindowViewModel;
+			DataContext = noFreeLicensesViewModel;
 			m_WindowManager = windowManager;
 			AttachEvents();
 		}

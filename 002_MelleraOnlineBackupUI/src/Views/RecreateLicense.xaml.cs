@@ -37,8 +37,8 @@ namespace Mellera.OnlineBackup.UI.Views {
 			InitializeComponent();
 		}
 
-		public RecreateLicense(RecreateLicenseViewModel loginViewModel, IWindowManager windowManager) : this() {
-			DataContext = loginViewModel;
+		public RecreateLicense(RecreateLicenseViewModel recreateLicenseViewModel, IWindowManager windowManager) : this() {
+			DataContext = recreateLicenseViewModel;
 			m_WindowManager = windowManager;
 			AttachEvents();
 		}

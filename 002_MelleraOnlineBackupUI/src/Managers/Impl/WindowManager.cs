@@ -34,7 +34,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 				var dialog = Container.Instance.Resolve<Settings>();
 				// Releases the container instance and clears the field on close, so the next call
 				// resolves a fresh dialog.
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_SettingsInstance);
 					m_SettingsInstance = null;
@@ -56,7 +56,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 			if (m_EventWindowInstance == null)
 			{
 				var dialog = Container.Instance.Resolve<EventWindow>();
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_EventWindowInstance);
 					m_EventWindowInstance = null;
@@ -75,7 +75,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 			if (m_CleanBackupInstance == null)
 			{
 				var dialog = Container.Instance.Resolve<DeleteWizard>();
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_CleanBackupInstance);
 					m_CleanBackupInstance = null;
@@ -94,7 +94,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 			if (m_RecreateLicenseInstance == null)
 			{
 				var dialog = Container.Instance.Resolve<RecreateLicense>();
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_RecreateLicenseInstance);
 					m_RecreateLicenseInstance = null;
@@ -126,7 +126,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 			if (m_NoFreeLicesesInstance == null)
 			{
 				var dialog = Container.Instance.Resolve<NoFreeLiceses>();
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_NoFreeLicesesInstance);
 					m_NoFreeLicesesInstance = null;
@@ -144,7 +144,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 			if (m_BackupSetInstance == null)
 			{
 				var dialog = Container.Resolve<EditBackupSet>();
-				dialog.Closed += (b, c) =>
+				dialog.Closed += (sender, e) =>
 				{
 					Container.Instance.Release(m_BackupSetInstance);
 					m_BackupSetInstance = null;

@@ -83,11 +83,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels.MainViewModelStates
 				case UploadManagerExceptionStatusCode.InsufficientSpace:
 					ViewModel.CurrentState = new InsufficientStorage(this);
 					// This token is never cancelled, so these calls cannot be cancelled from here.
-					using (var token = new CancellationTokenSource())
+					using (var tokenSource = new CancellationTokenSource())
 					{
-						await ViewModel.UploadManager.StopAsync(token.Token);
-						await ViewModel.BackupManager.StartAsync(token.Token);
-						await ViewModel.DeleteManager.StartAsync(token.Token);
+						await ViewModel.UploadManager.StopAsync(tokenSource.Token);
+						await ViewModel.BackupManager.StartAsync(tokenSource.Token);
+						await ViewModel.DeleteManager.StartAsync(tokenSource.Token);
 					}
 					break;
 				case UploadManagerExceptionStatusCode.TrialEndedOrSubscriptionDiscontinued:

@@ -59,7 +59,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl
                     m_WizardContextObject.BackupSet = await BuildBackupSet(innerCancellationToken);
                     await BackupSetConfiguratorViewModel.LoadViewModelData(m_WizardContextObject.BackupSet, innerCancellationToken);
                     BackupSetConfiguratorViewModel.BackupSetSummaryViewModel.UpdateSummary(BackupSetConfiguratorViewModel.GetBackupSet(), innerCancellationToken);
-                    OnWizardStepChanged();
+                    OnViewModelLoaded();
                 }
             }
             catch (Exception e)
@@ -142,7 +142,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels.SetupWizard.Impl
             return BuildBackupSet(policy.DefaultBackupSetNodes);
         }
 
-        protected virtual void OnWizardStepChanged()
+        protected virtual void OnViewModelLoaded()
         {
             ViewModelLoaded?.Invoke(this, EventArgs.Empty);
         }
