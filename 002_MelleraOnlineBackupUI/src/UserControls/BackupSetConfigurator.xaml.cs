@@ -101,8 +101,8 @@ namespace Mellera.OnlineBackup.UI.UserControls
             }
             catch (Exception ex)
             {
-                var nodetPath = n?.Path ?? "[node is null]";
-                logger.Error($"Failed to att node {nodetPath}", ex);
+                var nodePath = n?.Path ?? "[node is null]";
+                logger.Error($"Failed to att node {nodePath}", ex);
                 n?.Delete();
             }
         }
@@ -305,8 +305,8 @@ namespace Mellera.OnlineBackup.UI.UserControls
             {
                 try
                 {
-                    var children = m_FolderView.GetNode(include, true);
-                    children?.EnsureVisible();
+                    var node = m_FolderView.GetNode(include, true);
+                    node?.EnsureVisible();
                 }
                 catch (Exception ex)
                 {

@@ -25,11 +25,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         {
             get
             {
-                return m_BackupSetNameName;
+                return m_BackupSetName;
             }
             set
             {
-                m_BackupSetNameName = value;
+                m_BackupSetName = value;
                 this.RaisePropertyChanged(() => BackupSetName);
             }
         }
@@ -37,7 +37,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         private readonly IApplicationHelper m_ApplicationHelper;
         private readonly IBackupClientsService m_BackupClientsService;
         private readonly ServiceOptions m_ServiceOptions;
-        private string m_BackupSetNameName;
+        private string m_BackupSetName;
         private BackupSet m_BackupSet;
 
         public RecreateLicenseViewModel()

@@ -170,29 +170,29 @@ namespace Mellera.OnlineBackup.UI.ViewModels.EventWindow
                     tx.Complete();
                 }
 
-                var tmpList = new List<IUnuploadedItem>();
+                var unuploadedItems = new List<IUnuploadedItem>();
 
-                uploadQueueItems.ForEach(u => tmpList.Add(new UnuploadedItem(u)));
+                uploadQueueItems.ForEach(u => unuploadedItems.Add(new UnuploadedItem(u)));
 
-                missingDirs.ForEach(md => tmpList.Add(new UnuploadedItem(md)));
+                missingDirs.ForEach(md => unuploadedItems.Add(new UnuploadedItem(md)));
 
-                missingFiles.ForEach(mf => tmpList.Add(new UnuploadedItem(mf)));
+                missingFiles.ForEach(mf => unuploadedItems.Add(new UnuploadedItem(mf)));
 
                 if (ShowNonCrucial)
                 {
-                    blacklistedItems.ForEach(b => tmpList.Add(new UnuploadedItem(b)));
+                    blacklistedItems.ForEach(b => unuploadedItems.Add(new UnuploadedItem(b)));
                 }
                 else
                 {
                     // When non-crucial items are hidden, only blacklisted items whose reason is in
                     // the crucial reasons list are kept; failed and missing items are always
                     // shown.
-                    blacklistedItems.Where(b => m_ApplicationHelper.CrucialReasonsList.Contains(b.Reason)).ToList().ForEach(b => tmpList.Add(new UnuploadedItem(b)));
+                    blacklistedItems.Where(b => m_ApplicationHelper.CrucialReasonsList.Contains(b.Reason)).ToList().ForEach(b => unuploadedItems.Add(new UnuploadedItem(b)));
                 }
 
                 // All three kinds are merged into one list sorted by full path, so items of
                 // different types are interleaved.
-                UnuploadedItemList = new ObservableCollection<IUnuploadedItem>(tmpList.OrderBy(x => x.FullPath));
+                UnuploadedItemList = new ObservableCollection<IUnuploadedItem>(unuploadedItems.OrderBy(x => x.FullPath));
             }
             catch (Exception ex)
             {

@@ -28,11 +28,11 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
         private IEnumerable<DayOfWeek> m_WeekDayList = new List<DayOfWeek>();
         private IEnumerable<DateTime> m_TimeList = new List<DateTime>();
         private BackupInterval m_SelectedInterval;
-        private int m_SelectedMounthDay;
+        private int m_SelectedMonthDay;
         private DayOfWeek m_SelectedWeekDay;
         private DateTime m_SelectedTime;
         private bool m_UseRealTimeBackup;
-        private bool m_RealTimeIsBackupAvailible;
+        private bool m_RealTimeBackupIsAvailible;
 
         private readonly IMessageBus m_MessageBus;
         private readonly IApplicationHelper m_ApplicationHelper;
@@ -130,10 +130,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
 
         public int SelectedMounthDay
         {
-            get { return m_SelectedMounthDay; }
+            get { return m_SelectedMonthDay; }
             set
             {
-                m_SelectedMounthDay = value;
+                m_SelectedMonthDay = value;
                 RaisePropertyChanged(() => SelectedMounthDay);
             }
         }
@@ -160,10 +160,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
 
         public bool RealTimeBackupIsAvailible
         {
-            get { return m_RealTimeIsBackupAvailible; }
+            get { return m_RealTimeBackupIsAvailible; }
             set
             {
-                m_RealTimeIsBackupAvailible = value;
+                m_RealTimeBackupIsAvailible = value;
                 RaisePropertyChanged(() => RealTimeBackupIsAvailible);
             }
         }
@@ -294,12 +294,12 @@ namespace Mellera.OnlineBackup.UI.ViewModels.Settings
             }
             IntervalList = intervalsList;
 
-            var mountList = new List<int>();
+            var monthDayList = new List<int>();
             // Every day 1 to 31 is offered whatever the month; how short months are handled is
             // left to the scheduler.
             for (var i = 1; i <= 31; i++)
-                mountList.Add(i);
-            MounthDayList = mountList;
+                monthDayList.Add(i);
+            MounthDayList = monthDayList;
 
             var weekDayList = new List<DayOfWeek>();
             foreach (DayOfWeek v in Enum.GetValues(typeof(DayOfWeek)))
