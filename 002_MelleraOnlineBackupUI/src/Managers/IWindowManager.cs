@@ -22,7 +22,7 @@ namespace Mellera.OnlineBackup.UI.Managers
 
         public Task<RecreateLicenseDialogResult> ShowRecreateLicenseDialog(Window owner, CancellationToken cancellationToken = default);
 
-        public Task ShowNoFreeLicesesDialogAsync(Window owner, CancellationToken cancellationToken = default);
+        public Task ShowNoFreeLicensesDialogAsync(Window owner, CancellationToken cancellationToken = default);
 
         /// <summary>
         /// The result is nullable, so callers must handle a null backup set.

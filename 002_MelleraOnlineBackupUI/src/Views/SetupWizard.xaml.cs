@@ -91,7 +91,7 @@ namespace Mellera.OnlineBackup.UI.Views
 				try
 				{
 					//	No Free Licenses
-					await this.m_WindowManager.ShowNoFreeLicesesDialogAsync(this).ConfigureAwait(true);
+					await this.m_WindowManager.ShowNoFreeLicensesDialogAsync(this).ConfigureAwait(true);
 				}
 				catch (Exception exc)
 				{

@@ -18,7 +18,7 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 		private Settings m_SettingsInstance;
 		private EventWindow m_EventWindowInstance;
 		private RecreateLicense m_RecreateLicenseInstance;
-		private NoFreeLiceses m_NoFreeLicesesInstance;
+		private NoFreeLicenses m_NoFreeLicensesInstance;
 		private EditBackupSet m_BackupSetInstance;
 		private DeleteWizard m_CleanBackupInstance;
 
@@ -121,17 +121,17 @@ namespace Mellera.OnlineBackup.UI.Managers.Impl
 				return RecreateLicense.RecreateLicenseDialogResult.NotSet;
 		}
 
-		public async Task ShowNoFreeLicesesDialogAsync(Window owner, System.Threading.CancellationToken cancellationToken)
+		public async Task ShowNoFreeLicensesDialogAsync(Window owner, System.Threading.CancellationToken cancellationToken)
 		{
-			if (m_NoFreeLicesesInstance == null)
+			if (m_NoFreeLicensesInstance == null)
 			{
-				var dialog = Container.Instance.Resolve<NoFreeLiceses>();
+				var dialog = Container.Instance.Resolve<NoFreeLicenses>();
 				dialog.Closed += (sender, e) =>
 				{
-					Container.Instance.Release(m_NoFreeLicesesInstance);
-					m_NoFreeLicesesInstance = null;
+					Container.Instance.Release(m_NoFreeLicensesInstance);
+					m_NoFreeLicensesInstance = null;
 				};
-				m_NoFreeLicesesInstance = dialog;
+				m_NoFreeLicensesInstance = dialog;
 				dialog.Owner = owner;
 				await dialog.ViewModel.LoadViewModelDataAsync(cancellationToken);
 				dialog.ShowDialog();

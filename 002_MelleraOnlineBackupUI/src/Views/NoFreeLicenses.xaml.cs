@@ -12,22 +12,22 @@ using Mellera.OnlineBackup.UI.ViewModels;
 
 namespace Mellera.OnlineBackup.UI.Views {
 
-	public partial class NoFreeLiceses : Window {
+	public partial class NoFreeLicenses : Window {
         private static readonly ILog Logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private readonly IWindowManager m_WindowManager;
 
 
-		public NoFreeLicesesViewModel ViewModel {
-			get { return (NoFreeLicesesViewModel)DataContext; }
+		public NoFreeLicensesViewModel ViewModel {
+			get { return (NoFreeLicensesViewModel)DataContext; }
 		}
 
 
-		public NoFreeLiceses() {
+		public NoFreeLicenses() {
 			InitializeComponent();
 		}
 
-		public NoFreeLiceses(NoFreeLicesesViewModel noFreeLicensesViewModel, IWindowManager windowManager) : this() {
+		public NoFreeLicenses(NoFreeLicensesViewModel noFreeLicensesViewModel, IWindowManager windowManager) : this() {
 			// Bound dates and numbers follow the user's culture instead of the en-US default.
 			this.Language = System.Windows.Markup.XmlLanguage.GetLanguage(System.Globalization.CultureInfo.CurrentCulture.Name);
 			DataContext = noFreeLicensesViewModel;

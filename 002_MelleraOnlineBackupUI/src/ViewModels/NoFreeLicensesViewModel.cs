@@ -13,20 +13,20 @@ namespace Mellera.OnlineBackup.UI.ViewModels
     /// Prompt shown when no free licence is left. It opens either the backup management page or the
     /// account page, then asks for the window to close.
     /// </summary>
-    public class NoFreeLicesesViewModel : ViewModelBase
+    public class NoFreeLicensesViewModel : ViewModelBase
     {
         /// <summary>
         /// Raised only after a URL has been launched successfully. On error the window stays open.
         /// </summary>
         public event EventHandler CloseWindowRequested;
         public ICommand LaunchManageBackupUrl { get; private set; }
-        public ICommand LaunchBuyLiceseUrl { get; private set; }
+        public ICommand LaunchBuyLicenseUrl { get; private set; }
 
         private readonly ISettingsService m_SettingsService;
         private string m_ManageBackupUrl;
-        private string m_BuyLiceseUrl;
+        private string m_BuyLicenseUrl;
 
-        public NoFreeLicesesViewModel()
+        public NoFreeLicensesViewModel()
         {
             if (!this.IsInDesignTime())
             {
@@ -34,10 +34,10 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        public NoFreeLicesesViewModel(ISettingsService settingsService)
+        public NoFreeLicensesViewModel(ISettingsService settingsService)
         {
             m_SettingsService = settingsService;
-            LaunchBuyLiceseUrl = new LaunchBuyLiceseUrlCommand(this);
+            LaunchBuyLicenseUrl = new LaunchBuyLicenseUrlCommand(this);
             LaunchManageBackupUrl = new LaunchManageBackupUrlCommand(this);
         }
 
@@ -50,7 +50,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             try
             {
                 await GetManageBackupUrlAsync(cancellationToken);
-                await GetBuyLiceseUrlAsync(cancellationToken);
+                await GetBuyLicenseUrlAsync(cancellationToken);
             }
             catch (Exception ex)
             {
@@ -85,13 +85,13 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        internal async Task LaunchBuyLiceseUrlImplementation()
+        internal async Task LaunchBuyLicenseUrlImplementation()
         {
             try
             {
                 OnViewModelWorking(0);
 
-                var url = await GetBuyLiceseUrlAsync();
+                var url = await GetBuyLicenseUrlAsync();
 
                 ApplicationHelper.LaunchUrl(url);
                 OnCloseWindow();
@@ -117,14 +117,14 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             return m_ManageBackupUrl;
         }
 
-        private async Task<string> GetBuyLiceseUrlAsync(CancellationToken cancellationToken = default(CancellationToken))
+        private async Task<string> GetBuyLicenseUrlAsync(CancellationToken cancellationToken = default(CancellationToken))
         {
-            if (m_BuyLiceseUrl == null)
+            if (m_BuyLicenseUrl == null)
             {
-                m_BuyLiceseUrl = (await m_SettingsService.GetWebUrlsAsync(cancellationToken)).AccountUrl;
+                m_BuyLicenseUrl = (await m_SettingsService.GetWebUrlsAsync(cancellationToken)).AccountUrl;
             }
 
-            return m_BuyLiceseUrl;
+            return m_BuyLicenseUrl;
         }
 
         private void OnCloseWindow()
@@ -136,9 +136,9 @@ namespace Mellera.OnlineBackup.UI.ViewModels
         {
             public event EventHandler CanExecuteChanged;
 
-            private readonly NoFreeLicesesViewModel m_ViewModel;
+            private readonly NoFreeLicensesViewModel m_ViewModel;
 
-            public LaunchManageBackupUrlCommand(NoFreeLicesesViewModel viewModel)
+            public LaunchManageBackupUrlCommand(NoFreeLicensesViewModel viewModel)
             {
                 m_ViewModel = viewModel;
                 m_ViewModel.PropertyChanged += (s, e) =>
@@ -158,13 +158,13 @@ namespace Mellera.OnlineBackup.UI.ViewModels
             }
         }
 
-        private class LaunchBuyLiceseUrlCommand : ICommand
+        private class LaunchBuyLicenseUrlCommand : ICommand
         {
             public event EventHandler CanExecuteChanged;
 
-            private readonly NoFreeLicesesViewModel m_ViewModel;
+            private readonly NoFreeLicensesViewModel m_ViewModel;
 
-            public LaunchBuyLiceseUrlCommand(NoFreeLicesesViewModel viewModel)
+            public LaunchBuyLicenseUrlCommand(NoFreeLicensesViewModel viewModel)
             {
                 m_ViewModel = viewModel;
                 m_ViewModel.PropertyChanged += (s, e) =>
@@ -180,7 +180,7 @@ namespace Mellera.OnlineBackup.UI.ViewModels
 
             public async void Execute(object parameter)
             {
-                await m_ViewModel.LaunchBuyLiceseUrlImplementation();
+                await m_ViewModel.LaunchBuyLicenseUrlImplementation();
             }
         }
 
