@@ -91,8 +91,8 @@ namespace Mellera.OnlineBackup.UI
             m_Fiber = new DispatcherFiber(Current.Dispatcher);
             m_Fiber.Start();
 
-            string tenant_id_arg = AppHelper.GetBranding(e.Args);
-            ConfigurationHelper = new ConfigurationHelper(tenant_id_arg);
+            string branding = AppHelper.GetBranding(e.Args);
+            ConfigurationHelper = new ConfigurationHelper(branding);
 
             if (AppHelper.GetIsBackgroundBackup(e.Args))
             {
@@ -356,7 +356,7 @@ namespace Mellera.OnlineBackup.UI
         {
             try
             {
-                UserAgent usrAgent = new UserAgent
+                UserAgent userAgent = new UserAgent
                 {
                     ProductName = App.PRODUCTNAME,
                     Version = OnlineBackupApplicationHelper.GetCurrentVersion(),
@@ -364,10 +364,10 @@ namespace Mellera.OnlineBackup.UI
                     IsArchitectureX64 = Environment.Is64BitOperatingSystem,
                     Branding = ConfigurationHelper.Branding
                 };
-                using (var qb = new BackgroundBackup())
+                using (var backgroundBackup = new BackgroundBackup())
                 {
-                    await qb.Initialize(ConfigurationHelper, usrAgent, cancellationToken);
-                    qb.Run();
+                    await backgroundBackup.Initialize(ConfigurationHelper, userAgent, cancellationToken);
+                    backgroundBackup.Run();
                     return;
                 }
             }
